@@ -1,0 +1,10 @@
+namespace GarnoNex.Model
+{
+	/// <summary>
+	/// Identifies the project to cancel.
+	/// </summary>
+	public class CancelProjectModel
+	{
+		public string ID { get; set; }
+	}
+}

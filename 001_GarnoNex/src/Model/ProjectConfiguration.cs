@@ -1,0 +1,13 @@
+namespace GarnoNex.Model
+{
+    /// <summary>
+    /// For storing project-specific configuration information =PBV-1095
+    /// </summary>
+    public class ProjectConfiguration
+    {
+        /// <summary>
+        /// Holds only a name.
+        /// </summary>
+        public string Name { get; set; }
+    }
+}

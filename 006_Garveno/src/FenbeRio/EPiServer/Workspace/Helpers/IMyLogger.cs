@@ -1,0 +1,14 @@
+using System;
+
+namespace FenbeRio.EPiServer.Workspace.Helpers;
+
+public interface IMyLogger
+{
+    /// <summary>
+    /// Wraps logging so callers need no logging framework dependency.
+    /// </summary>
+    void LogError(string message);
+    void LogError(string message, Exception exception);
+    void LogInfo(string message);
+    void LogDebug(string message);
+}

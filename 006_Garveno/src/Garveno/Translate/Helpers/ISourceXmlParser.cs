@@ -1,0 +1,9 @@
+namespace Garveno.Translate.Helpers;
+
+public interface ISourceXmlParser
+{
+    /// <summary>
+    /// Reads the producer id out of a source XML document.
+    /// </summary>
+    string GetProducerId(string xml);
+}

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace Garveno.Translate
+{
+    public class LanguageXml
+    {
+        public List<LanguageMapper> Languages { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace FenbeRio.EPiServer.Workspace.Models
+{
+    public class CancelProjectModel
+    {
+        public string ID { get; set; }
+    }
+}

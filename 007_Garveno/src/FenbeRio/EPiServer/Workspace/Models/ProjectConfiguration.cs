@@ -1,0 +1,7 @@
+namespace FenbeRio.EPiServer.Workspace.Models
+{
+    public class ProjectConfiguration
+    {
+        public string Name { get; set; }
+    }
+}

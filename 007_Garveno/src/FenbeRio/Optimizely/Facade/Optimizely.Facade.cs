@@ -1,0 +1,11 @@
+using FenbeRio.Common.Model;
+
+namespace FenbeRio.Optimizely.Facade
+{
+    internal class ILionFacade
+    {
+    }
+    public class LionFacade
+    {
+    }
+}

@@ -1,0 +1,12 @@
+using System;
+
+namespace Garveno.Translate
+{
+    public class CannotSendJobException:Exception
+    {
+        public CannotSendJobException()
+        {
+
+        }
+    }
+}

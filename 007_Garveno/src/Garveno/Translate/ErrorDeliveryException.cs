@@ -1,0 +1,9 @@
+using System;
+
+namespace Garveno.Translate
+{
+    public class ErrorDeliveryException : Exception
+    {
+        public ErrorDeliveryException(string msg) : base(msg) { }
+    }
+}

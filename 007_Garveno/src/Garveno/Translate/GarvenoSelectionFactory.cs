@@ -1,0 +1,73 @@
+using EPiServer.Core;
+using EPiServer.Framework.Blobs;
+using System.Collections.Generic;
+using System.Linq;
+using EPiServer.ServiceLocation;
+using EPiServer.Shell.ObjectEditing;
+using System.ComponentModel.DataAnnotations;
+using EPiServer;
+using EPiServer.Logging.Compatibility;
+using Synerex.Workspace.Helpers;
+using SyneRex.ContentApi.Models;
+using EPiServer.Shell.ObjectEditing.EditorDescriptors;
+using FenbeRio.EPiServer.Workspace.Models.Enum;
+using FenbeRio.Workspace.Helpers;
+using Exception = System.Exception;
+
+namespace Garveno.Translate
+{
+	public class AlowProviderSelectionFactory : ISelectionFactory
+	{
+		public IEnumerable<ISelectItem> GetSelections(ExtendedMetadata metadata)
+		{
+			var workSpaceRoot = ServiceLocator.Current.GetInstance<IContentRepository>()
+				   .GetChildren<Workspace>(ContentReference.RootPage).FirstOrDefault();
+			var providerList = new List<SelectItem>();
+			try
+			{
+				if (workSpaceRoot?.LionProviders != null && workSpaceRoot.LionProviders.Any())
+				{
+					foreach (var provider in workSpaceRoot.LionProviders)
+					{
+						if (!providerList.Any(p => (string)p.Value == provider.ProviderId))
+							providerList.Add(new SelectItem
+							{
+								Text = string.IsNullOrEmpty(provider.OtherName) ? provider.Fullname : provider.OtherName,
+								Value = provider.ProviderId
+							});
+					}
+
+					return providerList;
+				}
+
+				var providers = Helpers.ConnectorHelper.GetTranslationProviders(workSpaceRoot).GetAwaiter().GetResult();
+				foreach (var provider in providers)
+				{
+					providerList.Add(new SelectItem
+					{
+						Text = provider.ProviderName,
+						Value = provider.ProviderId
+					});
+				}
+
+				return providerList;
+			}
+			catch
+			{
+				return providerList;
+			}
+		}
+	}
+
+	public class AutoPublishSelectionFactory : ISelectionFactory
+	{
+		public IEnumerable<ISelectItem> GetSelections(ExtendedMetadata metadata)
+		{
+			return new List<SelectItem>
+			{
+				new SelectItem{ Text = "When any language is imported", Value = "When any language is imported"},
+				new SelectItem{ Text = "When all languages are imported", Value = "When all languages are imported"},
+			};
+		}
+	}
+}

@@ -1,0 +1,7 @@
+namespace Garveno.Translate.Helpers
+{
+    public interface ISourceXmlParser
+    {
+        string GetProducerId(string xml);
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace Garveno.Translate
+{
+    public class ImportAssetErrorException : Exception
+    {
+        public ImportAssetErrorException() { }
+
+    }
+}

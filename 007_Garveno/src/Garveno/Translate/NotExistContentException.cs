@@ -1,0 +1,13 @@
+using System;
+
+namespace Garveno.Translate
+{
+    public class NotExistContentException : Exception
+    {
+        public NotExistContentException() : base("Not found any content!!!")
+        {
+
+        }
+
+    }
+}

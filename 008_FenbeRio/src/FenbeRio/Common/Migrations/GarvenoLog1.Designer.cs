@@ -1,0 +1,25 @@
+namespace FenbeRio.Common.Migrations
+{
+    using System.Data.Entity.Migrations.Infrastructure;
+    using System.Resources;
+    
+    public sealed partial class GarvenoLog1 : IMigrationMetadata
+    {
+        private readonly ResourceManager Resources = new ResourceManager(typeof(GarvenoLog1));
+        
+        string IMigrationMetadata.Id
+        {
+            get { return "202103150645359_GarvenoLog1"; }
+        }
+        
+        string IMigrationMetadata.Source
+        {
+            get { return null; }
+        }
+        
+        string IMigrationMetadata.Target
+        {
+            get { return Resources.GetString("Target"); }
+        }
+    }
+}

@@ -1,0 +1,22 @@
+namespace FenbeRio.Common.Migrations
+{
+    using System;
+    using System.CodeDom.Compiler;
+    using System.Data.Entity.Migrations;
+    
+    [GeneratedCode("EntityFramework.Migrations", "6.0.0-20911")]
+    public sealed partial class GarvenoLog1 : DbMigration
+    {
+        public override void Up()
+        {
+            AddColumn("dbo.GarvenoLogs", "ProjectId", c => c.String());
+            AddColumn("dbo.GarvenoLogs", "Asset", c => c.String());
+        }
+        
+        public override void Down()
+        {
+            DropColumn("dbo.GarvenoLogs", "Asset");
+            DropColumn("dbo.GarvenoLogs", "ProjectId");
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace SyneRex.ContentApi.Models
+{
+    public class Links
+    {
+        public Next Next { get; set; }
+
+    }
+}

@@ -1,0 +1,7 @@
+namespace SyneRex.ContentApi.Models
+{
+    public class Next
+    {
+        public string Href { get; set; }
+    }
+}
