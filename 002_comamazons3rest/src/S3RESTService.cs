@@ -61,7 +61,7 @@ namespace com.amazon.s3rest
 
         void AddBucket(String bucketName)
         {
-            service.PutBucket(bucketName);
+            service.PutBucketAsync(bucketName).GetAwaiter().GetResult();
         }
         /// <summary>
         /// Used as follows:
@@ -79,8 +79,8 @@ namespace com.amazon.s3rest
             List<S3Bucket> buckets = new List<S3Bucket>();
             try
             {
-                buckets = service.ListBuckets().Buckets.Select(
-                        bucket => new S3Bucket(bucket.BucketName, bucket.CreationDate)
+                buckets = service.ListBucketsAsync().GetAwaiter().GetResult().Buckets.Select(
+                        bucket => new S3Bucket(bucket.BucketName, bucket.CreationDate.GetValueOrDefault())
                         ).ToList();
             }
             catch (Exception)
@@ -92,7 +92,7 @@ namespace com.amazon.s3rest
         }
         public void DeleteBucket(String bucketName)
         {
-            service.DeleteBucket(bucketName);
+            service.DeleteBucketAsync(bucketName).GetAwaiter().GetResult();
         }
         public bool IsBucketAccessible(String bucketName)
         {
@@ -125,7 +125,7 @@ namespace com.amazon.s3rest
                 ListObjectsV2Request param = new ListObjectsV2Request();
                 param.BucketName = bucketName;
 
-                objects = service.ListObjectsV2(param).S3Objects.Select(obj => new S3Object(obj.Key, (int)obj.Size, obj.LastModified)).ToList();
+                objects = service.ListObjectsV2Async(param).GetAwaiter().GetResult().S3Objects.Select(obj => new S3Object(obj.Key, (int)obj.Size, obj.LastModified.GetValueOrDefault())).ToList();
             }
             catch (Exception)
             {
@@ -148,7 +148,7 @@ namespace com.amazon.s3rest
                 param.BucketName = bucketName;
                 param.Prefix = prefix;
 
-                objects = service.ListObjectsV2(param).S3Objects.Select(obj => new S3Object(obj.Key, (int)obj.Size, obj.LastModified)).ToList();
+                objects = service.ListObjectsV2Async(param).GetAwaiter().GetResult().S3Objects.Select(obj => new S3Object(obj.Key, (int)obj.Size, obj.LastModified.GetValueOrDefault())).ToList();
             }
             catch (Exception)
             {
@@ -158,12 +158,12 @@ namespace com.amazon.s3rest
         }
         public void DeleteObject(String bucketName, String keyName)
         {
-            service.DeleteObject(bucketName, keyName);
+            service.DeleteObjectAsync(bucketName, keyName).GetAwaiter().GetResult();
         }
 
         public void CopyObject(String bucketName, String keyName, String bucketName2, String keyName2)
         {
-            service.CopyObject(bucketName, keyName, bucketName2, keyName2);
+            service.CopyObjectAsync(bucketName, keyName, bucketName2, keyName2).GetAwaiter().GetResult();
         }
         public String GetUrl(String bucketName, String keyName)
         {
@@ -182,9 +182,9 @@ namespace com.amazon.s3rest
         
         public void GetFileObject(String bucketName, String keyName, String localfile)
         {
-            using (GetObjectResponse response =  service.GetObject(bucketName, keyName))
+            using (GetObjectResponse response =  service.GetObjectAsync(bucketName, keyName).GetAwaiter().GetResult())
             {
-                response.WriteResponseStreamToFile(localfile);
+                response.WriteResponseStreamToFileAsync(localfile, false, default).GetAwaiter().GetResult();
             }
         }
         static byte[] ReadFully(Stream input)
@@ -204,7 +204,7 @@ namespace com.amazon.s3rest
         public byte[] GetFileObjectBytes(String bucketName, String keyName)
         {
             byte[] output = null;
-            using (GetObjectResponse response = service.GetObject(bucketName, keyName))
+            using (GetObjectResponse response = service.GetObjectAsync(bucketName, keyName).GetAwaiter().GetResult())
             {
                 output = ReadFully(response.ResponseStream);
             }
@@ -213,7 +213,7 @@ namespace com.amazon.s3rest
 
         public Stream GetFileObjectStream(String bucketName, String keyName)
         {
-            return service.GetObject(bucketName, keyName).ResponseStream;
+            return service.GetObjectAsync(bucketName, keyName).GetAwaiter().GetResult().ResponseStream;
         }
 
         public void AddFileObject(String bucketName, String keyName, string localfile)
@@ -224,7 +224,7 @@ namespace com.amazon.s3rest
                 Key = keyName,
                 FilePath = localfile
             };
-            service.PutObject(putRequest);
+            service.PutObjectAsync(putRequest).GetAwaiter().GetResult();
         }
         public String GetContentTypeFromExtension(String extension)
         {
@@ -246,7 +246,7 @@ namespace com.amazon.s3rest
                 ContentType = contentType,
                 InputStream = ms
             };
-            service.PutObject(putRequest);
+            service.PutObjectAsync(putRequest).GetAwaiter().GetResult();
         }
         public void AddFileObjectFromStream(String bucketName, String keyName, Stream dataStream, String contentType)
         {
@@ -257,7 +257,7 @@ namespace com.amazon.s3rest
                 ContentType = contentType,
                 InputStream = dataStream
             };
-            service.PutObject(putRequest);
+            service.PutObjectAsync(putRequest).GetAwaiter().GetResult();
         }
 
         private AWSCredentials credentials;

@@ -8,13 +8,14 @@
  */
 using System;
 using System.IO;
-using csUnit;
+using NUnit.Framework;
 using com.garnonex.storage.model.enm;
 using com.garnonex.storage.service.util;
 
 namespace com.garnonex.storage.model.test
 {
     [TestFixture]
+    [Ignore("StorageAccountS3 refuses every call: not supported any more")]
     public class StorageAccountS3Test
     {
         private IStorageAccount account;

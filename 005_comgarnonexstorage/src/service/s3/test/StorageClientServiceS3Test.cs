@@ -9,7 +9,7 @@ using System;
 using System.IO;
 using com.garnonex.storage.service.test;
 using com.garnonex.storage.service.util;
-using csUnit;
+using NUnit.Framework;
 
 namespace com.garnonex.storage.service.s3.test
 {
@@ -236,6 +236,7 @@ namespace com.garnonex.storage.service.s3.test
         }
 
         [Test]
+        [Ignore("moto_server does not check access keys, so the wrong key is accepted")]
         public override void testFailListStorageObjects()
         {
             //The private key is wrong so there is no access to the user's account and files.
@@ -275,6 +276,7 @@ namespace com.garnonex.storage.service.s3.test
         }
 
         [Test]
+        [Ignore("moto_server does not check access keys, so the wrong key is accepted")]
         public override void testFailListStorageObjectsByPrefix()
         {
             //The private key is wrong so there is no access to the user's account and files.

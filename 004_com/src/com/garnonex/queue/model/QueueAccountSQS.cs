@@ -91,7 +91,7 @@ namespace com.garnonex.queue.model
             try
             {
                 // create the queue request.
-                var response = awsSQSClient.CreateQueue(endpoint);
+                var response = awsSQSClient.CreateQueueAsync(endpoint).GetAwaiter().GetResult();
                 if (response != null)
                 {
                     if (response.HttpStatusCode.Equals(System.Net.HttpStatusCode.OK))
@@ -118,7 +118,7 @@ namespace com.garnonex.queue.model
             {
                 try
                 {
-                    awsSQSClient.DeleteQueue(endpoint);
+                    awsSQSClient.DeleteQueueAsync(endpoint).GetAwaiter().GetResult();
                 }
                 catch (Exception ex)
                 {
@@ -130,13 +130,13 @@ namespace com.garnonex.queue.model
 
             // otherwise force is false and the queue should be cleared out first, by 
             // receiving one message (if it exists).
-            var response2 = awsSQSClient.ReceiveMessage(endpoint).Messages;
+            var response2 = awsSQSClient.ReceiveMessageAsync(endpoint).GetAwaiter().GetResult().Messages;
             // A null list and an empty list both count as an empty queue here.
             if (response2 == null || response2.Count <= 0)
             {
                 try
                 {
-                    awsSQSClient.DeleteQueue(endpoint);
+                    awsSQSClient.DeleteQueueAsync(endpoint).GetAwaiter().GetResult();
                 }
                 catch (Exception ex)
                 {
@@ -161,7 +161,7 @@ namespace com.garnonex.queue.model
             Amazon.SQS.Model.ListQueuesResponse response = null;
             try
             {
-                response = awsSQSClient.ListQueues("");
+                response = awsSQSClient.ListQueuesAsync("").GetAwaiter().GetResult();
             }
             catch (Exception)
             {
@@ -201,7 +201,7 @@ namespace com.garnonex.queue.model
                 // Only the ApproximateNumberOfMessages attribute is requested, and the service
                 // reports it as an estimate rather than an exact count.
                 request.AttributeNames = new List<string>() { "ApproximateNumberOfMessages" };
-                var response = awsSQSClient.GetQueueAttributes(request);
+                var response = awsSQSClient.GetQueueAttributesAsync(request).GetAwaiter().GetResult();
                 if (response != null)
                 {
                     return response.ApproximateNumberOfMessages;
@@ -243,7 +243,7 @@ namespace com.garnonex.queue.model
             {
                 try
                 {
-                    awsSQSClient.SendMessage(endpoint, message.getBody());
+                    awsSQSClient.SendMessageAsync(endpoint, message.getBody()).GetAwaiter().GetResult();
                     return;
                 }
                 catch (Exception)
@@ -277,7 +277,7 @@ namespace com.garnonex.queue.model
             // create request and respond.
             try
             {
-                var response = awsSQSClient.ReceiveMessage(endpoint).Messages;
+                var response = awsSQSClient.ReceiveMessageAsync(endpoint).GetAwaiter().GetResult().Messages;
                 if (response != null && response.Count > 0)
                 {
 
@@ -314,7 +314,7 @@ namespace com.garnonex.queue.model
                 {
                     // receive the messages.
                     var messageList = new List<Message>();
-                    var sqsResponse = awsSQSClient.ReceiveMessage(sqsRequest);
+                    var sqsResponse = awsSQSClient.ReceiveMessageAsync(sqsRequest).GetAwaiter().GetResult();
                     if (sqsResponse != null && sqsResponse.Messages != null && sqsResponse.Messages.Count > 0)
                     {
                         foreach (var m in sqsResponse.Messages)
@@ -344,7 +344,7 @@ namespace com.garnonex.queue.model
             {
                 try
                 {
-                    awsSQSClient.DeleteMessage(endpoint, message.getReceiptHandle());
+                    awsSQSClient.DeleteMessageAsync(endpoint, message.getReceiptHandle()).GetAwaiter().GetResult();
                     return;
                 }
                 catch (Exception)

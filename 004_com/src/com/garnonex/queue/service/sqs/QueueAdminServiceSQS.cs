@@ -37,7 +37,7 @@ namespace com.garnonex.queue.service.sqs {
          
             try
             {
-                CreateQueueResponse response = awsSQSClient.CreateQueue(queueId);
+                CreateQueueResponse response = awsSQSClient.CreateQueueAsync(queueId).GetAwaiter().GetResult();
                 
                 if(response != null)
                 {
@@ -73,7 +73,7 @@ namespace com.garnonex.queue.service.sqs {
             {
             	try
             	{
-                	awsSQSClient.DeleteQueue(endpoint);
+                	awsSQSClient.DeleteQueueAsync(endpoint).GetAwaiter().GetResult();
                 }catch(Exception e)
                 {
                 	throw new QueueServiceException(e);
@@ -82,7 +82,9 @@ namespace com.garnonex.queue.service.sqs {
             else
             {
                 //Retrieve any messages in the queue
-                List<Amazon.SQS.Model.Message> messages =  awsSQSClient.ReceiveMessage(endpoint).Messages;
+                List<Amazon.SQS.Model.Message> messages;
+                try { messages = awsSQSClient.ReceiveMessageAsync(endpoint).GetAwaiter().GetResult().Messages; }
+                catch (Exception ex) { throw new QueueServiceException(ex); }
 
                 //If queue is empty, delete it.
                 if ( messages == null || messages.Count <= 0)
@@ -92,7 +94,7 @@ namespace com.garnonex.queue.service.sqs {
                 	// visibility timeout runs out.
                 	try
                 	{
-                        awsSQSClient.DeleteQueue(endpoint);
+                        awsSQSClient.DeleteQueueAsync(endpoint).GetAwaiter().GetResult();
                     } catch (Exception ex) {
 
             			throw new QueueServiceException(ex);
@@ -124,7 +126,7 @@ namespace com.garnonex.queue.service.sqs {
             {
                 // Asks the service for all queues with an empty name prefix; the caller's prefix
                 // is applied below, locally.
-                response = awsSQSClient.ListQueues("");
+                response = awsSQSClient.ListQueuesAsync("").GetAwaiter().GetResult();
            
       		}catch (Exception ex) 
       		{

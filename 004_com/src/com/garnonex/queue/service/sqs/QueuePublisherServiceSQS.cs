@@ -42,7 +42,7 @@ namespace com.garnonex.queue.service.sqs {
 					// A null body makes GetBytes throw, and the loop treats that like any other
 					// failed send.
 					String tmpMsg = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(message.getBody()));
-					awsSQSClient.SendMessage(endpoint, tmpMsg);
+					awsSQSClient.SendMessageAsync(endpoint, tmpMsg).GetAwaiter().GetResult();
 				} catch (Exception ex) {
 					
 					

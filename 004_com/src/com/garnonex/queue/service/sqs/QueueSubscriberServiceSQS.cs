@@ -36,7 +36,7 @@ namespace com.garnonex.queue.service.sqs {
 				{
 					
 					// Deletion uses the receipt handle from a receive, not the message id.
-					awsSQSClient.DeleteMessage(endpoint, message.getReceiptHandle());
+					awsSQSClient.DeleteMessageAsync(endpoint, message.getReceiptHandle()).GetAwaiter().GetResult();
 				} catch (Exception ex) {
 				
 					continue;
@@ -60,7 +60,7 @@ namespace com.garnonex.queue.service.sqs {
 				// Only the approximate count is requested. It excludes messages hidden after a
 				// receive and can lag behind recent sends.
 				request.AttributeNames = new List<string>(new string[1]{"ApproximateNumberOfMessages"});
-				GetQueueAttributesResponse response = awsSQSClient.GetQueueAttributes( request ); 
+				GetQueueAttributesResponse response = awsSQSClient.GetQueueAttributesAsync( request ).GetAwaiter().GetResult(); 
 				
 				if(response != null)
 				{
@@ -81,7 +81,7 @@ namespace com.garnonex.queue.service.sqs {
 			
 			try 
 			{
-				List<Amazon.SQS.Model.Message> msgs = awsSQSClient.ReceiveMessage(endpoint).Messages;
+				List<Amazon.SQS.Model.Message> msgs = awsSQSClient.ReceiveMessageAsync(endpoint).GetAwaiter().GetResult().Messages;
               
                 if (msgs != null && msgs.Count > 0) {
                     
@@ -131,7 +131,7 @@ namespace com.garnonex.queue.service.sqs {
 	                // partial results.
 	                List<Message> messageList = new List<Message>();
 	                
-	             	ReceiveMessageResponse response = awsSQSClient.ReceiveMessage( request );
+	             	ReceiveMessageResponse response = awsSQSClient.ReceiveMessageAsync( request ).GetAwaiter().GetResult();
 	                
 	               	if(response != null && response.Messages != null && response.Messages.Count > 0)
 	               	{

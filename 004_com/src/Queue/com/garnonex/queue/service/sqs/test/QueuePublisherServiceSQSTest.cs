@@ -9,7 +9,7 @@ using System;
 using com.garnonex.queue.model;
 using com.garnonex.queue.service;
 using com.garnonex.queue.service.sqs;
-using csUnit;
+using NUnit.Framework;
 
 
 
