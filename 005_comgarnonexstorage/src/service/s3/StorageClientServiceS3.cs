@@ -122,9 +122,9 @@ namespace com.garnonex.storage.service.s3
 			{
 				targetDirectoryPath = defaultLocalTargetDirectory;
 			}
-			if (!targetDirectoryPath.EndsWith("\\"))
+			if (!targetDirectoryPath.EndsWith(System.IO.Path.DirectorySeparatorChar))
 			{
-				targetDirectoryPath += "\\";
+				targetDirectoryPath += System.IO.Path.DirectorySeparatorChar;
 			}
             int lastPathSeparatorIdx = objectName.LastIndexOf('/');
             string objectFileName = (lastPathSeparatorIdx >= 0) ? objectName.Substring(lastPathSeparatorIdx + 1) : objectName;
