@@ -315,7 +315,7 @@ namespace GarnoNex
 			{
 				returnMessage.Type = ProjectMessageModelType.ReadyForReview;
 			}
-			else if (handleResult.Type == "com.garnonex.model.Event.platform.Completed")
+			else if (handleResult.Type == typeof(com.garnonex.model.Event.platform.CompletedProject).ToString())
 			{
 				returnMessage.Type = ProjectMessageModelType.Completion;
 				var es7 = parsedMessage.Descendants("nativeState");

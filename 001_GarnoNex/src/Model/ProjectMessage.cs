@@ -11,7 +11,9 @@ namespace GarnoNex.Model
         None = 0,
         Update = 1,
         Completion = 2,
-        ReadyForReview = 3
+        ReadyForReview = 3,
+        Status = Update,
+        Download = ReadyForReview
     }
     public class ProjectMessageModel
     {

@@ -57,7 +57,7 @@ namespace com.garnonex.storage.provider
                 StreamReader reader = File.OpenText(path);
                 String xml = reader.ReadToEnd();
                 reader.Close();
-                account = account.fromXml(xml);
+                account = new model.StorageAccountS3().fromXml(xml);
             }
             catch (IOException)
             {

@@ -41,7 +41,7 @@ namespace com.garnonex.queue.provider {
 				String xml = accountXml.ReadToEnd();
 				accountXml.Close();
 		
-				account = account.fromXml( xml ); 
+				account = new QueueAccountSQS().fromXml( xml ); 
 				
 			}catch(QueueException e)
 			{	

@@ -10,10 +10,10 @@ namespace com.garnonex.queue.provider
 	/// <summary>
 	/// Description of QueueAccountProviderSource.
 	/// </summary>
-	public class QueueAccountProviderSource 
+	public class QueueAccountProviderSource : AbsQueueAccountProvider
 	{
 		
-		protected String getPath()
+		protected override String getPath()
 		{
 			return ConfigurationManager.AppSettings["QueueSourceAccountFile"].ToString();
 		}

@@ -10,10 +10,10 @@ namespace com.garnonex.queue.provider
 	/// <summary>
 	/// Description of QueueAccountProviderTarget.
 	/// </summary>
-	public class QueueAccountProviderTarget 
+	public class QueueAccountProviderTarget : AbsQueueAccountProvider
 	{
 	
-		protected String getPath()
+		protected override String getPath()
 		{
 			return ConfigurationManager.AppSettings["QueueTargetAccountFile"].ToString();
 		}	
