@@ -3,7 +3,7 @@ using System.Runtime.Serialization;
 
 using Newtonsoft.Json;
 
-namespace SyneRex.ContentApi.Models
+namespace FenbeRio.Optimizely.ContentApi.Models
 {
     [DataContract]
     public class SourceContentKeyValue

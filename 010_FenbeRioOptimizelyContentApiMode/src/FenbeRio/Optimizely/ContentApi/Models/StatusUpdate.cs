@@ -1,0 +1,6 @@
+namespace FenbeRio.Optimizely.ContentApi.Models
+{
+    public class StatusUpdate
+    {
+    }
+}
