@@ -7,6 +7,7 @@ using System.Linq.Expressions;
 using System.Threading.Tasks;
 using EPiServer.ServiceLocation;
 using FenbeRio.Common.Integrated.Utilities;
+using FenbeRio.Optimizely.Common.Domain;
 
 namespace FenbeRio.Common.Domain
 {

@@ -1,0 +1,36 @@
+// Stand-in: namespaces of the CMS host that the add-on names in using directives but takes no type from.
+
+namespace EPiServer.SpecializedProperties { internal static class NamespaceMarker { } }
+namespace EPiServer.Web.Routing { internal static class NamespaceMarker { } }
+namespace EPiServer.Editor { internal static class NamespaceMarker { } }
+namespace EPiServer.Framework.Localization { internal static class NamespaceMarker { } }
+namespace EPiServer.Data { internal static class NamespaceMarker { } }
+namespace EPiServer.Web.Internal { internal static class NamespaceMarker { } }
+namespace EPiServer.Validation { internal static class NamespaceMarker { } }
+namespace EPiServer.Shell.Web.Mvc { internal static class NamespaceMarker { } }
+namespace EPiServer.Packaging { internal static class NamespaceMarker { } }
+namespace EPiServer.Logging.Compatibility { internal static class NamespaceMarker { } }
+namespace EPiServer.Framework.Web { internal static class NamespaceMarker { } }
+namespace EPiServer.Framework.Serialization.Json { internal static class NamespaceMarker { } }
+namespace EPiServer.Framework.Cache { internal static class NamespaceMarker { } }
+namespace EPiServer.DataAccess.Query { internal static class NamespaceMarker { } }
+namespace EPiServer.Data.Dynamic { internal static class NamespaceMarker { } }
+namespace EPiServer.Core.Transfer { internal static class NamespaceMarker { } }
+namespace EPiServer.Core.Html.StringParsing { internal static class NamespaceMarker { } }
+namespace EPiServer.Configuration { internal static class NamespaceMarker { } }
+namespace EPiServer.Cms.Shell.UI.Rest.Models { internal static class NamespaceMarker { } }
+namespace EPiServer.Cms.Shell { internal static class NamespaceMarker { } }
+namespace EPiServer.Shell.Web.Mvc.Html { internal static class NamespaceMarker { } }
+namespace EPiServer.Framework.Serialization.Internal { internal static class NamespaceMarker { } }
+namespace EPiServer.Find.Cms { internal static class NamespaceMarker { } }
+namespace EPiServer.Core.PropertySettings { internal static class NamespaceMarker { } }
+namespace EPiServer.Shell.Services { internal static class NamespaceMarker { } }
+namespace EPiServer.Shell.Services.Images { internal static class NamespaceMarker { } }
+namespace EPiServer.Search { internal static class NamespaceMarker { } }
+namespace EPiServer.Search.Submission { internal static class NamespaceMarker { } }
+namespace EPiServer.Search.Queries { internal static class NamespaceMarker { } }
+namespace EPiServer.Search.Queries.Lucene { internal static class NamespaceMarker { } }
+namespace EPiServer.Personalization.VisitorGroups { internal static class NamespaceMarker { } }
+namespace EPiServer.Packaging.DeveloperTools { internal static class NamespaceMarker { } }
+namespace EPiServer.Find.Cms.Conventions { internal static class NamespaceMarker { } }
+namespace EPiServer.Enterprise { internal static class NamespaceMarker { } }
