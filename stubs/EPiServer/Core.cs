@@ -219,6 +219,12 @@ namespace EPiServer.Core
         public bool IsNull => Value == null || Value is string s && s.Length == 0;
         public int PropertyDefinitionID { get; set; }
         public string TypeName => GetType().Name;
+        public bool IsDynamicProperty { get; set; }
+        public bool IsRequired { get; set; }
+        public string OwnerTab { get; set; }
+        public PropertyDataType Type => Value is int ? PropertyDataType.Number : Value is bool ? PropertyDataType.Boolean : Value is DateTime ? PropertyDataType.Date : Value is ContentReference ? PropertyDataType.ContentReference : PropertyDataType.LongString;
+        public PropertyDataCollection Parent { get; internal set; }
+        public EPiServer.ServiceLocation.IServiceLocator Locate => EPiServer.ServiceLocation.ServiceLocator.Current;
 
         public virtual object SaveData(PropertyDataCollection properties) => Value is string || Value == null ? Value : Newtonsoft.Json.JsonConvert.SerializeObject(Value);
         public virtual PropertyData CreateWritableClone() { var p = (PropertyData)MemberwiseClone(); p.Owner = null; p.Info = null; p._value = Value; return p; }
@@ -274,6 +280,7 @@ namespace EPiServer.Core
                 if (builtIn && info.Name != "Name") continue;
                 var property = Create(info.PropertyType);
                 property.Owner = owner;
+                property.Parent = this;
                 property.Info = info;
                 property.Name = info.Name == "Name" ? "PageName" : info.Name;
                 property.IsPropertyData = !builtIn;
@@ -311,6 +318,14 @@ namespace EPiServer.Core
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
+    public enum PropertyDataType { Boolean, Number, FloatNumber, PageType, PageReference, Date, String, LongString, Category, LinkCollection, ContentReference, Block, Json }
+
+    /// <summary>A property that holds a block; the stand-in keeps blocks as CLR properties, so none is made.</summary>
+    public interface IPropertyBlock
+    {
+        int BlockPropertyDefinitionTypeID { get; }
+    }
+
     public class PropertyList<T> : PropertyData
     {
         public IList<T> List => Value as IList<T>;
@@ -322,8 +337,8 @@ namespace EPiServer.Core
         public string LanguageBranch { get; }
         public CultureInfo Language => string.IsNullOrEmpty(LanguageBranch) ? null : CultureInfo.GetCultureInfo(LanguageBranch);
         public static LanguageSelector MasterLanguage() => new LanguageSelector(null);
-        public static LanguageSelector AutoDetect() => new LanguageSelector(null);
-        public static LanguageSelector AutoDetect(bool enableMasterLanguageFallback) => new LanguageSelector(null);
+        public static LanguageSelector AutoDetect() => new LanguageSelector(EPiServer.Globalization.ContentLanguage.PreferredCulture.Name);
+        public static LanguageSelector AutoDetect(bool enableMasterLanguageFallback) => AutoDetect();
         public static implicit operator CultureInfo(LanguageSelector selector) => selector?.Language;
     }
 
@@ -337,5 +352,34 @@ namespace EPiServer.Core
     public class ContentNotFoundException : Exception
     {
         public ContentNotFoundException(ContentReference reference) : base("Content with id " + reference + " was not found") { }
+    }
+}
+
+namespace EPiServer.Core
+{
+    public class RawNameAndXml
+    {
+        public string Name { get; set; }
+        public string Xml { get; set; }
+    }
+
+    public class RawProperty
+    {
+        public bool IsDynamicProperty { get; set; }
+        public bool IsModified { get; set; }
+        public bool IsNull { get; set; }
+        public bool IsLanguageSpecific { get; set; }
+        public bool IsPropertyData { get; set; }
+        public bool IsRequired { get; set; }
+        public string Name { get; set; }
+        public string OwnerTab { get; set; }
+        public int PropertyDefinitionID { get; set; }
+        public PropertyDataType Type { get; set; }
+        public string Value { get; set; }
+        public string AssemblyName { get; set; }
+        public string TypeName { get; set; }
+        public RawNameAndXml[] CustomData { get; set; }
+        public RawProperty[] BlockProperties { get; set; }
+        public string BlockTypeReference { get; set; }
     }
 }

@@ -10,12 +10,77 @@ using Microsoft.Extensions.DependencyInjection;
 
 namespace EPiServer.DataAbstraction
 {
-    public class PropertyDefinition
+    public class PropertyDefinitionType
     {
         public int ID { get; set; }
         public string Name { get; set; }
-        public Type Type { get; set; }
+        public Type DefinitionType { get; set; }
+    }
+
+    public class BlockPropertyDefinitionType : PropertyDefinitionType
+    {
+        public string BlockType { get; set; }
+    }
+
+    public class PropertyDefinition
+    {
+        public int ID { get; set; }
+        public int ContentTypeID { get; set; }
+        public string Name { get; set; }
+        public PropertyDefinitionType Type { get; set; }
         public bool LanguageSpecific { get; set; }
+    }
+
+    public interface IPropertyDefinitionRepository
+    {
+        PropertyDefinition Load(int id);
+    }
+
+    public interface IPropertyDefinitionTypeRepository
+    {
+        PropertyDefinitionType Load(int id);
+    }
+
+    /// <summary>Property definitions of the content types made so far.</summary>
+    public class PropertyDefinitionRepository : IPropertyDefinitionRepository, IPropertyDefinitionTypeRepository
+    {
+        private readonly IContentTypeRepository _contentTypes;
+        public PropertyDefinitionRepository(IContentTypeRepository contentTypes) { _contentTypes = contentTypes; }
+        public PropertyDefinition Load(int id) => _contentTypes.List().SelectMany(t => t.PropertyDefinitions).FirstOrDefault(d => d.ID == id);
+        PropertyDefinitionType IPropertyDefinitionTypeRepository.Load(int id) => _contentTypes.List().SelectMany(t => t.PropertyDefinitions).Select(d => d.Type).FirstOrDefault(t => t.ID == id);
+    }
+
+    public class Project
+    {
+        public int ID { get; set; }
+        public string Name { get; set; }
+    }
+
+    public class ProjectItem
+    {
+        public ProjectItem(int projectId, IContent content) { ProjectID = projectId; ContentLink = content.ContentLink.ToReferenceWithoutVersion(); }
+        public int ID { get; set; }
+        public int ProjectID { get; }
+        public ContentReference ContentLink { get; }
+    }
+
+    /// <summary>The host's content projects and the content placed in them, in memory.</summary>
+    public class ProjectRepository
+    {
+        private readonly List<Project> _projects = new List<Project>();
+        private readonly List<ProjectItem> _items = new List<ProjectItem>();
+
+        public virtual IEnumerable<Project> List() { lock (_projects) return _projects.ToList(); }
+        public virtual void Save(Project project) { lock (_projects) { if (project.ID == 0) project.ID = _projects.Count + 1; if (!_projects.Contains(project)) _projects.Add(project); } }
+        public virtual IEnumerable<ProjectItem> GetItems(IEnumerable<ContentReference> contentReferences)
+        {
+            var ids = contentReferences.Select(r => r.ID).ToList();
+            lock (_projects) return _items.Where(i => ids.Contains(i.ContentLink.ID)).ToList();
+        }
+        public virtual void SaveItems(IEnumerable<ProjectItem> items)
+        {
+            lock (_projects) foreach (var item in items) { _items.RemoveAll(i => i.ContentLink.ID == item.ContentLink.ID); item.ID = _items.Count + 1; _items.Add(item); }
+        }
     }
 
     public class ContentType
@@ -59,7 +124,7 @@ namespace EPiServer.DataAbstraction
                 var guid = attribute?.GetType().GetProperty("GUID")?.GetValue(attribute) as string;
                 var contentType = new ContentType { ID = _types.Count + 1, Name = modelType.Name, DisplayName = modelType.Name, ModelType = modelType, GUID = Guid.TryParse(guid, out var g) ? g : Guid.NewGuid() };
                 foreach (var property in ((ContentData)Activator.CreateInstance(modelType)).Property.Where(p => p.IsPropertyData))
-                    contentType.PropertyDefinitions.Add(new PropertyDefinition { ID = property.PropertyDefinitionID, Name = property.Name, Type = property.PropertyValueType, LanguageSpecific = property.IsLanguageSpecific });
+                    contentType.PropertyDefinitions.Add(new PropertyDefinition { ID = property.PropertyDefinitionID, ContentTypeID = contentType.ID, Name = property.Name, Type = new PropertyDefinitionType { ID = property.PropertyDefinitionID, Name = property.PropertyValueType.Name, DefinitionType = property.PropertyValueType }, LanguageSpecific = property.IsLanguageSpecific });
                 _types.Add(contentType);
                 return contentType;
             }
@@ -214,6 +279,25 @@ namespace EPiServer.Web
     {
         public void Initialize(EPiServer.Framework.Initialization.InitializationEngine context) { }
         public void Uninitialize(EPiServer.Framework.Initialization.InitializationEngine context) { }
+    }
+}
+
+namespace EPiServer.Web.Routing
+{
+    public interface IUrlResolver
+    {
+        string GetUrl(ContentReference contentLink);
+        string GetUrl(ContentReference contentLink, string language);
+    }
+
+    /// <summary>Content is addressed as "/link/{guid}.aspx" on the site's url, with the language as a query.</summary>
+    public class UrlResolver : IUrlResolver
+    {
+        private readonly IContentLoader _loader;
+        public UrlResolver(IContentLoader loader) { _loader = loader; }
+        public string GetUrl(ContentReference contentLink) => GetUrl(contentLink, null);
+        public string GetUrl(ContentReference contentLink, string language) =>
+            _loader.TryGet<IContent>(contentLink, out var content) ? new Uri(EPiServer.Web.SiteDefinition.Current.SiteUrl, "/link/" + content.ContentGuid.ToString("N") + ".aspx" + (language == null ? "" : "?epslanguage=" + language)).ToString() : null;
     }
 }
 

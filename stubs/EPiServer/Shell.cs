@@ -123,8 +123,37 @@ namespace EPiServer.Shell.ObjectEditing
     [AttributeUsage(AttributeTargets.Property | AttributeTargets.Class)]
     public class ClientEditorAttribute : Attribute
     {
+        public Type SelectionFactoryType { get; set; }
         public string ClientEditingClass { get; set; }
         public string EditorConfiguration { get; set; }
+    }
+
+    [AttributeUsage(AttributeTargets.Property)]
+    public class EditorDescriptorAttribute : Attribute
+    {
+        public Type EditorDescriptorType { get; set; }
+    }
+
+    public class UIDescriptor
+    {
+        public Type ForType { get; protected set; }
+        public string DefaultView { get; set; }
+        public bool IsPrimaryType { get; set; }
+        public IList<string> DisabledViews { get; } = new List<string>();
+        public void AddDisabledView(string view) => DisabledViews.Add(view);
+    }
+}
+
+namespace EPiServer.Shell.ObjectEditing.EditorDescriptors
+{
+    using EPiServer.Shell.ObjectEditing;
+
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+    public class EditorDescriptorRegistrationAttribute : Attribute
+    {
+        public Type TargetType { get; set; }
+        public string UIHint { get; set; }
+        public Type EditorDescriptorBehavior { get; set; }
     }
 
     public class EditorDescriptor
@@ -140,26 +169,6 @@ namespace EPiServer.Shell.ObjectEditing
             if (SelectionFactoryType != null) metadata.SelectionFactoryType = SelectionFactoryType;
             foreach (var item in EditorConfiguration) metadata.EditorConfiguration[item.Key] = item.Value;
         }
-    }
-
-    public class UIDescriptor
-    {
-        public Type ForType { get; protected set; }
-        public string DefaultView { get; set; }
-        public bool IsPrimaryType { get; set; }
-        public IList<string> DisabledViews { get; } = new List<string>();
-        public void AddDisabledView(string view) => DisabledViews.Add(view);
-    }
-}
-
-namespace EPiServer.Shell.ObjectEditing.EditorDescriptors
-{
-    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
-    public class EditorDescriptorRegistrationAttribute : Attribute
-    {
-        public Type TargetType { get; set; }
-        public string UIHint { get; set; }
-        public Type EditorDescriptorBehavior { get; set; }
     }
 
     public class DateTimeEditorDescriptor : EditorDescriptor { }
@@ -180,7 +189,7 @@ namespace EPiServer.Cms.Shell.UI.ObjectEditing.EditorDescriptors
         public bool DisableDndSorting { get; set; }
     }
 
-    public class CollectionEditorDescriptor<T> : EPiServer.Shell.ObjectEditing.EditorDescriptor
+    public class CollectionEditorDescriptor<T> : EPiServer.Shell.ObjectEditing.EditorDescriptors.EditorDescriptor
     {
         public GridDefinition GridDefinition { get; } = new GridDefinition();
     }
@@ -301,10 +310,7 @@ namespace EPiServer.DataAnnotations
 
     [AttributeUsage(AttributeTargets.Class)]
     public class GroupDefinitionsAttribute : Attribute { }
-}
 
-namespace EPiServer.PlugIn
-{
     [AttributeUsage(AttributeTargets.Class)]
     public class AdministrationSettingsAttribute : Attribute
     {
@@ -314,6 +320,10 @@ namespace EPiServer.PlugIn
         public int PropertyDataTypeId { get; set; }
     }
 
+}
+
+namespace EPiServer.PlugIn
+{
     [AttributeUsage(AttributeTargets.Class)]
     public class PropertyDefinitionTypePlugInAttribute : Attribute
     {
@@ -352,6 +362,11 @@ namespace EPiServer.Logging
         public static void Debug(this ILogger logger, string message) => logger.Log(Level.Debug, message);
     }
 
+    public class LoggerFactory
+    {
+        public ILogger GetLogger(string name) => LogManager.GetLogger(name);
+    }
+
     /// <summary>Writes the add-on's log lines to the console.</summary>
     public static class LogManager
     {
@@ -363,6 +378,8 @@ namespace EPiServer.Logging
         }
 
         public static ILogger GetLogger(Type type) => new ConsoleLogger(type.FullName);
+        public static ILogger GetLogger(string name) => new ConsoleLogger(name);
+        public static LoggerFactory Instance { get; } = new LoggerFactory();
         public static ILogger GetLogger() => new ConsoleLogger("");
     }
 }

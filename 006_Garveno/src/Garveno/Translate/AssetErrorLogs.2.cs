@@ -1,7 +1,6 @@
 using EPiServer.DataAnnotations;
 using System.ComponentModel.DataAnnotations;
 using EPiServer.Core;
-using FenbeRio.Optimizely.Common.Model;
 
 namespace Garveno.Translate
 { 

@@ -5,8 +5,6 @@ using System.Threading.Tasks;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using Garveno.Translate.GlobalConstants;
-using Garveno.Translate.Helper;
 using FenbeRio.Dto;
 using FenbeRio.Optimizely.ContentApi.Models;
 using ApiSetting = FenbeRio.Optimizely.ContentApi.Models.ApiSetting;

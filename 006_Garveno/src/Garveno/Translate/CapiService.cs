@@ -18,7 +18,6 @@ using EPiServer.Core;
 using System.Net.Http;
 using System.Linq;
 using System.Net.Http.Headers;
-using Garveno.Cms.Common.Helpers;
 using FenbeRio.Optimizely;
 using FenbeRio.Optimizely.ContentApi.Helper.TusClient;
 using FenbeRio.Dto;
@@ -28,7 +27,6 @@ using FenbeRio.Optimizely.Workspace.Helpers;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
-using FenbeRio.Optimizely.ContentApi.Models.Adapter;
 
 namespace Garveno.Translate
 {

@@ -1,4 +1,3 @@
-using Garveno.Translate.GlobalConstants;
 
 namespace Garveno.Translate
 {

@@ -3,7 +3,6 @@
  * the job id where a template needs one. CapiService passes these paths to the API service, while
  * the base address is kept separately in the static settings.
  */
-using FenbeRio.Optimizely.ContentApi.Models.Adapter;
 
 namespace Garveno.Translate
 {

@@ -5,6 +5,7 @@ using EPiServer;
 using EPiServer.Core;
 using EPiServer.ServiceLocation;
 using EPiServer.Shell.ObjectEditing;
+using ExtendedMetadata = EPiServer.Shell.ObjectEditing.ExtendedMetadata;
 using FenbeRio.Optimizely.ContentApi.Models;
 using FenbeRio.Optimizely.Workspace.Helpers;
 using Microsoft.Extensions.Logging;

@@ -1,4 +1,3 @@
-using FenbeRio.Optimizely.Workspace.Constants;
 using FenbeRio.EPiServer.Workspace.EPiServerExtensions;
 using System.ComponentModel.DataAnnotations;
 using System.Linq;

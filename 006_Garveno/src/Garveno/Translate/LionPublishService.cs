@@ -12,7 +12,6 @@ using EPiServer.Core;
 using EPiServer.DataAbstraction;
 using EPiServer.DataAccess;
 using EPiServer.Security;
-using FenbeRio.Commen.Exceptions;
 using FenbeRio.Optimizely.Workspace.Helpers;
 using Microsoft.Extensions.Logging;
 using System;

@@ -22,7 +22,7 @@ namespace Garveno.Translate
         /// Logger categories are typed to TranslationProjectsJob, so entries from this job appear
         /// under that category.
         /// </summary>
-        private static Injected<ILogger<TranslationProjectsJob>> _logger;
+        private static Injected<ILogger<GarnoNexTranslationProjectsJob>> _logger;
         private static string _assemblyName = null;
         private static string AssemblyName
         {

@@ -18,7 +18,6 @@ using Garveno.Translate.Xml;
 using FenbeRio.EPiServer.Workspace.Helpers;
 using FenbeRio.EPiServer.Workspace.Models;
 using FenbeRio.Optimizely.Workspace.Helpers;
-using FenbeRio.Services.Logger;
 using FenbeRio.Workspace.Helpers;
 using Microsoft.Extensions.Logging;
 

@@ -1,5 +1,4 @@
 using EPiServer.Shell.Services.Rest;
-using Garveno.Translate.Extension;
 using EPiServer;
 using EPiServer.Core;
 using FenbeRio.Workspace.Helpers;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using EPiServer;
 using EPiServer.Core;
-using FenbeRio.Analytics;
 using FenbeRio.Workspace.Helpers;
 
 namespace Garveno.Translate

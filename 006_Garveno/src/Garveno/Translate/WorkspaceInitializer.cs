@@ -52,7 +52,7 @@ namespace Garveno.Translate
         public void AfterInstall()
         {
             // The scheduled jobs are registered only on install, not on update.
-            TranslationProjectsJob.Install();
+            GarnoNexTranslationProjectsJob.Install();
             LionSchedulePublishJob.Install();
         }
 
@@ -66,7 +66,7 @@ namespace Garveno.Translate
             var iContentRepository = ServiceLocator.Current.GetInstance<IContentRepository>();
 
             // The jobs are removed before the workspace pages are deleted.
-            TranslationProjectsJob.Uninstall();
+            GarnoNexTranslationProjectsJob.Uninstall();
             LionSchedulePublishJob.Uninstall();
             var items = iContentRepository.GetChildren<Workspace>(ContentReference.RootPage);
             if (items != null)

@@ -15,11 +15,11 @@ namespace Garveno.Translate
     using EPiServer.ServiceLocation;
 
     using FenbeRio.Common.Services;
-    using SyneRex.ContentApi.Repositories;
-    using SyneRex.ContentApi.Services;
+    using FenbeRio.Optimizely.ContentApi.Repositories;
+    using FenbeRio.Optimizely.ContentApi.Services;
 
     using Garveno.Translate.Helpers;
-    using SyneRex.ContentApi.Models;
+    using FenbeRio.Optimizely.ContentApi.Models;
 
     /// <summary>
     /// Lion editor service

@@ -1,8 +1,6 @@
 using System;
 using System.Linq;
 using FenbeRio.Common;
-using FenbeRio.EPiServer.Helpers;
-using FenbeRio.EPiServer.Models;
 using Garveno.Translate.Helpers;
 using EPiServer;
 using EPiServer.Core;

@@ -25,14 +25,12 @@ using EPiServer.Security;
 using EPiServer.SpecializedProperties;
 using EPiServer.Web;
 using EPiServer.Web.Routing;
-using SyneRex.ContentApi.Models;
-using SyneRex.ContentApi.Services;
+using FenbeRio.Optimizely.ContentApi.Models;
+using FenbeRio.Optimizely.ContentApi.Services;
 using FenbeRio.Common;
 using FenbeRio.Dto;
 using FenbeRio.EPiServer.Workspace.Models.Enum;
 using FenbeRio.Workspace.Helpers;
-using FenbeRio.Workspace.Services;
-using Garveno.Translate.Common;
 using Garveno.Translate.Extensions;
 using Garveno.Translate.Helpers;
 using Garveno.Translate.Xml;
@@ -47,12 +45,11 @@ using System.Linq.Expressions;
 using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
-using System.Web.Configuration;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Xml.Serialization;
 using Task = System.Threading.Tasks.Task;
-using StringExtension = Garveno.Translate.Extensions.StringExtension;
+using StringExtension = Garveno.Translate.StringExtension;
 using System.IO;
 using System.Xml;
 using FenbeRio.EPiServer.Workspace.Models;
@@ -65,7 +62,7 @@ namespace Garveno.Translate
     /// of the current user; most job and asset saves combine ForceCurrentVersion with
     /// SkipValidation, which overwrites the current version in place without running validation.
     /// </summary>
-    public class LionJobService : ILionJobService
+    public partial class LionJobService : ILionJobService
     {
         /// <summary>
         /// One semaphore per job content ID is kept while a send is in progress. The table is

@@ -25,7 +25,6 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using System.Xml.Serialization;
-using FenbeRio.Optimizely.Workspace.Constants;
 using Block = Garveno.Translate.Xml.Block;
 using CommerceNode = Garveno.Translate.Xml.CommerceNode;
 using GenericString = Garveno.Translate.Xml.GenericString;

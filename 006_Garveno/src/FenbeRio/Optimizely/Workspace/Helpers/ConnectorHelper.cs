@@ -17,6 +17,7 @@ using Garveno.Translate;
 using Garveno.Translate.Extensions;
 using Garveno.Translate.Helpers;
 using Garveno.Translate.Xml;
+using TranslationProject = Garveno.Translate.TranslationProject;
 using Microsoft.Extensions.Logging;
 using System;
 using System.Collections.Generic;

@@ -1,7 +1,6 @@
 using EPiServer;
 using EPiServer.Core;
 using Garveno.Translate;
-using FenbeRio.Optimizely.Models;
 using FenbeRio.Workspace.Helpers;
 using System;
 using System.Collections.Generic;
