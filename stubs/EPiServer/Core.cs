@@ -23,6 +23,7 @@ namespace EPiServer.Core
         public ContentReference(int id) { ID = id; }
         public ContentReference(int id, int workId) { ID = id; WorkID = workId; }
         public ContentReference(int id, string providerName) { ID = id; ProviderName = providerName; }
+        public ContentReference(string complexReference) { var parsed = Parse(complexReference); ID = parsed.ID; WorkID = parsed.WorkID; }
 
         public int ID { get; set; }
         public int WorkID { get; set; }
@@ -125,6 +126,12 @@ namespace EPiServer.Core
         public bool IsReadOnly { get; private set; }
         public void MakeReadOnly() => IsReadOnly = true;
 
+        public object this[string name]
+        {
+            get => Property[name]?.Value;
+            set { var property = Property[name]; if (property != null) property.Value = value; }
+        }
+
         public virtual object CreateWritableClone()
         {
             var clone = (ContentData)MemberwiseClone();
@@ -166,10 +173,15 @@ namespace EPiServer.Core
     {
         public PageReference PageLink => new PageReference(ContentLink?.ID ?? 0);
         public string PageName { get => Name; set => Name = value; }
+        public string URLSegment { get; set; }
+        public new virtual PageData CreateWritableClone() => (PageData)base.CreateWritableClone();
         public string LinkURL => "/link/" + ContentGuid.ToString("N") + ".aspx";
     }
 
-    public class BlockData : BasicContent { }
+    public class BlockData : BasicContent
+    {
+        public new virtual BlockData CreateWritableClone() => (BlockData)base.CreateWritableClone();
+    }
 
     public class MediaData : BasicContent
     {
@@ -183,6 +195,7 @@ namespace EPiServer.Core
 
     public class ContentAreaItem
     {
+        public IDictionary<string, object> RenderSettings { get; set; } = new Dictionary<string, object>();
         public ContentReference ContentLink { get; set; }
         public Guid ContentGuid { get; set; }
         public ContentAreaItem CreateWritableClone() => (ContentAreaItem)MemberwiseClone();
@@ -193,6 +206,7 @@ namespace EPiServer.Core
         public IList<ContentAreaItem> Items { get; set; } = new List<ContentAreaItem>();
         public IEnumerable<ContentAreaItem> FilteredItems => Items;
         public int Count => Items.Count;
+        public bool IsEmpty => Items.Count == 0;
         public bool IsReadOnly { get; private set; }
         public void MakeReadOnly() => IsReadOnly = true;
         public object CreateWritableClone() => new ContentArea { Items = Items.Select(i => i.CreateWritableClone()).ToList() };
@@ -243,10 +257,56 @@ namespace EPiServer.Core
         }
     }
 
+    public class PropertyNumber : PropertyData { }
+    public class PropertyFloatNumber : PropertyData { }
+    public class PropertyBoolean : PropertyData { }
+    public class PropertyDate : PropertyData { }
+    public class PropertyXhtmlString : PropertyLongString { }
+
+    /// <summary>Rich text: its markup, as one fragment.</summary>
+    public class XhtmlString
+    {
+        public XhtmlString() : this(string.Empty) { }
+        public XhtmlString(string html) { Html = html ?? string.Empty; }
+        public string Html { get; }
+        public IList<EPiServer.Core.Html.StringParsing.IStringFragment> Fragments => new List<EPiServer.Core.Html.StringParsing.IStringFragment> { new EPiServer.Core.Html.StringParsing.StaticFragment(Html) };
+        public bool IsEmpty => Html.Length == 0;
+        public override string ToString() => Html;
+        public string ToHtmlString() => Html;
+    }
+
+    public class EPiServerException : Exception
+    {
+        public EPiServerException(string message) : base(message) { }
+    }
+
+    public interface IPublishedStateAssessor
+    {
+        bool IsPublished(IContent content, PagePublishedStatus status);
+    }
+
+    [Flags]
+    public enum PagePublishedStatus { Ignore = 0, Published = 1 }
+
+    public class PublishedStateAssessor : IPublishedStateAssessor
+    {
+        public bool IsPublished(IContent content, PagePublishedStatus status) => status == PagePublishedStatus.Ignore || content is IVersionable v && v.Status == VersionStatus.Published;
+    }
+
+    public static class ContentExtensions
+    {
+        public static string LanguageBranch(this IContent content) => (content as ILocalizable)?.Language?.Name;
+        public static string GetIdentity(this IContentData content) => content is IContent c ? c.Name + " [" + c.ContentLink + "]" : content?.ToString();
+    }
+
     public class PropertyLongString : PropertyData
     {
         public string LongString { get => Value as string; set => Value = value; }
     }
+
+    public class PropertyIntegerList : PropertyData { }
+    public class PropertyDoubleList : PropertyData { }
+    public class PropertyDateList : PropertyData { }
 
     public class PropertyString : PropertyLongString { }
 
@@ -310,6 +370,7 @@ namespace EPiServer.Core
             }
         }
 
+        public PropertyData this[int index] => _properties[index];
         public int Count => _properties.Count;
         public void Add(PropertyData property) => _properties.Add(property);
         public void Add(string name, PropertyData property) => this[name] = property;
@@ -381,5 +442,66 @@ namespace EPiServer.Core
         public RawNameAndXml[] CustomData { get; set; }
         public RawProperty[] BlockProperties { get; set; }
         public string BlockTypeReference { get; set; }
+    }
+}
+
+namespace EPiServer.Core.Html.StringParsing
+{
+    public interface IStringFragment
+    {
+        string InternalFormat { get; }
+        string GetViewFormat();
+    }
+
+    public class StaticFragment : IStringFragment
+    {
+        public StaticFragment(string html) { InternalFormat = html; }
+        public string InternalFormat { get; }
+        public string GetViewFormat() => InternalFormat;
+    }
+
+    public class ContentFragment : IStringFragment
+    {
+        public ContentReference ContentLink { get; set; }
+        public string InternalFormat => ContentLink?.ToString();
+        public string GetViewFormat() => InternalFormat;
+    }
+}
+
+namespace EPiServer.SpecializedProperties
+{
+    using EPiServer.Core;
+
+    public class LinkItem
+    {
+        public string Text { get; set; }
+        public string Title { get; set; }
+        public string Target { get; set; }
+        public string Href { get; set; }
+    }
+
+    public class LinkItemCollection : List<LinkItem>
+    {
+        public LinkItemCollection() { }
+        public LinkItemCollection(IEnumerable<LinkItem> items) : base(items) { }
+    }
+
+    public class PropertyDropDownList : PropertyLongString { }
+    public class PropertyBlock : PropertyData { }
+    public class PropertyBlock<T> : PropertyBlock where T : BlockData { }
+    public class PropertyColor : PropertyLongString { }
+}
+
+namespace EPiServer
+{
+    /// <summary>A url that may be relative.</summary>
+    public class Url
+    {
+        private readonly Uri _uri;
+        public Url(string url) { _uri = new Uri(url, UriKind.RelativeOrAbsolute); }
+        public bool IsAbsoluteUri => _uri.IsAbsoluteUri;
+        public string Scheme => _uri.IsAbsoluteUri ? _uri.Scheme : null;
+        public string Host => _uri.IsAbsoluteUri ? _uri.Host : null;
+        public override string ToString() => _uri.ToString();
     }
 }

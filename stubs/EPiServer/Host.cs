@@ -27,6 +27,7 @@ namespace EPiServer.DataAbstraction
         public int ID { get; set; }
         public int ContentTypeID { get; set; }
         public string Name { get; set; }
+        public string EditCaption => Name;
         public PropertyDefinitionType Type { get; set; }
         public bool LanguageSpecific { get; set; }
     }
@@ -91,6 +92,7 @@ namespace EPiServer.DataAbstraction
         public Guid GUID { get; set; }
         public Type ModelType { get; set; }
         public string ModelTypeString => ModelType?.FullName;
+        public bool IsAvailable { get; set; } = true;
         public IList<PropertyDefinition> PropertyDefinitions { get; } = new List<PropertyDefinition>();
     }
 
@@ -212,6 +214,7 @@ namespace EPiServer.DataAbstraction
         public VersionStatus Status { get; set; }
         public DateTime Saved { get; set; }
         public bool IsMasterLanguageBranch { get; set; }
+        public bool IsCommonDraft { get; set; }
     }
 
     public enum ScheduledIntervalType { None, Minutes, Hours, Days, Weeks, Months, Years }
@@ -274,6 +277,13 @@ namespace EPiServer.Web
         public IEnumerable<SiteDefinition> List() => new[] { SiteDefinition.Current };
     }
 
+    public class SystemDefinition
+    {
+        public static SystemDefinition Current { get; } = new SystemDefinition();
+        public ContentReference RootPage => ContentReference.RootPage;
+        public ContentReference ContentAssetsRoot => ContentReference.GlobalBlockFolder;
+    }
+
     /// <summary>The host's web initialization, on which modules declare a dependency.</summary>
     public class InitializationModule : EPiServer.Framework.IInitializableModule
     {
@@ -301,6 +311,39 @@ namespace EPiServer.Web.Routing
     }
 }
 
+namespace EPiServer.Editor
+{
+    public static class PageEditing
+    {
+        public static string GetEditUrl(ContentReference contentLink) => "/episerver/cms/#context=epi.cms.contentdata:///" + contentLink;
+        public static string GetEditUrlForLanguage(ContentReference contentLink, string language) => GetEditUrl(contentLink) + "&language=" + language;
+    }
+}
+
+namespace EPiServer.Security
+{
+    /// <summary>No sign-in here: the site's one user, who has every access.</summary>
+    public static class PrincipalInfo
+    {
+        public static System.Security.Principal.IPrincipal CurrentPrincipal { get; set; } = new System.Security.Claims.ClaimsPrincipal(new System.Security.Claims.ClaimsIdentity(new[] { new System.Security.Claims.Claim(System.Security.Claims.ClaimTypes.Name, "admin") }, "site"));
+    }
+
+    public class AccessControlList
+    {
+        public bool HasAccess(System.Security.Principal.IPrincipal principal, AccessLevel access) => principal?.Identity?.IsAuthenticated == true;
+    }
+
+    public interface IContentSecurityRepository
+    {
+        AccessControlList Get(ContentReference contentLink);
+    }
+
+    public class ContentSecurityRepository : IContentSecurityRepository
+    {
+        public AccessControlList Get(ContentReference contentLink) => new AccessControlList();
+    }
+}
+
 namespace EPiServer.Globalization
 {
     public static class ContentLanguage
@@ -324,6 +367,8 @@ namespace EPiServer.ServiceLocation
 
     public interface IServiceLocator : IServiceProvider
     {
+        IServiceLocator Advanced { get; }
+        T GetInstance<T>(IServiceLocator locator);
         T GetInstance<T>();
         object GetInstance(Type serviceType);
         IEnumerable<T> GetAllInstances<T>();
@@ -339,6 +384,8 @@ namespace EPiServer.ServiceLocation
         public static void SetServiceProvider(IServiceProvider provider) => Current = new ServiceLocator(provider);
 
         public object GetService(Type serviceType) => _provider.GetService(serviceType);
+        public IServiceLocator Advanced => this;
+        public T GetInstance<T>(IServiceLocator locator) => locator.GetInstance<T>();
         public T GetInstance<T>() => (T)GetInstance(typeof(T));
         public object GetInstance(Type serviceType) => _provider.GetService(serviceType) ?? (serviceType.IsAbstract || serviceType.IsInterface ? throw new ActivationException("No service registered for " + serviceType.FullName) : ActivatorUtilities.CreateInstance(_provider, serviceType));
         public IEnumerable<T> GetAllInstances<T>() => _provider.GetServices<T>();
@@ -363,6 +410,9 @@ namespace EPiServer.ServiceLocation
 
     public static class ServiceCollectionExtensions
     {
+        /// <summary>One instance per request, or per thread outside a request: a scoped service here.</summary>
+        public static IServiceCollection AddHttpContextOrThreadScoped<TService, TImplementation>(this IServiceCollection services) where TService : class where TImplementation : class, TService => services.AddScoped<TService, TImplementation>();
+
         /// <summary>Registers every [ServiceConfiguration] class of the assemblies.</summary>
         public static IServiceCollection AddServiceConfigurations(this IServiceCollection services, IEnumerable<Assembly> assemblies)
         {

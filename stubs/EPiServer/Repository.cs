@@ -14,6 +14,7 @@ namespace EPiServer
     public interface IContentLoader
     {
         T Get<T>(ContentReference contentLink) where T : IContentData;
+        T Get<T>(Guid contentGuid) where T : IContentData;
         T Get<T>(ContentReference contentLink, CultureInfo language) where T : IContentData;
         T Get<T>(ContentReference contentLink, LanguageSelector selector) where T : IContentData;
         bool TryGet<T>(ContentReference contentLink, out T content) where T : IContentData;
@@ -127,6 +128,13 @@ namespace EPiServer
         private static string LanguageOf(LanguageSelector selector) => selector?.LanguageBranch;
 
         public T Get<T>(ContentReference contentLink) where T : IContentData => Get<T>(contentLink, (string)null);
+
+        public T Get<T>(Guid contentGuid) where T : IContentData
+        {
+            int id;
+            lock (_lock) id = _nodes.Values.FirstOrDefault(n => n.Guid == contentGuid)?.Id ?? 0;
+            return Get<T>(new ContentReference(id), (string)null);
+        }
         public T Get<T>(ContentReference contentLink, CultureInfo language) where T : IContentData => Get<T>(contentLink, language?.Name);
         public T Get<T>(ContentReference contentLink, LanguageSelector selector) where T : IContentData => Get<T>(contentLink, LanguageOf(selector));
 

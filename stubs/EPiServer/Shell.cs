@@ -49,6 +49,24 @@ namespace EPiServer.Shell.Services.Rest
         }
     }
 
+    public class SortColumn
+    {
+        public string ColumnName { get; set; }
+        public bool SortDescending { get; set; }
+    }
+
+    public static class SortColumnExtensions
+    {
+        /// <summary>Orders by the named property, descending when the column says so.</summary>
+        public static IOrderedQueryable<T> OrderBy<T>(this IQueryable<T> source, SortColumn sortColumn)
+        {
+            var item = System.Linq.Expressions.Expression.Parameter(typeof(T));
+            var key = System.Linq.Expressions.Expression.Convert(System.Linq.Expressions.Expression.PropertyOrField(item, sortColumn.ColumnName), typeof(object));
+            var selector = System.Linq.Expressions.Expression.Lambda<Func<T, object>>(key, item);
+            return sortColumn.SortDescending ? Queryable.OrderByDescending(source, selector) : Queryable.OrderBy(source, selector);
+        }
+    }
+
     public class RestResult : JsonResult
     {
         public RestResult(object data) : base(data) { }
@@ -63,8 +81,16 @@ namespace EPiServer.Shell.Services.Rest
 
 namespace EPiServer.Shell.ObjectEditing
 {
-    public class ExtendedMetadata
+    public class GroupSettings
     {
+        public string Name { get; set; }
+        public bool DisplayUI { get; set; } = true;
+    }
+
+    public class ExtendedMetadata : Microsoft.AspNetCore.Mvc.ModelBinding.Metadata.DisplayMetadata
+    {
+        public string PropertyName { get; set; }
+        public GroupSettings GroupSettings { get; set; }
         public object Model { get; set; }
         public object InitialValue { get; set; }
         public bool IsReadOnly { get; set; }
@@ -159,6 +185,14 @@ namespace EPiServer.Shell.ObjectEditing.EditorDescriptors
     public class EditorDescriptor
     {
         public string ClientEditingClass { get; set; }
+        public string ClientEditingPackage { get; set; }
+        public object DefaultValue { get; set; }
+        public IEnumerable<Type> AllowedTypes { get; set; }
+        public string AllowedTypesFormatSuffix { get; set; }
+        public string DndSourcePropertyName { get; set; }
+        public string DndTargetPropertyName { get; set; }
+        protected void SetEditorConfiguration(ExtendedMetadata metadata) { foreach (var item in EditorConfiguration) metadata.EditorConfiguration[item.Key] = item.Value; }
+        protected void SetOverlayConfiguration(ExtendedMetadata metadata) { }
         public string LayoutClass { get; set; }
         public Type SelectionFactoryType { get; set; }
         public IDictionary<string, object> EditorConfiguration { get; } = new Dictionary<string, object>();
@@ -241,6 +275,21 @@ namespace EPiServer.Shell.Configuration
     public enum AutoDiscoveryLevel { None, Minimal, Modules }
 }
 
+namespace EPiServer.Cms.Shell
+{
+    public static class ContentExtensions
+    {
+        /// <summary>The content's address on the site, with its language.</summary>
+        public static string EditablePreviewUrl(this IContent content) =>
+            EPiServer.ServiceLocation.ServiceLocator.Current.GetInstance<EPiServer.Web.Routing.IUrlResolver>().GetUrl(content.ContentLink, (content as ILocalizable)?.Language?.Name);
+    }
+}
+
+namespace EPiServer.Core.PropertySettings
+{
+    public class PropertySettingsResolver { }
+}
+
 namespace EPiServer.Shell.Search
 {
     public class SearchProvidersManager { }
@@ -310,6 +359,9 @@ namespace EPiServer.DataAnnotations
 
     [AttributeUsage(AttributeTargets.Class)]
     public class GroupDefinitionsAttribute : Attribute { }
+
+    [AttributeUsage(AttributeTargets.Property)]
+    public class IgnoreAttribute : Attribute { }
 
     [AttributeUsage(AttributeTargets.Class)]
     public class AdministrationSettingsAttribute : Attribute
@@ -434,7 +486,3 @@ namespace EPiServer.Framework.Serialization
     }
 }
 
-namespace EPiServer.Security
-{
-    public interface IContentSecurityRepository { }
-}

@@ -33,5 +33,23 @@ public enum AssetEnum
     Published = 7,
 
     [Description("Cancelled")]
-    Cancelled = 8
+    Cancelled = 8,
+
+    [Description("Pending")]
+    Pending = 9,
+
+    [Description("Created")]
+    Created = 10,
+
+    [Description("Check")]
+    Check = 11,
+
+    [Description("Unchanged content")]
+    UnchangedContent = 12,
+
+    [Description("Provider not accepted")]
+    ProviderNotAccepted = 13,
+
+    [Description("None")]
+    None = 14
 }

@@ -100,7 +100,7 @@ namespace Garveno.Translate
             SourceFile sourceFileResult = null;
             await SetTokenCapiApiAsync(cancellationToken);
 
-            if (uploadOption == StorageUploadSetting.Setting.FmsUploadReliable)
+            if (uploadOption == StorageUploadSetting.Setting.TusClient)
             {
                 // Registering the file first yields the SourceFile whose upload URLs and
                 // FmsSASToken the upload step below needs.

@@ -31,7 +31,7 @@ namespace Garveno.Translate
             return enumMemberAttribute.Value;
         }
 
-        public static T ToEnum<T>(string str)
+        public static T ToEnum<T>(this string str)
         {
             Type enumType = typeof(T);
             foreach (var name in Enum.GetNames(enumType))

@@ -9,8 +9,8 @@ namespace Garveno.Translate;
 public interface ILionJobService
 {
     Task SendJobAsync(int jobId, CancellationToken cancellationToken = default);
-    Task ImportJobAsync(int jobId, string lang, CancellationToken cancellationToken = default);
-    Task PublishJobAsync(int jobId, string lang, CancellationToken cancellationToken = default);
+    Task ImportJobAsync(int jobId, string lang = null, CancellationToken cancellationToken = default);
+    Task PublishJobAsync(int jobId, string lang = null, CancellationToken cancellationToken = default);
     Task CancelJobAsync(int jobId, CancellationToken cancellationToken = default);
     /// <summary>
     /// Synchronous operations report their outcome through ResultModel.

@@ -16,4 +16,7 @@ public interface ILionSerializerService
     /// </summary>
     IAssetDtoType SerializePageWithNestedContents(IContent latestVersionContent, TranslationProject job, Workspace workspace, ref List<IContent> shouldOnlyBlocksBeChooseSpecific);
     IAssetDtoType SerializeBlockWithNestedContents(IContent latestVersionContent, TranslationProject job, Workspace workspace);
+    List<IAssetDtoType> DeserializeLionFileXml(string xml);
+    void DeserializeAndUpdateProperties(ContentData writeableData, ContentData sourceData, IAssetDtoType xmlContent, bool isIgnoreErrorProp, TranslationProjectAsset writeableAsset, TranslationProject writeableJob, Workspace workspace);
+    byte[] SerializeToByteAsset(Garveno.Translate.Xml.TranslationProject xmlData);
 }

@@ -322,7 +322,7 @@ namespace Garveno.Translate
                 if (iContent != null)
                 {
                     // The cast assumes the page serializer returns an Xml.Page.
-                    var page = (Xml.Page)_lionSerializerService.SerializePageWithNestedContents(iContent, ref contentList, job, workspace);
+                    var page = (Xml.Page)_lionSerializerService.SerializePageWithNestedContents(iContent, job, workspace, ref contentList);
                     pageAssets.Add(page);
                 }
             }

@@ -53,6 +53,13 @@ namespace Garveno.Translate
             logger?.LogError(GetMessageException(messages));
         }
 
+        public static void LogErrorLion(this ILogger logger, TranslationProject writeableJob, params string[] messages)
+        {
+            var writeMessage = GetMessageException(messages);
+            SaveJobLog(writeableJob, writeMessage);
+            logger?.LogError(writeMessage);
+        }
+
         public static void LogErrorLion(this ILogger logger, Exception exception, params string[] messages)
         {
             logger?.LogError(exception, GetMessageException(exception, messages));
@@ -110,7 +117,7 @@ namespace Garveno.Translate
         {
             var message = GetMessageException(messages);
             if (messages != null && messages.Length != 0) message += "\n";
-            var exceptions = exception is AggregateException aggregateException ? aggregateException.InnerExceptions : new[] { exception }.AsReadOnly();
+            var exceptions = exception is AggregateException aggregateException ? aggregateException.InnerExceptions : Array.AsReadOnly(new[] { exception });
             message += string.Join(innerExceptionsHr, System.Linq.Enumerable.Select(exceptions, e => $"({e?.Message})\n\t\tInner: {e?.InnerException?.StackTrace}\n\t\tFinal: {e?.StackTrace}"));
             return message.Trim();
         }

@@ -1,3 +1,4 @@
+using EPiServer;
 using System;
 using System.Linq;
 using System.Collections.Generic;

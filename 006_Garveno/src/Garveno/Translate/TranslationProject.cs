@@ -252,6 +252,33 @@ namespace Garveno.Translate
         Order = 145)]
         public virtual bool IsCopyAssets { get; set; }
 
+        /// <summary>
+        /// The workspace settings in force when the project was sent, copied onto it by the send.
+        /// </summary>
+        [ScaffoldColumn(false)]
+        public virtual bool UseGroupedAssetHandling { get; set; }
+
+        [ScaffoldColumn(false)]
+        public virtual bool IsIncludeGetaContent { get; set; }
+
+        [ScaffoldColumn(false)]
+        public virtual bool IsCopyMediaFiles { get; set; }
+
+        [ScaffoldColumn(false)]
+        public virtual bool IsCopyDocumentFiles { get; set; }
+
+        [ScaffoldColumn(false)]
+        public virtual bool SendCompletedJob { get; set; }
+
+        [ScaffoldColumn(false)]
+        public virtual IList<int> RestrictTranslatePropertyIds { get; set; }
+
+        [ScaffoldColumn(false)]
+        public virtual IList<int> RestrictCopyPropertyIds { get; set; }
+
+        [ScaffoldColumn(false)]
+        public virtual string CreatedBy { get; set; }
+
         [Display(
             Name = "Log",
             Description = "",

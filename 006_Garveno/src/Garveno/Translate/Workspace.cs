@@ -44,6 +44,14 @@ namespace Garveno.Translate
         public bool IsNull => Property?.Count == 0;
 
         #region Workspace tab
+        [UIHint("textarea")]
+        [Display(Name = "Target XML", Description = "Contents of target.xml", GroupName = "Workspace settings", Order = 10)]
+        public virtual string TargetXML { get; set; }
+
+        [UIHint("textarea")]
+        [Display(Name = "Source XML", Description = "Contents of system.xml", GroupName = "Workspace settings", Order = 20)]
+        public virtual string SourceXML { get; set; }
+
         [Display(Name = "OAuth Rest url", GroupName = "Workspace settings", Order = 30)]
         public virtual string OAuthRestUrl { get; set; }
 
@@ -74,6 +82,15 @@ namespace Garveno.Translate
             GroupName = "Workspace settings", Order = 90)]
         [Editable(true)]
         public virtual bool UseGroupedAssetHandling { get; set; }
+
+        [Display(Name = "Translate Geta Categories", Description = "When select a page for translation, will also select Geta categories as nested contents", GroupName = "Workspace settings", Order = 100)]
+        public virtual bool IsIncludeGetaContent { get; set; }
+
+        [Display(Name = "Copy media files", Description = "Images, video and audio in a project are copied to the target languages.", GroupName = "Workspace settings", Order = 101)]
+        public virtual bool IsCopyMediaFiles { get; set; }
+
+        [Display(Name = "Copy document files", Description = "Documents in a project are copied to the target languages.", GroupName = "Workspace settings", Order = 102)]
+        public virtual bool IsCopyDocumentFiles { get; set; }
         #endregion
 
         #region Lion provider tab

@@ -3,6 +3,7 @@ namespace Garveno.Translate
     using EPiServer.Core;
 
     using System;
+using FenbeRio.Optimizely.Workspace.Helpers;
     using System.Collections.Generic;
     using System.Linq;
     using System.Reflection;

@@ -1,3 +1,4 @@
+using Microsoft.Extensions.DependencyInjection;
 /*
  * Maps IGarvenoLogService to GarvenoLogService in the service container; Initialize and
  * Uninitialize do nothing.

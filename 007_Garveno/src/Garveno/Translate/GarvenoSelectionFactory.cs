@@ -1,3 +1,4 @@
+using FenbeRio.Optimizely.Workspace.Helpers;
 using EPiServer.Core;
 using EPiServer.Framework.Blobs;
 using System.Collections.Generic;
@@ -40,7 +41,7 @@ namespace Garveno.Translate
 					return providerList;
 				}
 
-				var providers = Helpers.ConnectorHelper.GetTranslationProviders(workSpaceRoot).GetAwaiter().GetResult();
+				var providers = ConnectorHelper.GetTranslationProviders(workSpaceRoot).GetAwaiter().GetResult();
 				foreach (var provider in providers)
 				{
 					providerList.Add(new SelectItem

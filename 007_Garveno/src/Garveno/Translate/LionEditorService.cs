@@ -1,6 +1,7 @@
 namespace Garveno.Translate
 {
     using System;
+using FenbeRio.Optimizely.Workspace.Helpers;
     using System.Collections.Generic;
     using System.Linq;
     using System.Threading.Tasks;
@@ -178,7 +179,7 @@ namespace Garveno.Translate
                 return;
             }
 
-            _instanceContentApiService = new ContentApiService(_apiSetting, _garvenoLogService);
+            _instanceContentApiService = new ContentApiService(_apiSetting);
 
             if (!string.IsNullOrEmpty(writableClone.JobId))
             {
@@ -221,7 +222,7 @@ namespace Garveno.Translate
                 return;
             }
 
-            _instanceContentApiService = new ContentApiService(_apiSetting, _garvenoLogService);
+            _instanceContentApiService = new ContentApiService(_apiSetting);
             foreach (var job in listJobs)
             {
                 if (!string.IsNullOrEmpty(job.JobId))

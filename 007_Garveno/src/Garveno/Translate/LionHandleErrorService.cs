@@ -11,6 +11,7 @@ using EPiServer.DataAccess;
 using EPiServer.Security;
 using EPiServer.Shell.Web.Mvc;
 using System;
+using FenbeRio.Optimizely.Workspace.Helpers;
 using System.Linq;
 using EPiServer.Core;
 using EPiServer.Framework.Localization;

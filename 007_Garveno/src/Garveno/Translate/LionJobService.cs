@@ -37,6 +37,7 @@ using Garveno.Translate.Xml;
 using Polly;
 using Serilog;
 using System;
+using FenbeRio.Optimizely.Workspace.Helpers;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Globalization;
@@ -154,7 +155,7 @@ namespace Garveno.Translate
             // arrays of pages and blocks, commerce nodes, links, CDATA sections and the generic
             // item/property lists. Without them, XmlSerializer throws when it meets a runtime type
             // it was not told about.
-            _wrappedAssetSerializer = new XmlSerializer(typeof(TranslationProject),
+            _wrappedAssetSerializer = new XmlSerializer(typeof(Xml.TranslationProject),
                 new Type[]
                 {
                     typeof(Information),
@@ -196,7 +197,7 @@ namespace Garveno.Translate
             // validator and the send paths.
             var translationWorkspacePageRef = _contentRepository.GetChildren<Workspace>(ContentReference.RootPage).FirstOrDefault();
             // The validator's return value is not read, so it can stop the send only by throwing.
-            await _lionJobValidatorService.IsJobValidToSend(writeableJob, translationWorkspacePageRef);
+            _lionJobValidatorService.IsJobValidToSend(writeableJob, translationWorkspacePageRef);
 
             // Copy-only jobs never contact the remote API: the source values are copied straight
             // into target-language drafts.
@@ -1722,7 +1723,7 @@ namespace Garveno.Translate
                                 FileId = null
                             };
 
-                            var fileId = await _capiService.PostSourceFileCapiApiAsync(sourceFileRequestModel, xmlBytesWithUTF8Encoding, StorageUploadSetting.AlwaysStore, "notsupport", cancellationToken).ConfigureAwait(continueOnCapturedContext: false);
+                            var fileId = await _capiService.PostSourceFileCapiApiAsync(sourceFileRequestModel, xmlBytesWithUTF8Encoding, StorageUploadSetting.Setting.TusClient, "notsupport", cancellationToken).ConfigureAwait(continueOnCapturedContext: false);
                             // Each request targets a single language, gets a new GUID as its
                             // target native ID and points at the file just uploaded; WordCount is
                             // sent as 0.
@@ -1865,7 +1866,7 @@ namespace Garveno.Translate
                     FileId = null
                 };
 
-                var fileId = await _capiService.PostSourceFileCapiApiAsync(sourceFileRequestModel, xmlBytesWithUTF8Encoding, StorageUploadSetting.AlwaysStore, "notsupport", cancellationToken).ConfigureAwait(continueOnCapturedContext: false);
+                var fileId = await _capiService.PostSourceFileCapiApiAsync(sourceFileRequestModel, xmlBytesWithUTF8Encoding, StorageUploadSetting.Setting.TusClient, "notsupport", cancellationToken).ConfigureAwait(continueOnCapturedContext: false);
                 var createRequestModel = new CreateRequestFileAndKeyValue()
                 {
                     RequestName = job.Name,
@@ -1952,7 +1953,7 @@ namespace Garveno.Translate
                     FileId = null
                 };
 
-                var resultSourceFile = await _capiService.PostSourceFileCapiApiAsync(sourceFileRequestModel, sourceData, StorageUploadSetting.AlwaysStore, workspace.BrivarixNetworkSharePath, cancellationToken).ConfigureAwait(continueOnCapturedContext: false);
+                var resultSourceFile = await _capiService.PostSourceFileCapiApiAsync(sourceFileRequestModel, sourceData, StorageUploadSetting.Setting.TusClient, workspace.BrivarixNetworkSharePath, cancellationToken).ConfigureAwait(continueOnCapturedContext: false);
                 if (resultSourceFile == null)
                 {
                     throw new Exception();

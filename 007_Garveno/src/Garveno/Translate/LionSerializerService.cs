@@ -1,3 +1,4 @@
+using FenbeRio.Optimizely.Workspace.Helpers;
 /*
  * Builds translation packages from CMS content and writes translated values back into
  * target-language content. On export, the page, block and generic serializers each pick a DTO
@@ -30,6 +31,8 @@ using System.Net;
 using System.Web;
 using System.Xml;
 using System.Xml.Serialization;
+using System.Text;
+using FenbeRio.Workspace.Helpers;
 
 namespace Garveno.Translate
 {
@@ -83,7 +86,7 @@ namespace Garveno.Translate
         /// polymorphic or array type that can appear inside the project graph, so XmlSerializer can
         /// read and write them. It is built once per instance and reused by DeserializeLionFileXml.
         /// </summary>
-        private readonly XmlSerializer _wrappedAssetSerializer = new XmlSerializer(typeof(TranslationProject),
+        private readonly XmlSerializer _wrappedAssetSerializer = new XmlSerializer(typeof(Xml.TranslationProject),
             new[]
             {
                 typeof(GenericString[]),
@@ -378,6 +381,19 @@ namespace Garveno.Translate
         /// </summary>
         /// <param name="xml">The XML format contents to deserialize.</param>
         /// <returns></returns>
+        /// <summary>
+        /// The project file of a language: the project as UTF-8 XML without a byte order mark or
+        /// the default namespace declarations.
+        /// </summary>
+        public byte[] SerializeToByteAsset(Xml.TranslationProject xmlData)
+        {
+            var xmlWithUTF8Encoding = new Utf8StringWriter();
+            var ns = new XmlSerializerNamespaces();
+            ns.Add("", "");
+            _wrappedAssetSerializer.Serialize(xmlWithUTF8Encoding, xmlData, ns);
+            return new UTF8Encoding(false).GetBytes(xmlWithUTF8Encoding.ToString());
+        }
+
         public List<IAssetDtoType> DeserializeLionFileXml(string xml)
         {
             // A single reader is shared by all the CanDeserialize probes below. CanDeserialize
@@ -426,7 +442,7 @@ namespace Garveno.Translate
             {
                 // The wrapper holds separate arrays for pages, commerce nodes and blocks, and each
                 // may be absent.
-                var wrappedAsset = (TranslationProject)_wrappedAssetSerializer.Deserialize(reader);
+                var wrappedAsset = (Xml.TranslationProject)_wrappedAssetSerializer.Deserialize(reader);
 
                 if (wrappedAsset.PageAssets != null)
                 {

@@ -15,6 +15,8 @@ using Garveno.Translate.Helpers;
 using FenbeRio.Common.Services;
 using FenbeRio.EPiServer.Workspace.RestStores.Models;
 using System;
+using FenbeRio.Optimizely.Constants;
+using FenbeRio.Optimizely.Workspace.Helpers;
 using System.Collections;
 using System.Collections.Generic;
 using System.Data.Entity.Validation;
@@ -430,7 +432,7 @@ namespace Garveno.Translate
             var workspace = _contentRepository.Service.GetChildren<Workspace>(ContentReference.RootPage).FirstOrDefault();
             if (workspace != null)
             {
-                string freewayLink = string.IsNullOrEmpty(workspace.FreewayLink) ? FenbeRio.EPiServer.Constants.Workspace.FreewayURL : workspace.FreewayLink;
+                string freewayLink = string.IsNullOrEmpty(workspace.FreewayLink) ? FenbeRio.Optimizely.Constants.Workspace.FreewayURL : workspace.FreewayLink;
                 foreach (var project in _contentRepository.Service.GetChildren<TranslationProject>(workspace.ContentLink))
                 {
                     if (project.Archive == status)

@@ -1,4 +1,5 @@
 using GarnoNex;
+using IMyLogger = FenbeRio.EPiServer.Workspace.Helpers.IMyLogger;
 using EPiServer;
 using EPiServer.Core;
 using EPiServer.DataAccess;

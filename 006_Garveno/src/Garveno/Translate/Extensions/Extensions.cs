@@ -20,7 +20,7 @@ namespace Garveno.Translate.Extensions
 {
     static class Extensions
     {
-        static readonly ILogger _logger = LogHelper.GetLogger();
+        static readonly ILogger _logger = MicrosoftLogger.GetMicrosoftLogger();
 
         /// <summary>
         /// Builds a selectable tree entry for a page or other content; returns null for deleted
@@ -479,7 +479,7 @@ namespace Garveno.Translate.Extensions
             return blocksToCondensed;
         }
 
-        static object GetPropertyValue(this IContent content, string propertyName)
+        static object GetPropertyValue(this IContentData content, string propertyName)
         {
             if (content is ContentData contentData)
             {

@@ -1,4 +1,5 @@
 using System;
+using FenbeRio.Optimizely.Workspace.Helpers;
 using GarnoNex;
 using GarnoNex.Model;
 

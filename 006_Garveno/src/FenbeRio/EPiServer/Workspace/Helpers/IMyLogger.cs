@@ -2,7 +2,7 @@ using System;
 
 namespace FenbeRio.EPiServer.Workspace.Helpers;
 
-public interface IMyLogger
+public interface IMyLogger : GarnoNex.IMyLogger
 {
     /// <summary>
     /// Wraps logging so callers need no logging framework dependency.

@@ -9,10 +9,10 @@ namespace FenbeRio.Optimizely.Workspace.Helpers
         /// Returns the text before the first separator line, so the newest entry has to be at the
         /// front of the log. Null or empty input gives an empty string.
         /// </summary>
-        public static string GetLatestAssetLog(string assetLogString)
+        public static string GetLatestAssetLog(this string assetLogString)
         {
             if (string.IsNullOrEmpty(assetLogString)) return string.Empty;
-            var assetLogParts = assetLogString.Split(new string[] { Common.SeparateChars }, StringSplitOptions.None);
+            var assetLogParts = assetLogString.Split(new string[] { Constants.Common.SeparateChars }, StringSplitOptions.None);
             // Split always returns at least one element, so this branch never applies.
             if (assetLogParts.Length == 0) return string.Empty;
             return assetLogParts[0];

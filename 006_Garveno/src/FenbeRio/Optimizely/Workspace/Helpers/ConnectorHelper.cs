@@ -340,7 +340,7 @@ namespace FenbeRio.Optimizely.Workspace.Helpers
                                                     // page. The Contains check keeps the list free of
                                                     // duplicates.
                                                     var content2Guid = repo.Get<IContent>(new Guid(contentGuid));
-                                                    var contentGuidContent = content2Guid?.GetContentDataLastVersion(langID.LanguageBranch);
+                                                    var contentGuidContent = content2Guid?.GetContentDataLastVersion<IContent>(langID.LanguageBranch);
                                                     if (contentGuidContent == null)
                                                     {
                                                         continue;
@@ -371,7 +371,7 @@ namespace FenbeRio.Optimizely.Workspace.Helpers
                                                 try
                                                 {
                                                     var content2Guid = repo.Get<IContent>(new ContentReference(contentGuid));
-                                                    var contentGuidContent = content2Guid?.GetContentDataLastVersion(langID.LanguageBranch);
+                                                    var contentGuidContent = content2Guid?.GetContentDataLastVersion<IContent>(langID.LanguageBranch);
                                                     if (contentGuidContent == null)
                                                     {
                                                         continue;
@@ -693,7 +693,7 @@ namespace FenbeRio.Optimizely.Workspace.Helpers
         /// empty, so paths start with "/", and a "Content Assets" folder shows as "For this page".
         /// dict caches loaded content across calls, keyed by content ID.
         /// </summary>
-        public static string FindLocation( IContentRepository contentRepository, Dictionary<int, IContent> dict, int id)
+        public static string FindLocation(this IContentRepository contentRepository, Dictionary<int, IContent> dict, int id)
         {
             string location = string.Empty;
             IContent content;
@@ -758,7 +758,7 @@ namespace FenbeRio.Optimizely.Workspace.Helpers
             return apiSetting;
         }
 
-        public static async Task<List<Provider>> GetTranslationProviders(Garveno.Translate.Workspace workspace)
+        public static async Task<List<Provider>> GetTranslationProviders(this Garveno.Translate.Workspace workspace)
         {
             LogHelper.GetLogger();
             var apiSetting = new ApiSetting
@@ -843,7 +843,7 @@ namespace FenbeRio.Optimizely.Workspace.Helpers
         /// </summary>
         /// <param name="propertyLongString">The property long string.</param>
         /// <returns>Raw property.</returns>
-        public static RawProperty ToRawProperty(PropertyData propertyLongString)
+        public static RawProperty ToRawProperty(this PropertyData propertyLongString)
         {
             var rawProp = new RawProperty
             {
@@ -952,6 +952,14 @@ namespace FenbeRio.Optimizely.Workspace.Helpers
             }
 
             return rawPropertyArray;
+        }
+
+        /// <summary>
+        /// The log service that saves the add-on's log rows.
+        /// </summary>
+        public static FenbeRio.Common.Services.GarvenoLogService GetGarvenoLogService()
+        {
+            return ServiceLocator.Current.GetInstance<FenbeRio.Common.Services.GarvenoLogService>();
         }
 
         public static string CreateId()

@@ -32,7 +32,7 @@ namespace FenbeRio.Optimizely.Workspace.Helpers
         /// back to the preferred culture, and the workspace AssetLink, when not blank, takes the
         /// place of the site URL.
         /// </summary>
-        public static string GetAbsoluteContentLink(IContentRepository contentRepository, Garveno.Translate.Workspace workspace, Guid contentGuid, string targetLanguage)
+        public static string GetAbsoluteContentLink(this IContentRepository contentRepository, Garveno.Translate.Workspace workspace, Guid contentGuid, string targetLanguage)
         {
             IContent content = contentRepository.Get<IContent>(contentGuid);
             if (String.IsNullOrEmpty(targetLanguage))

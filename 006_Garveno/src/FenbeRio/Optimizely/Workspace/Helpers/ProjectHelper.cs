@@ -16,6 +16,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using ApiSetting = FenbeRio.Optimizely.ContentApi.Models.ApiSetting;
+using LionJobStatus = FenbeRio.Optimizely.Constants.LionJobStatus;
 
 namespace FenbeRio.Optimizely.Workspace.Helpers
 {
@@ -29,7 +30,7 @@ namespace FenbeRio.Optimizely.Workspace.Helpers
         private static ApiSetting _apiSetting = null;
         private static IContentApiService _instanceContentApiService = null;
         private static IContentApiRepository _instanceContentApiRepository = null;
-        private static readonly ILogger _logger = LogHelper.GetLogger().GetLogger(typeof(ProjectHelper));
+        private static readonly ILogger _logger = MicrosoftLogger.GetMicrosoftLogger();
 
         #endregion
 

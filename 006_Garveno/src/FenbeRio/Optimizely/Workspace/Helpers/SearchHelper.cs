@@ -13,7 +13,7 @@ namespace FenbeRio.Optimizely.Workspace.Helpers
         /// Search failures are logged and turned into an empty list, so callers never see an
         /// exception from here.
         /// </summary>
-        private static readonly ILogger _logger = LogHelper.GetLogger().GetLogger(typeof(SearchHelper));
+        private static readonly ILogger _logger = MicrosoftLogger.GetMicrosoftLogger();
 
         public static IList<ContentData> DoCommerceSearch(string searchString, LanguageSelector languageSelector)
         {

@@ -13,6 +13,9 @@ namespace FenbeRio.Optimizely.ContentApi.Models
         [JsonProperty("fileId")]
         public string FileId { get; set; }
 
+        [JsonProperty("filetype")]
+        public string Filetype { get; set; }
+
         [JsonProperty("filename")]
         public string Filename { get; set; }
 
