@@ -475,7 +475,8 @@ namespace EPiServer.Framework.Initialization
 
         public InitializationEngine(IEnumerable<Assembly> assemblies)
         {
-            var types = assemblies.SelectMany(a => a.GetTypes()).Where(t => t.GetCustomAttribute<InitializableModuleAttribute>() != null && typeof(IInitializableModule).IsAssignableFrom(t)).ToList();
+            Assemblies = assemblies.ToList();
+            var types = Assemblies.SelectMany(a => a.GetTypes()).Where(t => t.GetCustomAttribute<InitializableModuleAttribute>() != null && typeof(IInitializableModule).IsAssignableFrom(t)).ToList();
             var done = new HashSet<Type>();
             void Add(Type type)
             {
@@ -487,6 +488,7 @@ namespace EPiServer.Framework.Initialization
         }
 
         public IEnumerable<IInitializableModule> Modules => _modules;
+        public IList<Assembly> Assemblies { get; }
         public IServiceProvider Locate { get; private set; }
 
         public void ConfigureContainer(IServiceCollection services)

@@ -282,7 +282,9 @@ namespace EPiServer
                     ((IVersionable)stored).Status = VersionStatus.CheckedOut;
                 }
                 current.Content = stored;
-                return new ContentReference(node.Id, current.WorkId);
+                basic.ContentLink = new ContentReference(node.Id, current.WorkId);
+                basic.Status = ((IVersionable)stored).Status;
+                return basic.ContentLink;
             }
         }
 

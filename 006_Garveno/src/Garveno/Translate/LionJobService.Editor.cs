@@ -1,5 +1,4 @@
 using System.Threading.Tasks;
-using EPiServer.ServiceLocation;
 
 namespace Garveno.Translate;
 
@@ -8,12 +7,10 @@ namespace Garveno.Translate;
 /// </summary>
 public partial class LionJobService
 {
-    private static ILionEditorService Editor => ServiceLocator.Current.GetInstance<ILionEditorService>();
-
-    public ResultModel CloneJob(int jobId, string jobName, string creator) => Editor.CloneJob(jobId, jobName, creator);
-    public ResultModel CreateJob(string entity, string creator) => Editor.CreateJob(0, entity, creator);
-    public void ArchiveJobs(ListArchiveParams data) => Editor.ArchiveJobs(data);
-    public void ArchiveJob(ArchiveParam job) => Editor.ArchiveJob(job);
-    public Task DeleteJobAsync(int jobId) => Editor.DeleteJobAsync(jobId);
-    public Task DeleteJobsAsync(ListJobsDto data) => Editor.DeleteJobsAsync(data);
+    public ResultModel CloneJob(int jobId, string jobName, string creator) => _lionEditorService.CloneJob(jobId, jobName, creator);
+    public ResultModel CreateJob(string entity, string creator) => _lionEditorService.CreateJob(0, entity, creator);
+    public void ArchiveJobs(ListArchiveParams data) => _lionEditorService.ArchiveJobs(data);
+    public void ArchiveJob(ArchiveParam job) => _lionEditorService.ArchiveJob(job);
+    public Task DeleteJobAsync(int jobId) => _lionEditorService.DeleteJobAsync(jobId);
+    public Task DeleteJobsAsync(ListJobsDto data) => _lionEditorService.DeleteJobsAsync(data);
 }

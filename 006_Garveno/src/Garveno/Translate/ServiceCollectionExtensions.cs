@@ -25,6 +25,8 @@ namespace Garveno.Translate
             serviceConfigurationContext.AddTransient<ILionJobValidatorService, LionJobValidatorService>();
             serviceConfigurationContext.AddTransient<ILionSerializerService, LionSerializerService>();
             serviceConfigurationContext.AddTransient<ILionStorageService, LionStorageService>();
+            serviceConfigurationContext.AddTransient<ILionEditorService, LionEditorService>();
+            serviceConfigurationContext.AddTransient<ILionHandleErrorService, LionHandleErrorService>();
             // Registered as a singleton, so it must not hold state for a single request.
             serviceConfigurationContext.AddSingleton<IDxpApplicationContextService, VeltatiaApplicationContextService>();
             return serviceConfigurationContext;

@@ -1,4 +1,3 @@
-using Microsoft.Extensions.DependencyInjection;
 /*
  * Maps IGarvenoLogService to GarvenoLogService in the service container; Initialize and
  * Uninitialize do nothing.
@@ -9,6 +8,7 @@ using EPiServer.Framework.Initialization;
 using EPiServer.ServiceLocation;
 using EPiServer.Shell;
 using FenbeRio.Common.Services;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace Garveno.Translate
 {
