@@ -38,7 +38,17 @@ namespace EPiServer.Shell.Services.Rest
                 if (verb == "Get" && !hasId && controller.Actions.Any(a => a.ActionName == "Get" && a.Parameters.Any(p => p.ParameterName == "id")))
                     selector.ActionConstraints.Add(new NoIdConstraint());
                 foreach (var parameter in action.Parameters.Where(p => p.ParameterName != "id" && p.BindingInfo == null && (verb == "Post" || verb == "Put")))
-                    parameter.BindingInfo = new BindingInfo { BindingSource = BindingSource.Body };
+                    parameter.BindingInfo = parameter.ParameterType == typeof(string) ? new BindingInfo { BindingSource = BindingSource.Body, BinderType = typeof(RawBodyBinder) } : new BindingInfo { BindingSource = BindingSource.Body };
+            }
+        }
+
+        /// <summary>A store's text parameter gets the request body as it was sent.</summary>
+        private class RawBodyBinder : IModelBinder
+        {
+            public async System.Threading.Tasks.Task BindModelAsync(ModelBindingContext bindingContext)
+            {
+                using var reader = new System.IO.StreamReader(bindingContext.HttpContext.Request.Body);
+                bindingContext.Result = ModelBindingResult.Success(await reader.ReadToEndAsync());
             }
         }
 
