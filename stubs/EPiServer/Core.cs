@@ -132,6 +132,8 @@ namespace EPiServer.Core
             set { var property = Property[name]; if (property != null) property.Value = value; }
         }
 
+        public object GetPropertyValue(string name) => this[name];
+
         public virtual object CreateWritableClone()
         {
             var clone = (ContentData)MemberwiseClone();

@@ -2,6 +2,8 @@ using System.Linq;
 using System.Net.Http;
 using EPiServer;
 using EPiServer.Core;
+using EPiServer.DataAccess;
+using EPiServer.Security;
 using Garveno.Translate;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.DependencyInjection;
@@ -11,7 +13,7 @@ using NUnit.Framework;
 namespace Garveno.Site.Tests
 {
     /// <summary>
-    /// Starts the site with the add-on, as the CMS does, and reads its stores.
+    /// Starts the site with the add-on, as the CMS does, for each test, and uses its stores.
     /// </summary>
     [TestFixture]
     public class SiteTest
@@ -20,7 +22,7 @@ namespace Garveno.Site.Tests
         private HttpClient _client;
         private IContentRepository _repository;
 
-        [OneTimeSetUp]
+        [SetUp]
         public void Start()
         {
             _site = new WebApplicationFactory<Program>();
@@ -28,7 +30,7 @@ namespace Garveno.Site.Tests
             _repository = _site.Services.GetRequiredService<IContentRepository>();
         }
 
-        [OneTimeTearDown]
+        [TearDown]
         public void Stop()
         {
             _client.Dispose();
@@ -60,6 +62,33 @@ namespace Garveno.Site.Tests
             var project = _repository.GetChildren<TranslationProject>(workspace.ContentLink).Single();
             Assert.That(project.Name, Is.EqualTo("Project 1"));
             Assert.That(project.Pages, Is.EqualTo(project.ContentLink.ID));
+        }
+    
+        private JObject Post(string url, string json)
+        {
+            var response = _client.PostAsync(url, new StringContent(json, System.Text.Encoding.UTF8, "application/json")).Result;
+            var text = response.Content.ReadAsStringAsync().Result;
+            Assert.That(response.IsSuccessStatusCode, text);
+            return JObject.Parse(text);
+        }
+
+        [Test]
+        public void TreeStoreOffersTheSitesPagesForAProject()
+        {
+            var page = _repository.GetDefault<global::Site.StandardPage>(ContentReference.RootPage);
+            page.Name = "About us";
+            page.Heading = "Who we are";
+            var pageLink = _repository.Save(page, SaveAction.Publish, AccessLevel.NoAccess);
+            var created = Post("/stores/lionjobstore", "{\"action\":\"create\",\"jobName\":\"Site pages\"}");
+            var workspace = _repository.GetChildren<Workspace>(ContentReference.RootPage).Single();
+            var project = _repository.GetChildren<TranslationProject>(workspace.ContentLink).Single(p => p.Name == "Site pages");
+            Assert.That((int)created["result"], Is.EqualTo(0), (string)created["errorMessage"]);
+            Assert.That(project.SourceLanguage, Is.EqualTo("en"));
+
+            var raw = _client.GetStringAsync("/stores/translationprojecttreestore/-1;" + project.ContentLink.ID).Result;
+            var answer = JObject.Parse(raw);
+
+            Assert.That(answer["result"].Select(n => (string)n["name"]), Does.Contain("About us"));
         }
     }
 }

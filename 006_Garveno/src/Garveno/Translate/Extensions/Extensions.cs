@@ -479,7 +479,7 @@ namespace Garveno.Translate.Extensions
             return blocksToCondensed;
         }
 
-        static object GetPropertyValue(this IContentData content, string propertyName)
+        static object GetPropertyValue(this IContent content, string propertyName)
         {
             if (content is ContentData contentData)
             {
