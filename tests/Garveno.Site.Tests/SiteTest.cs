@@ -73,7 +73,7 @@ namespace Garveno.Site.Tests
         }
 
         [Test]
-        public void TreeStoreOffersTheSitesPagesForAProject()
+        public void PagesArePickedForAProjectFromTheTree()
         {
             var page = _repository.GetDefault<global::Site.StandardPage>(ContentReference.RootPage);
             page.Name = "About us";
@@ -89,6 +89,13 @@ namespace Garveno.Site.Tests
             var answer = JObject.Parse(raw);
 
             Assert.That(answer["result"].Select(n => (string)n["name"]), Does.Contain("About us"));
+
+            var picked = Post("/stores/translationprojecteditorstore", project.ContentLink.ID + "_" + pageLink.ID);
+            Assert.That((bool)picked["error"], Is.False, (string)picked["errorMessage"]);
+            var content = _repository.Get<TranslationProject>(project.ContentLink.ToReferenceWithoutVersion()).Content;
+            Assert.That(content.Items.Select(i => i.ContentLink.ID), Is.EqualTo(new[] { pageLink.ID }));
+            var editor = JObject.Parse(_client.GetStringAsync("/stores/translationprojecteditorstore/" + project.ContentLink.ID).Result);
+            Assert.That(editor["result"]["assets"].Select(a => (string)a["name"]), Is.EqualTo(new[] { "About us" }));
         }
     }
 }
