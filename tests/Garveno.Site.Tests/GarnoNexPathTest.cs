@@ -24,7 +24,8 @@ namespace Garveno.Site.Tests
         private WebApplicationFactory<Program> _site;
         private HttpClient _client;
         private GarnoNexPlatform.Platform _platform;
-        private string _sourceId;
+        private string _sourceId, _sourceXml, _targetXml;
+        private IContentRepository _repository;
 
         private static string Account(string id, string queue, string bucket)
         {
@@ -44,13 +45,13 @@ namespace Garveno.Site.Tests
             storage.setPrivateKey("test");
             storage.createStorageBucket("garnonex-" + run);
             _sourceId = "source-" + run;
-            var sourceXml = Account(_sourceId, queues.createQueue("connector-" + run), "garnonex-" + run);
-            var targetXml = Account("target-" + run, queues.createQueue("platform-" + run), "garnonex-" + run);
+            var sourceXml = _sourceXml = Account(_sourceId, queues.createQueue("connector-" + run), "garnonex-" + run);
+            var targetXml = _targetXml = Account("target-" + run, queues.createQueue("platform-" + run), "garnonex-" + run);
             _platform = new GarnoNexPlatform.Platform(sourceXml, targetXml);
 
             _site = new WebApplicationFactory<Program>();
             _client = _site.CreateClient();
-            var repository = _site.Services.GetRequiredService<IContentRepository>();
+            var repository = _repository = _site.Services.GetRequiredService<IContentRepository>();
             var workspace = (Workspace)repository.GetChildren<Workspace>(ContentReference.RootPage).Single().CreateWritableClone();
             workspace.SourceXML = sourceXml;
             workspace.TargetXML = targetXml;
@@ -72,6 +73,40 @@ namespace Garveno.Site.Tests
             Assert.That(answer, Is.EqualTo("Cycle has been run"));
             Assert.That(_platform.processPending(), Is.EqualTo(1));
             Assert.That(_platform.HeartBeats.Single().getSourceAccountId(), Is.EqualTo(_sourceId));
+        }
+    
+        [Test]
+        public void ProjectsJobReadsTheTranslatedFileIntoTheProjectsAsset()
+        {
+            var page = _repository.GetDefault<global::Site.StandardPage>(ContentReference.RootPage);
+            page.Name = "About us";
+            var pageLink = _repository.Save(page, SaveAction.Publish, AccessLevel.NoAccess);
+            var workspace = _repository.GetChildren<Workspace>(ContentReference.RootPage).Single();
+            var project = _repository.GetDefault<TranslationProject>(workspace.ContentLink);
+            project.Name = "Spring pages";
+            var projectLink = _repository.Save(project, SaveAction.Publish, AccessLevel.NoAccess);
+            project.JobId = projectLink.ID.ToString();
+            _repository.Save(project, SaveAction.Publish, AccessLevel.NoAccess);
+            var asset = _repository.GetDefault<TranslationProjectAsset>(projectLink);
+            asset.Name = "About us (sv)";
+            asset.ItemRef = pageLink.ToReferenceWithoutVersion();
+            asset.TargetLanguage = "sv-SE";
+            _repository.Save(asset, SaveAction.Publish, AccessLevel.NoAccess);
+            var file = new System.IO.StringWriter();
+            new System.Xml.Serialization.XmlSerializer(typeof(Garveno.Translate.Xml.TranslationProject)).Serialize(file,
+                new Garveno.Translate.Xml.TranslationProject { PageAssets = new[] { new Garveno.Translate.Xml.Page { Id = pageLink.ID, Name = "About us" } }, CommerceNodeAssets = new Garveno.Translate.Xml.CommerceNode[0], BlockAssets = new Garveno.Translate.Xml.Block[0] });
+            var connector = new GarnoNex.GarnoNexService(new Log4NetLogger("test"));
+            connector.Connect(_sourceXml, _targetXml, true);
+            var model = new GarnoNex.Model.SendProjectModel { ProjectName = "Spring pages", EPiServerTranslationProjectID = project.JobId, SourceLanguage = "en", TargetLanguages = new[] { "sv-SE" }, JobStartDate = DateTime.Now, JobDueDate = DateTime.Now.AddDays(7) };
+            model.Assets.Add(new GarnoNex.Model.SendProjectAssetModel { AssetID = Guid.NewGuid().ToString("N"), EPiServerPageID = project.JobId, Name = "Spring pages", FileBytes = System.Text.Encoding.UTF8.GetBytes(file.ToString()), TargetLanguages = new[] { "sv-SE" } });
+            connector.SendProject(model);
+            _platform.processPending();
+
+            var answer = _client.PostAsync("/jobs/GarnoNexTranslationProjectsJob", null).Result.Content.ReadAsStringAsync().Result;
+
+            var updated = _repository.GetChildren<TranslationProjectAsset>(projectLink).Single();
+            Assert.That(updated.AssetStatus, Is.EqualTo(AssetEnum.ReadyForImport), answer);
+            Assert.That(updated.DownloadedXML, Does.Contain("<Page Id=\"" + pageLink.ID + "\""));
         }
     }
 }
