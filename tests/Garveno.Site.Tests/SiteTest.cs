@@ -97,5 +97,22 @@ namespace Garveno.Site.Tests
             var editor = JObject.Parse(_client.GetStringAsync("/stores/translationprojecteditorstore/" + project.ContentLink.ID).Result);
             Assert.That(editor["result"]["assets"].Select(a => (string)a["name"]), Is.EqualTo(new[] { "About us" }));
         }
+    
+        [Test]
+        public void AProjectIsArchivedAndTheStatusMigrationRunsOnce()
+        {
+            Post("/stores/lionjobstore", "{\"action\":\"create\",\"jobName\":\"Old pages\"}");
+            var workspace = _repository.GetChildren<Workspace>(ContentReference.RootPage).Single();
+            var project = _repository.GetChildren<TranslationProject>(workspace.ContentLink).Single();
+
+            var archived = Post("/stores/archiveprojectstore", "{\"id\":\"" + project.ContentLink.ID + "\",\"archive\":true}");
+            var first = _client.PostAsync("/jobs/TranslationMigrationStatus", null).Result.Content.ReadAsStringAsync().Result;
+            var second = _client.PostAsync("/jobs/TranslationMigrationStatus", null).Result.Content.ReadAsStringAsync().Result;
+
+            Assert.That((bool)archived["error"], Is.False, (string)archived["errorMessage"]);
+            Assert.That(_repository.GetChildren<TranslationProject>(workspace.ContentLink).Single().Archive, Is.True);
+            Assert.That(first, Is.Not.EqualTo(second));
+            Assert.That(second, Is.EqualTo("The migration was ran on this website"));
+        }
     }
 }
