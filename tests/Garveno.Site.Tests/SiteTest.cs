@@ -114,5 +114,31 @@ namespace Garveno.Site.Tests
             Assert.That(first, Is.Not.EqualTo(second));
             Assert.That(second, Is.EqualTo("The migration was ran on this website"));
         }
+    
+        [Test]
+        public void AnAssetsErrorIsListedWithItsTypeAndTheLogsPageIsFound()
+        {
+            var page = _repository.GetDefault<global::Site.StandardPage>(ContentReference.RootPage);
+            page.Name = "About us";
+            var pageLink = _repository.Save(page, SaveAction.Publish, AccessLevel.NoAccess);
+            Post("/stores/lionjobstore", "{\"action\":\"create\",\"jobName\":\"Site pages\"}");
+            var workspace = _repository.GetChildren<Workspace>(ContentReference.RootPage).Single();
+            var project = _repository.GetChildren<TranslationProject>(workspace.ContentLink).Single();
+            var asset = _repository.GetDefault<TranslationProjectAsset>(project.ContentLink);
+            asset.Name = "About us (sv)";
+            asset.ItemRef = pageLink.ToReferenceWithoutVersion();
+            asset.AssetStatus = AssetEnum.InTranslation;
+            asset.IsError = true;
+            asset.Log = "[Garveno Error] The file could not be read";
+            _repository.Save(asset, SaveAction.Publish, AccessLevel.NoAccess);
+
+            var list = JObject.Parse(_client.GetStringAsync("/stores/translationprojectasseterrorlogsliststore").Result);
+            var logsPage = JObject.Parse(_client.GetStringAsync("/stores/asseterrorlogsstore").Result);
+
+            Assert.That((int)list["recordsTotal"], Is.EqualTo(1));
+            Assert.That((string)list["data"][0]["errorType"], Is.EqualTo("Translation Error"));
+            Assert.That((string)list["data"][0]["errorDetails"], Does.Contain("could not be read"));
+            Assert.That((string)logsPage["pageRef"], Is.EqualTo(_repository.GetChildren<AssetErrorLogs>(ContentReference.RootPage).Single().ContentLink.ID.ToString()));
+        }
     }
 }
