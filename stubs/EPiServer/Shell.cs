@@ -67,9 +67,10 @@ namespace EPiServer.Shell.Services.Rest
 
     public static class SortColumnExtensions
     {
-        /// <summary>Orders by the named property, descending when the column says so.</summary>
+        /// <summary>Orders by the named property, descending when the column says so; no column keeps the order.</summary>
         public static IOrderedQueryable<T> OrderBy<T>(this IQueryable<T> source, SortColumn sortColumn)
         {
+            if (string.IsNullOrEmpty(sortColumn?.ColumnName)) return source.OrderBy(x => 0);
             var item = System.Linq.Expressions.Expression.Parameter(typeof(T));
             var key = System.Linq.Expressions.Expression.Convert(System.Linq.Expressions.Expression.PropertyOrField(item, sortColumn.ColumnName), typeof(object));
             var selector = System.Linq.Expressions.Expression.Lambda<Func<T, object>>(key, item);

@@ -10,6 +10,7 @@ using EPiServer.Security;
 using Garveno.Translate;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.DependencyInjection;
+using Newtonsoft.Json.Linq;
 using NUnit.Framework;
 
 namespace Garveno.Site.Tests
@@ -107,6 +108,11 @@ namespace Garveno.Site.Tests
             var updated = _repository.GetChildren<TranslationProjectAsset>(projectLink).Single();
             Assert.That(updated.AssetStatus, Is.EqualTo(AssetEnum.ReadyForImport), answer);
             Assert.That(updated.DownloadedXML, Does.Contain("<Page Id=\"" + pageLink.ID + "\""));
+            var languages = JObject.Parse(_client.GetStringAsync("/stores/projecttranslationlanguageliststore/" + projectLink.ID).Result);
+            var assets = JObject.Parse(_client.GetStringAsync("/stores/projectassetliststore/" + projectLink.ID + "?language=sv-SE&draw=1&start=0&length=10").Result);
+            Assert.That((string)languages["data"][0]["status"], Is.EqualTo("Ready for import"));
+            Assert.That((bool)languages["data"][0]["canImport"], Is.True);
+            Assert.That(assets["data"].Count(), Is.EqualTo(1), assets.ToString());
         }
     }
 }

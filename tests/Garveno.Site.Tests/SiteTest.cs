@@ -51,7 +51,7 @@ namespace Garveno.Site.Tests
         }
 
         [Test]
-        public void WorkspaceStoreMakesTheFirstProjectOnce()
+        public void WorkspaceStoreMakesTheFirstProjectOnceAndSettingsAreRead()
         {
             var workspace = _repository.GetChildren<Workspace>(ContentReference.RootPage).Single();
 
@@ -62,6 +62,10 @@ namespace Garveno.Site.Tests
             var project = _repository.GetChildren<TranslationProject>(workspace.ContentLink).Single();
             Assert.That(project.Name, Is.EqualTo("Project 1"));
             Assert.That(project.Pages, Is.EqualTo(project.ContentLink.ID));
+            var settings = JObject.Parse(_client.GetStringAsync("/stores/settingstore").Result);
+            Assert.That((string)settings["pageRef"], Is.EqualTo(workspace.ContentLink.ID.ToString()));
+            var signedIn = JObject.Parse(_client.GetStringAsync("/stores/authenticationstore/0").Result);
+            Assert.That((bool)signedIn["result"], Is.True);
         }
     
         private JObject Post(string url, string json)
