@@ -77,11 +77,16 @@ namespace Garveno.Site.Tests
         }
 
         [Test]
-        public void PagesArePickedForAProjectFromTheTree()
+        public void PagesAndTheirBlocksArePickedForAProject()
         {
+            var teaser = _repository.GetDefault<global::Site.TeaserBlock>(ContentReference.GlobalBlockFolder);
+            teaser.Name = "Contact teaser";
+            teaser.Heading = "Call us";
+            var teaserLink = _repository.Save(teaser, SaveAction.Publish, AccessLevel.NoAccess);
             var page = _repository.GetDefault<global::Site.StandardPage>(ContentReference.RootPage);
             page.Name = "About us";
             page.Heading = "Who we are";
+            page.MainContentArea = new ContentArea { Items = { new ContentAreaItem { ContentLink = teaserLink.ToReferenceWithoutVersion() } } };
             var pageLink = _repository.Save(page, SaveAction.Publish, AccessLevel.NoAccess);
             var created = Post("/stores/lionjobstore", "{\"action\":\"create\",\"jobName\":\"Site pages\"}");
             var workspace = _repository.GetChildren<Workspace>(ContentReference.RootPage).Single();
@@ -93,6 +98,11 @@ namespace Garveno.Site.Tests
             var answer = JObject.Parse(raw);
 
             Assert.That(answer["result"].Select(n => (string)n["name"]), Does.Contain("About us"));
+
+            var related = Post("/stores/lioncontentstore", "{\"action\":\"fromonenode\",\"contentId\":" + pageLink.ID + ",\"id\":" + project.ContentLink.ID + "}");
+            var types = JObject.Parse(_client.GetStringAsync("/stores/lioncontenttypestore/" + _repository.Get<IContent>(pageLink).ContentTypeID).Result);
+            Assert.That(related["result"].Select(n => (string)n["name"]), Is.EquivalentTo(new[] { "About us", "Contact teaser" }));
+            Assert.That(types["result"].Select(n => (string)n["name"]), Is.SupersetOf(new[] { "Heading", "MainBody", "MainContentArea" }));
 
             var picked = Post("/stores/translationprojecteditorstore", project.ContentLink.ID + "_" + pageLink.ID);
             Assert.That((bool)picked["error"], Is.False, (string)picked["errorMessage"]);
