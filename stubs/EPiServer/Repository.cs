@@ -263,8 +263,10 @@ namespace EPiServer
                 var stored = (ContentData)basic.CreateWritableClone();
                 var publish = (action & SaveAction.Publish) == SaveAction.Publish;
                 var current = content.ContentLink?.WorkID > 0 ? node.Versions.FirstOrDefault(v => v.WorkId == content.ContentLink.WorkID) : node.Versions.LastOrDefault(v => v.Language == language);
-                var newVersion = current == null || (action & SaveAction.ForceNewVersion) == SaveAction.ForceNewVersion
-                    || (action & SaveAction.ForceCurrentVersion) != SaveAction.ForceCurrentVersion && ((IVersionable)current.Content).Status == VersionStatus.Published && !publish;
+                // ForceCurrentVersion updates the version in place, keeping its state, and wins over ForceNewVersion.
+                var inPlace = current != null && (action & SaveAction.ForceCurrentVersion) == SaveAction.ForceCurrentVersion;
+                var newVersion = !inPlace && (current == null || (action & SaveAction.ForceNewVersion) == SaveAction.ForceNewVersion
+                    || ((IVersionable)current.Content).Status == VersionStatus.Published && !publish);
                 if (newVersion)
                 {
                     current = new Version { WorkId = _nextWorkId++, Language = language };
@@ -276,6 +278,10 @@ namespace EPiServer
                         ((IVersionable)v.Content).Status = VersionStatus.PreviouslyPublished;
                     ((IVersionable)stored).Status = VersionStatus.Published;
                     ((IVersionable)stored).StartPublish ??= DateTime.Now;
+                }
+                else if (inPlace)
+                {
+                    ((IVersionable)stored).Status = ((IVersionable)current.Content).Status;
                 }
                 else if (((IVersionable)stored).Status == VersionStatus.NotCreated || ((IVersionable)stored).Status == VersionStatus.Published)
                 {

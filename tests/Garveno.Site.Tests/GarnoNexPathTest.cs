@@ -113,6 +113,13 @@ namespace Garveno.Site.Tests
             Assert.That((string)languages["data"][0]["status"], Is.EqualTo("Ready for import"));
             Assert.That((bool)languages["data"][0]["canImport"], Is.True);
             Assert.That(assets["data"].Count(), Is.EqualTo(1), assets.ToString());
+
+            var translated = (TranslationProject)_repository.Get<TranslationProject>(projectLink.ToReferenceWithoutVersion()).CreateWritableClone();
+            translated.Status = 1;
+            translated.Content = new ContentArea { Items = { new ContentAreaItem { ContentLink = pageLink.ToReferenceWithoutVersion() } } };
+            _repository.Save(translated, SaveAction.Publish, AccessLevel.NoAccess);
+            var done = _client.PostAsync("/stores/garnonexstore", new StringContent(projectLink.ID.ToString())).Result.Content.ReadAsStringAsync().Result;
+            Assert.That(_repository.Get<TranslationProject>(projectLink.ToReferenceWithoutVersion()).Status, Is.EqualTo(2), done);
         }
     }
 }

@@ -100,6 +100,8 @@ namespace Garveno.Site.Tests
             Assert.That(answer["result"].Select(n => (string)n["name"]), Does.Contain("About us"));
 
             var related = Post("/stores/lioncontentstore", "{\"action\":\"fromonenode\",\"contentId\":" + pageLink.ID + ",\"id\":" + project.ContentLink.ID + "}");
+            var blocks = JObject.Parse(_client.GetStringAsync("/stores/translationprojectblocktreestore/" + ContentReference.GlobalBlockFolder.ID + ";" + project.ContentLink.ID).Result);
+            Assert.That(blocks.ToString(), Does.Contain("Contact teaser"));
             var types = JObject.Parse(_client.GetStringAsync("/stores/lioncontenttypestore/" + _repository.Get<IContent>(pageLink).ContentTypeID).Result);
             Assert.That(related["result"].Select(n => (string)n["name"]), Is.EquivalentTo(new[] { "About us", "Contact teaser" }));
             Assert.That(types["result"].Select(n => (string)n["name"]), Is.SupersetOf(new[] { "Heading", "MainBody", "MainContentArea" }));

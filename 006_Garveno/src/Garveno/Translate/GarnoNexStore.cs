@@ -54,6 +54,7 @@ namespace Garveno.Translate
                     }
                 }
 
+                project = (TranslationProject)project.CreateWritableClone();
                 project.Status = 2;
                 repository.Save(project, SaveAction.ForceCurrentVersion | SaveAction.SkipValidation, AccessLevel.NoAccess);
             }
