@@ -62,8 +62,8 @@ namespace Garveno.Site.Tests
         [TearDown]
         public void TearDown()
         {
-            _client.Dispose();
-            _site.Dispose();
+            _client?.Dispose();
+            _site?.Dispose();
         }
 
         [Test]

@@ -127,6 +127,11 @@ namespace Garveno.Site.Tests
 
             Assert.That((bool)archived["error"], Is.False, (string)archived["errorMessage"]);
             Assert.That(_repository.GetChildren<TranslationProject>(workspace.ContentLink).Single().Archive, Is.True);
+            var archivedList = JObject.Parse(_client.GetStringAsync("/stores/selecttranslationprojectasssetliststore/true").Result);
+            var activeList = JObject.Parse(_client.GetStringAsync("/stores/selecttranslationprojectasssetliststore/false").Result);
+            Assert.That(archivedList["projectNames"].Select(p => (string)p["text"]), Is.EqualTo(new[] { "Old pages" }));
+            Assert.That(activeList["projectNames"], Is.Empty);
+            Assert.That(activeList["languages"].Select(l => (string)l["value"]), Is.EqualTo(new[] { "en", "sv", "de" }));
             Assert.That(first, Is.Not.EqualTo(second));
             Assert.That(second, Is.EqualTo("The migration was ran on this website"));
         }
