@@ -298,7 +298,7 @@ namespace EPiServer
         {
             lock (_lock)
             {
-                foreach (var child in GetDescendents(contentLink)) _nodes.Remove(child.ID);
+                DeleteChildren(contentLink, forceDelete, access);
                 _nodes.Remove(contentLink.ID);
             }
         }

@@ -212,7 +212,7 @@ namespace EPiServer.Shell.ObjectEditing.EditorDescriptors
             if (ClientEditingClass != null) metadata.ClientEditingClass = ClientEditingClass;
             if (LayoutClass != null) metadata.LayoutClass = LayoutClass;
             if (SelectionFactoryType != null) metadata.SelectionFactoryType = SelectionFactoryType;
-            foreach (var item in EditorConfiguration) metadata.EditorConfiguration[item.Key] = item.Value;
+            SetEditorConfiguration(metadata);
         }
     }
 
