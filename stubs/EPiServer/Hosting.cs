@@ -74,6 +74,8 @@ namespace EPiServer.Hosting
                 var execute = type.GetMethod("Execute", BindingFlags.Public | BindingFlags.Static | BindingFlags.Instance, Type.EmptyTypes);
                 jobs.Save(new ScheduledJob { Name = plugIn.DisplayName ?? type.Name, MethodName = "Execute", TypeName = type.FullName, AssemblyName = type.Assembly.GetName().Name, IsStaticMethod = execute?.IsStatic == true, IsEnabled = true });
             }
+            // The edit UI's user is signed in: every request runs as the site's principal.
+            app.Use((context, next) => { context.User = (System.Security.Claims.ClaimsPrincipal)EPiServer.Security.PrincipalInfo.CurrentPrincipal; return next(); });
             app.MapControllers();
             app.MapPost("/jobs/{name}", (string name) =>
             {

@@ -3,7 +3,7 @@
  * events a connector puts on the platform's queue (the target account's queue), takes the asset
  * files from the connector's bucket, and answers on the connector's queue (the source account's):
  * for each asset and target language of a submitted project it stores a target file made from the
- * source file, sends UpdatedAssetTaskState and ReviewAssetTask, then CompletedProject; an asset
+ * source file (the text of what the file marks Translate="true" gets "[language] " in front), sends UpdatedAssetTaskState and ReviewAssetTask, then CompletedProject; an asset
  * that is not XML gets a ProcessingError. Cancel, approval and heartbeat events are recorded.
  *
  * Run: dotnet run --project stubs/GarnoNexPlatform -- source-account.xml target-account.xml
@@ -106,7 +106,8 @@ namespace GarnoNexPlatform
                 foreach (string language in asset.getTargetLanguageCodes() ?? new string[0])
                 {
                     var target = new XDocument(source);
-                    foreach (XText text in target.DescendantNodes().OfType<XText>().Where(t => t.Value.Trim().Length > 0))
+                    foreach (XText text in target.DescendantNodes().OfType<XText>().Where(t => t.Value.Trim().Length > 0
+                        && (string)t.Parent.AncestorsAndSelf().Attributes("Translate").FirstOrDefault() == "true"))
                         text.Value = "[" + language + "] " + text.Value;
                     string assetTaskId = IdGenerator.createId();
                     storage.uploadAssetTaskVersion(assetTaskId, asset.getFileExt(), new UTF8Encoding(false).GetBytes(target.ToString()));

@@ -103,7 +103,7 @@ namespace GarnoNex.Sdk.Tests
         [Test]
         public void SendProject_StoresEachAssetAndSendsOneEventPerAssetAndTheSubmit()
         {
-            string projectId = sendProject("<page><title>One</title></page>", "<page><title>Two</title></page>");
+            string projectId = sendProject("<page><title Translate=\"true\">One</title></page>", "<page><title Translate=\"true\">Two</title></page>");
 
             Assert.IsNotEmpty(projectId);
             var storage = new StorageAdminServiceS3();
@@ -116,7 +116,7 @@ namespace GarnoNex.Sdk.Tests
         [Test]
         public void ReadProjectMessage_ReviewDownloadsTheTranslationAndApprovesIt()
         {
-            sendProject("<page><title>One</title></page>", "<page><title>Two</title></page>");
+            sendProject("<page><title Translate=\"true\">One</title></page>", "<page><title Translate=\"true\">Two</title></page>");
             platform.processPending();
 
             var reviews = readAll().Where(m => m.Type == ProjectMessageModelType.ReadyForReview).ToList();
@@ -158,7 +158,7 @@ namespace GarnoNex.Sdk.Tests
         [Test]
         public void ReadProject_GathersTheStateOfThatProject()
         {
-            string projectId = sendProject("<page><title>One</title></page>", "<page><title>Two</title></page>");
+            string projectId = sendProject("<page><title Translate=\"true\">One</title></page>", "<page><title Translate=\"true\">Two</title></page>");
             sendProject("<page><title>Other</title></page>");
             platform.processPending();
 

@@ -34,8 +34,8 @@ namespace Garveno.Site.Tests
                 + bucket + "</storageBucket><queueEndpoint>" + queue + "</queueEndpoint></account>";
         }
 
-        [SetUp]
-        public void SetUp()
+        /// <summary>The connector's (source) and the platform's (target) GarnoNex accounts, with their queues and bucket on moto_server.</summary>
+        internal static (string Source, string Target, string SourceId) Accounts()
         {
             var run = Guid.NewGuid().ToString("N").Substring(0, 12);
             var queues = new QueueAdminServiceSQS();
@@ -45,9 +45,17 @@ namespace Garveno.Site.Tests
             storage.setPublicKey("test");
             storage.setPrivateKey("test");
             storage.createStorageBucket("garnonex-" + run);
-            _sourceId = "source-" + run;
-            var sourceXml = _sourceXml = Account(_sourceId, queues.createQueue("connector-" + run), "garnonex-" + run);
-            var targetXml = _targetXml = Account("target-" + run, queues.createQueue("platform-" + run), "garnonex-" + run);
+            return (Account("source-" + run, queues.createQueue("connector-" + run), "garnonex-" + run),
+                Account("target-" + run, queues.createQueue("platform-" + run), "garnonex-" + run), "source-" + run);
+        }
+
+        [SetUp]
+        public void SetUp()
+        {
+            var (sourceXml, targetXml, sourceId) = Accounts();
+            _sourceXml = sourceXml;
+            _targetXml = targetXml;
+            _sourceId = sourceId;
             _platform = new GarnoNexPlatform.Platform(sourceXml, targetXml);
 
             _site = new WebApplicationFactory<Program>();

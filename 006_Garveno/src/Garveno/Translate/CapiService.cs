@@ -78,6 +78,7 @@ namespace Garveno.Translate
 
             // MUS-8943 ensure caching of token
             CapiApiConstant.Token = getTokenResult;
+            _apiService.SetClient();
         }
 
         public async Task<TranslationJob> PostJobCapiApiAsync(PostJobRequestDto jobRequest, CancellationToken cancellationToken = default)

@@ -199,8 +199,8 @@ namespace Garveno.Translate
         }
 
         /// <summary>
-        /// Builds a send model with no file content; the asset is identified only by the IDs stored
-        /// in its asset map.
+        /// Builds a send model with no file content: the asset's DTO, which the grouped file is made
+        /// from, and the IDs stored in its asset map.
         /// </summary>
         private SendProjectAssetModel GetProjectAssetModel(
             TranslationProject translationProject,
@@ -214,6 +214,7 @@ namespace Garveno.Translate
         {
 
             SendProjectAssetModel result = new SendProjectAssetModel();
+            result.Asset = ProcessAsset(translationProject, content, contentName, pageProperties, isBlock, assetMap);
             result.CmsJobId = content.ContentLink.ID.ToString();
             result.CmsAssetId = assetMap.ContentLink.ID;
             result.Name = contentName;

@@ -4,29 +4,29 @@ namespace Garveno.Translate
 {
     /// <summary>
     /// The values of a translation project's Status. The classes below name them for each part of
-    /// the add-on; all of them share one scale, in the order a project moves through:
-    /// new, sending, sent, in translation, delivered, importing, imported, processed, completed
-    /// (published), closed, then the end states cancelled, inactive, failed and no file.
+    /// the add-on; all of them share one scale, the AssetEnum scale, because the job service sets a
+    /// project's Status to the lowest AssetStatus of its assets: new, sending, in translation (sent),
+    /// delivered (ready for import), importing, imported, processed (publishing), completed
+    /// (published), cancelled, then the states no asset has: closed, inactive, failed and no file.
     /// </summary>
     internal static class StatusScale
     {
-        public const int New = 0;
-        public const int Sending = 1;
-        public const int Sent = 2;
-        public const int InTranslation = 3;
-        public const int Delivered = 4;
-        public const int Importing = 5;
-        public const int Imported = 6;
-        public const int ComplexProccessed = 7;
-        public const int Completed = 8;
-        public const int Published = 9;
-        public const int Closed = 10;
-        public const int Cancelled = 11;
-        public const int InActive = 12;
-        public const int TranslationFailed = 13;
-        public const int NoFile = 14;
+        public const int New = (int)AssetEnum.Draft;
+        public const int Sending = (int)AssetEnum.Sending;
+        public const int Sent = (int)AssetEnum.InTranslation;
+        public const int InTranslation = (int)AssetEnum.InTranslation;
+        public const int Delivered = (int)AssetEnum.ReadyForImport;
+        public const int Importing = (int)AssetEnum.Importing;
+        public const int Imported = (int)AssetEnum.Imported;
+        public const int ComplexProccessed = (int)AssetEnum.Publishing;
+        public const int Completed = (int)AssetEnum.Published;
+        public const int Published = (int)AssetEnum.Published;
+        public const int Cancelled = (int)AssetEnum.Cancelled;
+        public const int Closed = 15;
+        public const int InActive = 16;
+        public const int TranslationFailed = 17;
+        public const int NoFile = 18;
     }
-
     public static class TranslationStatusEnum
     {
         public const int None = StatusScale.New;
@@ -36,7 +36,7 @@ namespace Garveno.Translate
         public const int RequestSending = StatusScale.Sending;
         public const int SendingComplete = StatusScale.Sent;
         public const int Sent = StatusScale.Sent;
-        public const int InProgress = StatusScale.InTranslation;
+        public const int InProgress = StatusScale.Sending;
         public const int Done = StatusScale.Delivered;
         public const int Cancelled = StatusScale.Cancelled;
         public const int InActive = StatusScale.InActive;
@@ -63,7 +63,7 @@ namespace Garveno.Translate
     public static class ProjectStatusEnum
     {
         public const int Sent = StatusScale.Sent;
-        public const int InProgress = StatusScale.InTranslation;
+        public const int InProgress = StatusScale.Sending;
         public const int Completed = StatusScale.Completed;
         public const int Cancelled = StatusScale.Cancelled;
     }
@@ -73,7 +73,7 @@ namespace Garveno.Translate
         public const int New = StatusScale.New;
         public const int Created = StatusScale.New;
         public const int NotYetActivated = StatusScale.New;
-        public const int SendToTranslation = StatusScale.Sent;
+        public const int SendToTranslation = StatusScale.Sending;
         public const int InTranslation = StatusScale.InTranslation;
         public const int ReadyForGarveno = StatusScale.Delivered;
         public const int PostReadyForReview = StatusScale.Delivered;
