@@ -381,7 +381,10 @@ namespace EPiServer
             {
                 if (!_nodes.TryGetValue(contentLink.ID, out var node)) return null;
                 var version = node.Versions.LastOrDefault(v => v.Language == (languageBranchName ?? node.MasterLanguage));
-                return version == null ? null : ToVersion(node, version);
+                if (version == null) return null;
+                var commonDraft = ToVersion(node, version);
+                commonDraft.IsCommonDraft = true;
+                return commonDraft;
             }
         }
 

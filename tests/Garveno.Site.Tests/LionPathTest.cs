@@ -4,6 +4,7 @@ using System.Net.Http;
 using System.Threading;
 using EPiServer;
 using EPiServer.Core;
+using EPiServer.DataAbstraction;
 using EPiServer.DataAccess;
 using EPiServer.Security;
 using Garveno.Translate;
@@ -133,21 +134,54 @@ namespace Garveno.Site.Tests
             Assert.That(_lion.Jobs, Is.Empty);
         }
 
+        /// <summary>Sends the project, lets the platform translate it, reads its answers and imports them.</summary>
+        private JObject SendAndImport(TranslationProject project)
+        {
+            var sent = Post("/stores/translationprojectstore", project.ContentLink.ID.ToString());
+            Assert.That((bool)sent["error"], Is.False, (string)sent["errorMessage"]);
+            Assert.That(_lion.Jobs.Values.Select(j => j.StatusCode), Is.EqualTo(new[] { "PENDING_DELIVERY" }), Stored(project).ErrorMessage);
+            _platform.processPending();
+            _client.PostAsync("/jobs/GarnoNexTranslationProjectsJob", null).Wait();
+            return Post("/stores/importprojectstore", project.ContentLink.ID.ToString());
+        }
+
+        private bool Published(ContentReference content, string language) => _site.Services.GetRequiredService<IContentVersionRepository>()
+            .List(content).Any(v => v.LanguageBranch == language && v.Status == VersionStatus.Published);
+
         [Test]
         public void TranslationsComeBackAndAreImported()
         {
             var project = Project();
-            var sent = Post("/stores/translationprojectstore", project.ContentLink.ID.ToString());
-            Assert.That((bool)sent["error"], Is.False, (string)sent["errorMessage"]);
-            Assert.That(_lion.Jobs.Values.Select(j => j.StatusCode), Is.EqualTo(new[] { "PENDING_DELIVERY" }), Stored(project).ErrorMessage + Stored(project).Log);
 
-            _platform.processPending();
-            var read = _client.PostAsync("/jobs/GarnoNexTranslationProjectsJob", null).Result.Content.ReadAsStringAsync().Result;
-            var imported = Post("/stores/importprojectstore", project.ContentLink.ID.ToString());
+            var imported = SendAndImport(project);
 
-            Assert.That((bool)imported["error"], Is.False, (string)imported["errorMessage"] + read);
-            var swedish = _repository.Get<global::Site.StandardPage>(_about, new LanguageSelector("sv"));
-            Assert.That(swedish.Heading, Is.EqualTo("[sv-se] Who we are"), read);
+            Assert.That((bool)imported["error"], Is.False, (string)imported["errorMessage"]);
+            Assert.That(_repository.Get<global::Site.StandardPage>(_about, new LanguageSelector("sv")).Heading, Is.EqualTo("[sv-se] Who we are"));
+            Assert.That(_repository.Get<global::Site.TeaserBlock>(_teaser, new LanguageSelector("de")).Heading, Is.EqualTo("[de-de] Call us"));
+            Assert.That(Stored(project).Status, Is.EqualTo((int)AssetEnum.Imported));
+            WaitFor(() => _lion.Jobs.Values.Single().Requests.All(r => r.StatusCode == "FINISHED"));
+            Assert.That(_lion.Jobs.Values.Single().Requests.Select(r => r.StatusCode), Is.All.EqualTo("FINISHED"));
+        }
+
+        [Test]
+        public void ImportedTranslationsArePublishedByLanguageAndOnSchedule()
+        {
+            var project = Project();
+            SendAndImport(project);
+
+            var swedish = Post("/stores/publishprojectlanguagestore", "{\"id\":\"" + project.ContentLink.ID + "\",\"language\":\"sv-se\"}");
+            Assert.That((bool)swedish["error"], Is.False, (string)swedish["errorMessage"]);
+            Assert.That(Published(_about, "sv") && Published(_contact, "sv"), Is.True);
+            Assert.That(Published(_about, "de"), Is.False);
+
+            var scheduled = (TranslationProject)Stored(project).CreateWritableClone();
+            scheduled.PublishDateLion = DateTime.UtcNow.AddMinutes(-1);
+            _repository.Save(scheduled, SaveAction.Publish, AccessLevel.NoAccess);
+            var answer = _client.PostAsync("/jobs/LionSchedulePublishJob", null).Result.Content.ReadAsStringAsync().Result;
+            WaitFor(() => Published(_about, "de"));
+
+            Assert.That(answer, Does.Contain("Published 1 Jobs"));
+            Assert.That(Published(_about, "de") && Published(_teaser, "de"), Is.True);
         }
     }
 }
