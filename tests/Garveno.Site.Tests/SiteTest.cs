@@ -132,6 +132,9 @@ namespace Garveno.Site.Tests
             Assert.That(archivedList["projectNames"].Select(p => (string)p["text"]), Is.EqualTo(new[] { "Old pages" }));
             Assert.That(activeList["projectNames"], Is.Empty);
             Assert.That(activeList["languages"].Select(l => (string)l["value"]), Is.EqualTo(new[] { "en", "sv", "de" }));
+            var archivedProjects = Post("/stores/translationprojectliststore/true", "");
+            Assert.That(archivedProjects["data"].Select(p => (string)p["projectName"]), Is.EqualTo(new[] { "Old pages" }), archivedProjects.ToString());
+            Assert.That(Post("/stores/translationprojectliststore/false", "")["data"], Is.Empty);
             Assert.That(first, Is.Not.EqualTo(second));
             Assert.That(second, Is.EqualTo("The migration was ran on this website"));
         }
