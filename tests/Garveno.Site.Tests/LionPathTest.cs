@@ -151,13 +151,18 @@ namespace Garveno.Site.Tests
         [Test]
         public void TranslationsComeBackAndAreImported()
         {
+            var teaserType = _repository.Get<IContent>(_teaser).ContentTypeID;
+            var properties = JObject.Parse(_client.GetStringAsync("/stores/lionworkspacesettingstore/" + teaserType).Result)["result"];
+            var heading = properties.Single(p => (string)p["name"] == "Heading")["id"];
+            Post("/stores/lionworkspacesettingstore", "{\"action\":\"restrictproperties\",\"notTranslateIds\":[" + heading + "]}");
             var project = Project();
 
             var imported = SendAndImport(project);
 
             Assert.That((bool)imported["error"], Is.False, (string)imported["errorMessage"]);
             Assert.That(_repository.Get<global::Site.StandardPage>(_about, new LanguageSelector("sv")).Heading, Is.EqualTo("[sv-se] Who we are"));
-            Assert.That(_repository.Get<global::Site.TeaserBlock>(_teaser, new LanguageSelector("de")).Heading, Is.EqualTo("[de-de] Call us"));
+            Assert.That(_repository.Get<global::Site.StandardPage>(_contact, new LanguageSelector("de")).Heading, Is.EqualTo("[de-de] Where we are"));
+            Assert.That(_repository.Get<global::Site.TeaserBlock>(_teaser, new LanguageSelector("de")).Heading, Is.EqualTo("Call us"));
             Assert.That(Stored(project).Status, Is.EqualTo((int)AssetEnum.Imported));
             WaitFor(() => _lion.Jobs.Values.Single().Requests.All(r => r.StatusCode == "FINISHED"));
             Assert.That(_lion.Jobs.Values.Single().Requests.Select(r => r.StatusCode), Is.All.EqualTo("FINISHED"));
