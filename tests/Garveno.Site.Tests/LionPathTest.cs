@@ -134,6 +134,20 @@ namespace Garveno.Site.Tests
             Assert.That(_lion.Jobs, Is.Empty);
         }
 
+        [Test]
+        public void TheBackgroundJobSendsAProjectMarkedForSending()
+        {
+            var project = Project();
+
+            var marked = Post("/stores/translationprojectstore", project.ContentLink.ID + ";Sending");
+            var answer = _client.PostAsync("/jobs/TranslationBackgroundWorkJob", null).Result.Content.ReadAsStringAsync().Result;
+
+            Assert.That((bool)marked["error"], Is.False, (string)marked["errorMessage"]);
+            Assert.That(answer, Is.EqualTo("Cycle has been run"));
+            Assert.That(_lion.Jobs.Values.Select(j => j.StatusCode), Is.EqualTo(new[] { "PENDING_DELIVERY" }), Stored(project).ErrorMessage);
+            Assert.That(Stored(project).JobId, Is.EqualTo(_lion.Jobs.Keys.Single()));
+        }
+
         /// <summary>Sends the project, lets the platform translate it, reads its answers and imports them.</summary>
         private JObject SendAndImport(TranslationProject project)
         {

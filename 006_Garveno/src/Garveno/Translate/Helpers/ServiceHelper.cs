@@ -896,6 +896,7 @@ namespace Garveno.Translate.Helpers
 
             foreach (TranslationProject item in projectItems)
             {
+                _apiSetting = await ConnectorHelper.GetApiAccessSetting(workspace).ConfigureAwait(false);
                 await DoProjectSendItem(contentRepository, workspace, item).ConfigureAwait(false);
             }
         }
