@@ -27,6 +27,7 @@ namespace Garveno.Translate
         public const int TranslationFailed = 17;
         public const int NoFile = 18;
     }
+
     public static class TranslationStatusEnum
     {
         public const int None = StatusScale.New;
