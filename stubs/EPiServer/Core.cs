@@ -133,6 +133,7 @@ namespace EPiServer.Core
         }
 
         public object GetPropertyValue(string name) => this[name];
+        public T GetPropertyValue<T>(string name) => this[name] is T value ? value : default;
 
         public virtual object CreateWritableClone()
         {

@@ -91,9 +91,10 @@ namespace EPiServer.DataAbstraction
         public string DisplayName { get; set; }
         public Guid GUID { get; set; }
         public Type ModelType { get; set; }
-        public string ModelTypeString => ModelType?.FullName;
+        public string ModelTypeString { get; set; }
         public bool IsAvailable { get; set; } = true;
         public IList<PropertyDefinition> PropertyDefinitions { get; } = new List<PropertyDefinition>();
+        public ContentType CreateWritableClone() => (ContentType)MemberwiseClone();
     }
 
     public class PageType : ContentType { }
@@ -108,6 +109,7 @@ namespace EPiServer.DataAbstraction
         IEnumerable<ContentType> List();
         void Save(ContentType contentType);
         void Delete(ContentType contentType);
+        void Delete(Type modelType);
     }
 
     /// <summary>Content types made from the model classes, registered on first use.</summary>
@@ -124,7 +126,7 @@ namespace EPiServer.DataAbstraction
                 if (found != null || modelType.IsAbstract || modelType.IsInterface || !typeof(ContentData).IsAssignableFrom(modelType)) return found;
                 var attribute = modelType.GetCustomAttributes().FirstOrDefault(a => a.GetType().Name == "ContentTypeAttribute");
                 var guid = attribute?.GetType().GetProperty("GUID")?.GetValue(attribute) as string;
-                var contentType = new ContentType { ID = _types.Count + 1, Name = modelType.Name, DisplayName = modelType.Name, ModelType = modelType, GUID = Guid.TryParse(guid, out var g) ? g : Guid.NewGuid() };
+                var contentType = new ContentType { ID = _types.Count + 1, Name = modelType.Name, DisplayName = modelType.Name, ModelType = modelType, ModelTypeString = modelType.AssemblyQualifiedName, GUID = Guid.TryParse(guid, out var g) ? g : Guid.NewGuid() };
                 foreach (var property in ((ContentData)Activator.CreateInstance(modelType)).Property.Where(p => p.IsPropertyData))
                     contentType.PropertyDefinitions.Add(new PropertyDefinition { ID = property.PropertyDefinitionID, ContentTypeID = contentType.ID, Name = property.Name, Type = new PropertyDefinitionType { ID = property.PropertyDefinitionID, Name = property.PropertyValueType.Name, DefinitionType = property.PropertyValueType }, LanguageSpecific = property.IsLanguageSpecific });
                 _types.Add(contentType);
@@ -136,8 +138,10 @@ namespace EPiServer.DataAbstraction
         public ContentType Load(string name) { lock (_lock) return _types.FirstOrDefault(t => t.Name == name); }
         public ContentType Load(Guid guid) { lock (_lock) return _types.FirstOrDefault(t => t.GUID == guid); }
         public IEnumerable<ContentType> List() { lock (_lock) return _types.ToList(); }
-        public void Save(ContentType contentType) { lock (_lock) if (!_types.Contains(contentType)) _types.Add(contentType); }
+        /// <summary>Saves the type, in place of the one with its ID (a writable clone replaces its original).</summary>
+        public void Save(ContentType contentType) { lock (_lock) { _types.RemoveAll(t => t.ID == contentType.ID && t != contentType); if (!_types.Contains(contentType)) _types.Add(contentType); } }
         public void Delete(ContentType contentType) { lock (_lock) _types.Remove(contentType); }
+        public void Delete(Type modelType) { lock (_lock) _types.RemoveAll(t => t.ModelType == modelType); }
     }
 
     public class ContentTypeModelRepository

@@ -44,6 +44,7 @@ namespace EPiServer.Hosting
             services.AddSingleton<EPiServer.Framework.Serialization.JsonObjectSerializer>();
             services.AddSingleton<EPiServer.Framework.Serialization.IObjectSerializer>(p => p.GetRequiredService<EPiServer.Framework.Serialization.JsonObjectSerializer>());
             services.AddSingleton<EPiServer.Framework.Serialization.IObjectSerializerFactory>(p => p.GetRequiredService<EPiServer.Framework.Serialization.JsonObjectSerializer>());
+            services.AddSingleton<EPiServer.Framework.Serialization.Internal.ObjectSerializerFactory>();
             services.AddSingleton<EPiServer.Shell.Search.SearchProvidersManager>();
             services.AddServiceConfigurations(assemblies);
             foreach (var type in assemblies.SelectMany(a => a.GetTypes()).Where(t => t.GetCustomAttribute<ScheduledPlugInAttribute>() != null && !t.IsAbstract))

@@ -21,7 +21,6 @@ namespace EPiServer.Configuration { internal static class NamespaceMarker { } }
 namespace EPiServer.Cms.Shell.UI.Rest.Models { internal static class NamespaceMarker { } }
 namespace EPiServer.Cms.Shell { internal static class NamespaceMarker { } }
 namespace EPiServer.Shell.Web.Mvc.Html { internal static class NamespaceMarker { } }
-namespace EPiServer.Framework.Serialization.Internal { internal static class NamespaceMarker { } }
 namespace EPiServer.Find.Cms { internal static class NamespaceMarker { } }
 namespace EPiServer.Core.PropertySettings { internal static class NamespaceMarker { } }
 namespace EPiServer.Shell.Services { internal static class NamespaceMarker { } }

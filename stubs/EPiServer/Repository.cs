@@ -37,6 +37,7 @@ namespace EPiServer
         T CreateLanguageBranch<T>(ContentReference contentLink, LanguageSelector selector) where T : IContentData;
         ContentReference Save(IContent content, SaveAction action, AccessLevel access);
         ContentReference Save(IContent content, SaveAction action);
+        ContentReference Save(IContent content, AccessLevel access);
         void Delete(ContentReference contentLink, bool forceDelete, AccessLevel access);
         void DeleteChildren(ContentReference contentLink, bool forceDelete, AccessLevel access);
         void DeleteLanguageBranch(ContentReference contentLink, string languageBranch, AccessLevel access);
@@ -239,6 +240,7 @@ namespace EPiServer
         }
 
         public ContentReference Save(IContent content, SaveAction action) => Save(content, action, AccessLevel.Edit);
+        public ContentReference Save(IContent content, AccessLevel access) => Save(content, SaveAction.Default, access);
 
         public ContentReference Save(IContent content, SaveAction action, AccessLevel access)
         {

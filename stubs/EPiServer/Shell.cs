@@ -497,3 +497,13 @@ namespace EPiServer.Framework.Serialization
     }
 }
 
+namespace EPiServer.Framework.Serialization.Internal
+{
+    /// <summary>The host's serializer factory: the JSON serializer for every media type asked.</summary>
+    public class ObjectSerializerFactory : IObjectSerializerFactory
+    {
+        private readonly JsonObjectSerializer _json;
+        public ObjectSerializerFactory(JsonObjectSerializer json) { _json = json; }
+        public IObjectSerializer GetSerializer(string mediaType) => _json;
+    }
+}

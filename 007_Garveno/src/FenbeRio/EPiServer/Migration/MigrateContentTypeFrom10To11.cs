@@ -7,7 +7,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Garveno.Translate;
-using Garveno.Translate.Helpers;
+using FenbeRio.Optimizely.Workspace.Helpers;
 using Translate = Garveno.Translate;
 
 namespace FenbeRio.EPiServer.Migration
@@ -73,7 +73,7 @@ namespace FenbeRio.EPiServer.Migration
         {
             var scheduledJobRepository = ServiceLocator.Current.GetInstance<IScheduledJobRepository>();
             var jobs = scheduledJobRepository.List();
-            var assemblyName = typeof(TranslationProjectsJob).Assembly.GetName().Name;
+            var assemblyName = typeof(GarnoNexTranslationProjectsJob).Assembly.GetName().Name;
             foreach (var job in jobs.Where(j => j.AssemblyName.StartsWith(assemblyName) && !j.AssemblyName.Equals(assemblyName)))
             {
                 scheduledJobRepository.Delete(job.ID);
