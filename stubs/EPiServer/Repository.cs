@@ -137,7 +137,12 @@ namespace EPiServer
             return Get<T>(new ContentReference(id), (string)null);
         }
         public T Get<T>(ContentReference contentLink, CultureInfo language) where T : IContentData => Get<T>(contentLink, language?.Name);
-        public T Get<T>(ContentReference contentLink, LanguageSelector selector) where T : IContentData => Get<T>(contentLink, LanguageOf(selector));
+        /// <summary>The content in the selected language; none when the content has no version in it (a missing content throws).</summary>
+        public T Get<T>(ContentReference contentLink, LanguageSelector selector) where T : IContentData
+        {
+            if (TryGet(contentLink, LanguageOf(selector), out T content)) return content;
+            return Load(contentLink, null) != null ? default : Get<T>(contentLink, LanguageOf(selector));
+        }
 
         private T Get<T>(ContentReference contentLink, string language) where T : IContentData
         {

@@ -5,8 +5,10 @@
  * providers, jobs, source files (registered, then uploaded by tus 1.0.0 or one multipart post),
  * requests per target language, support assets, submit, approve, reject, complete, archive and the
  * jobs' status updates. On submit it hands the job's files on to the translation platform through
- * GarnoNex (001), as the connector's GarnoNex path does, with the job id as the assets' native id;
- * the platform's answers reach the site's GarnoNexTranslationProjectsJob on the connector's queue.
+ * GarnoNex (001), as the connector's GarnoNex path does, with the job id as the assets' native id
+ * (or, for a request whose source is the job itself, its target native id as the asset's id and
+ * native id); the platform's answers reach the site's GarnoNexTranslationProjectsJob on the
+ * connector's queue.
  *
  * Run: dotnet run --project stubs/LionServer -- source-account.xml target-account.xml
  * Settings: Urls (default http://127.0.0.1:5090), Lion:ClientId and Lion:ClientSecret (default
@@ -37,7 +39,7 @@ namespace LionServer
 
     public class LionRequest
     {
-        public string RequestId, TargetNativeId, TargetLanguage, FileId, Name, StatusCode = "STARTED";
+        public string RequestId, SourceNativeId, TargetNativeId, TargetLanguage, FileId, Name, StatusCode = "STARTED";
     }
 
     public class Server
@@ -145,7 +147,7 @@ namespace LionServer
                 job.SourceLanguage = (string)body["sourceNativeLanguageCode"];
                 var added = languages.Select((language, i) => new LionRequest
                 {
-                    RequestId = NextId(), TargetLanguage = language, FileId = fileId, Name = (string)body["requestName"],
+                    RequestId = NextId(), TargetLanguage = language, FileId = fileId, Name = (string)body["requestName"], SourceNativeId = (string)body["sourceNativeId"],
                     TargetNativeId = i < nativeIds.Count ? nativeIds[i] : null
                 }).ToList();
                 job.Requests.AddRange(added);
@@ -177,7 +179,12 @@ namespace LionServer
             app.MapGet("/statusupdates", () => Embedded("statusUpdates", _updates.Select(u => new { jobId = u.JobId, statusCode = u.StatusCode, updateTime = u.UpdateTime })));
         }
 
-        /// <summary>Sends the job's files to the translation platform, one asset per file with the languages of its requests.</summary>
+        /// <summary>
+        /// Sends the job's files to the translation platform, one asset per file with the languages
+        /// of its requests. A file whose request has the job itself as its source is sent as that
+        /// request's target (its target native id is the asset's id and native id); the others are
+        /// sent as the job's (the job id is their native id).
+        /// </summary>
         private string Forward(LionJob job)
         {
             var garnoNex = new GarnoNexService(new ConsoleLog());
@@ -189,9 +196,10 @@ namespace LionServer
             };
             foreach (var file in job.Requests.GroupBy(r => r.FileId))
             {
+                var target = file.First().SourceNativeId == job.JobId ? file.First().TargetNativeId : null;
                 model.Assets.Add(new SendProjectAssetModel
                 {
-                    AssetID = Guid.NewGuid().ToString("N"), EPiServerPageID = job.JobId, Name = job.Files[file.Key].Name,
+                    AssetID = target ?? Guid.NewGuid().ToString("N"), EPiServerPageID = target ?? job.JobId, Name = job.Files[file.Key].Name,
                     FileBytes = job.Files[file.Key].Bytes, TargetLanguages = file.Select(r => r.TargetLanguage).ToArray()
                 });
             }

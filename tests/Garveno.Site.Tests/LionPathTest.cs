@@ -132,6 +132,36 @@ namespace Garveno.Site.Tests
             Assert.That((bool)sent["error"], Is.True);
             Assert.That((string)sent["errorMessage"], Does.Contain("No target language selected."));
             Assert.That(_lion.Jobs, Is.Empty);
+            var edited = Post("/stores/translationprojecteditorstore", project.ContentLink.ID + "_" + _about.ID);
+            Assert.That((bool)edited["error"], Is.False, (string)edited["errorMessage"]);
+        }
+
+        [TestCase(true)]
+        [TestCase(false)]
+        public void TheLionJobStoreImportsAndPublishesALanguageOfWhatComesBack(bool grouped)
+        {
+            var workspace = (Workspace)_repository.GetChildren<Workspace>(ContentReference.RootPage).Single().CreateWritableClone();
+            workspace.UseGroupedAssetHandling = grouped;
+            _repository.Save(workspace, SaveAction.Publish, AccessLevel.NoAccess);
+            var project = Project();
+            Post("/stores/lionjobstore", "{\"action\":\"send\",\"id\":" + project.ContentLink.ID + "}");
+            WaitFor(() => _lion.Jobs.Values.Any(j => j.StatusCode == "PENDING_DELIVERY"));
+            _platform.processPending();
+
+            var answer = _client.PostAsync("/jobs/GarnoNexTranslationProjectsJob", null).Result.Content.ReadAsStringAsync().Result;
+            var assets = _repository.GetChildren<TranslationProjectAsset>(project.ContentLink.ToReferenceWithoutVersion());
+            Assert.That(assets.Select(a => a.AssetStatus), Is.All.EqualTo(AssetEnum.ReadyForImport), answer);
+
+            var imported = Post("/stores/lionjobstore", "{\"action\":\"import\",\"id\":" + project.ContentLink.ID + ",\"language\":\"sv-se\"}");
+            WaitFor(() => _repository.GetChildren<TranslationProjectAsset>(project.ContentLink.ToReferenceWithoutVersion()).Any(a => a.AssetStatus == AssetEnum.Imported));
+            Assert.That((bool)imported["error"], Is.False, (string)imported["errorMessage"]);
+            Assert.That(_repository.Get<global::Site.StandardPage>(_about, new LanguageSelector("sv")).Heading, Is.EqualTo("[sv-se] Who we are"));
+            Assert.That(_repository.TryGet<IContent>(_contact, new LanguageSelector("de"), out _), Is.False);
+
+            var published = Post("/stores/lionjobstore", "{\"action\":\"publish\",\"id\":" + project.ContentLink.ID + ",\"language\":\"sv-se\"}");
+            WaitFor(() => Published(_about, "sv") && Published(_teaser, "sv"));
+            Assert.That((bool)published["error"], Is.False, (string)published["errorMessage"]);
+            Assert.That(Published(_about, "sv") && Published(_contact, "sv") && Published(_teaser, "sv"), Is.True);
         }
 
         [Test]

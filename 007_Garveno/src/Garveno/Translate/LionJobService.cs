@@ -189,15 +189,16 @@ namespace Garveno.Translate
             // because content from the repository is read-only.
             var lionJob = _contentRepository.Get<TranslationProject>(new ContentReference(jobId));
             var writeableJob = lionJob.CreateWritableClone() as TranslationProject;
-            writeableJob.IsSending = true;
-            writeableJob.Status = (int)ProjectStatusEnum.InProgress;
-            _contentRepository.Save(writeableJob, SaveAction.ForceCurrentVersion | SaveAction.SkipValidation, AccessLevel.NoAccess);
             // The workspace is the first child of the root page whose type is Workspace.
             // FirstOrDefault yields null when there is none, and that null is passed on to the
             // validator and the send paths.
             var translationWorkspacePageRef = _contentRepository.GetChildren<Workspace>(ContentReference.RootPage).FirstOrDefault();
-            // The validator's return value is not read, so it can stop the send only by throwing.
+            // The validator's return value is not read, so it can stop the send only by throwing,
+            // before the job is saved as sending.
             _lionJobValidatorService.IsJobValidToSend(writeableJob, translationWorkspacePageRef);
+            writeableJob.IsSending = true;
+            writeableJob.Status = (int)ProjectStatusEnum.InProgress;
+            _contentRepository.Save(writeableJob, SaveAction.ForceCurrentVersion | SaveAction.SkipValidation, AccessLevel.NoAccess);
 
             // Copy-only jobs never contact the remote API: the source values are copied straight
             // into target-language drafts.
