@@ -60,12 +60,17 @@ namespace EPiServer.Hosting
         }
 
         /// <summary>
-        /// Runs the initialization modules, registers the scheduled jobs, serves the stores at
-        /// "stores/{name}" and starts a job by its name with a POST to "jobs/{name}".
+        /// Registers the content types, runs the initialization modules, registers the scheduled jobs,
+        /// serves the stores at "stores/{name}", the edit calls at "cms/content" and starts a job by
+        /// its name with a POST to "jobs/{name}".
         /// </summary>
         public static WebApplication UseCms(this WebApplication app)
         {
             var engine = app.Services.GetRequiredService<InitializationEngine>();
+            // The content types are registered from their model classes at start, as the CMS does.
+            var contentTypes = app.Services.GetRequiredService<IContentTypeRepository>();
+            foreach (var type in engine.Assemblies.SelectMany(a => a.GetTypes()).Where(t => t.GetCustomAttributes().Any(a => a.GetType().Name == "ContentTypeAttribute")))
+                contentTypes.Load(type);
             engine.Initialize(app.Services);
             var jobs = app.Services.GetRequiredService<IScheduledJobRepository>();
             foreach (var type in engine.Assemblies.SelectMany(a => a.GetTypes()))
@@ -78,6 +83,7 @@ namespace EPiServer.Hosting
             // The edit UI's user is signed in: every request runs as the site's principal.
             app.Use((context, next) => { context.User = (System.Security.Claims.ClaimsPrincipal)EPiServer.Security.PrincipalInfo.CurrentPrincipal; return next(); });
             app.MapControllers();
+            app.MapEditing();
             app.MapPost("/jobs/{name}", (string name) =>
             {
                 var job = jobs.List().FirstOrDefault(j => string.Equals(j.Name, name, StringComparison.OrdinalIgnoreCase) || j.TypeName.EndsWith("." + name, StringComparison.Ordinal));

@@ -10,7 +10,7 @@ var builder = WebApplication.CreateBuilder(args);
 builder.WebHost.UseUrls(builder.Configuration["Urls"] ?? "http://127.0.0.1:5080");
 // As on the CMS site, a registration is resolved when it is used, not checked at start.
 builder.Host.UseDefaultServiceProvider(options => options.ValidateOnBuild = false);
-builder.Services.AddCms(typeof(Garveno.Translate.Workspace).Assembly, typeof(FenbeRio.Common.Services.GarvenoLogService).Assembly);
+builder.Services.AddCms(typeof(Garveno.Translate.Workspace).Assembly, typeof(FenbeRio.Common.Services.GarvenoLogService).Assembly, typeof(Site.StandardPage).Assembly);
 
 var app = builder.Build();
 app.UseCms();

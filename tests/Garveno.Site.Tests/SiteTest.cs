@@ -77,6 +77,21 @@ namespace Garveno.Site.Tests
         }
 
         [Test]
+        public void TheSitesPageAndBlockTypesAreListedWithThePropertiesKeptFromTranslation()
+        {
+            JToken Listed() => JObject.Parse(_client.GetStringAsync("/stores/lionworkspacesettingstore/0").Result)["result"];
+            var heading = Listed().Single(t => (string)t["name"] == "TeaserBlock")["nodes"].Single(p => ((string)p["name"]).StartsWith("Heading"));
+
+            Post("/stores/lionworkspacesettingstore", "{\"action\":\"restrictproperties\",\"notTranslateIds\":[" + heading["id"] + "]}");
+
+            var types = Listed();
+            Assert.That((string)types.Single(t => (string)t["name"] == "StandardPage")["contentType"], Is.EqualTo("PageType"));
+            var teaser = types.Single(t => (string)t["name"] == "TeaserBlock");
+            Assert.That((string)teaser["contentType"], Is.EqualTo("BlockType"));
+            Assert.That(teaser["nodes"].Where(p => (bool)p["isSelected"]).Select(p => (string)p["name"]), Is.EqualTo(new[] { (string)heading["name"] }));
+        }
+
+        [Test]
         public void PagesAndTheirBlocksArePickedForAProject()
         {
             var teaser = _repository.GetDefault<global::Site.TeaserBlock>(ContentReference.GlobalBlockFolder);
