@@ -127,7 +127,10 @@ namespace EPiServer.DataAbstraction
                 var attribute = modelType.GetCustomAttributes().FirstOrDefault(a => a.GetType().Name == "ContentTypeAttribute");
                 var guid = attribute?.GetType().GetProperty("GUID")?.GetValue(attribute) as string;
                 var contentType = typeof(PageData).IsAssignableFrom(modelType) ? new PageType() : typeof(BlockData).IsAssignableFrom(modelType) ? new BlockType() : new ContentType();
-                (contentType.ID, contentType.Name, contentType.DisplayName, contentType.ModelType, contentType.ModelTypeString) = (_types.Count + 1, modelType.Name, modelType.Name, modelType, modelType.AssemblyQualifiedName);
+                contentType.ID = _types.Count + 1;
+                contentType.Name = contentType.DisplayName = modelType.Name;
+                contentType.ModelType = modelType;
+                contentType.ModelTypeString = modelType.AssemblyQualifiedName;
                 contentType.GUID = Guid.TryParse(guid, out var g) ? g : Guid.NewGuid();
                 foreach (var property in ((ContentData)Activator.CreateInstance(modelType)).Property.Where(p => p.IsPropertyData))
                     contentType.PropertyDefinitions.Add(new PropertyDefinition { ID = property.PropertyDefinitionID, ContentTypeID = contentType.ID, Name = property.Name, Type = new PropertyDefinitionType { ID = property.PropertyDefinitionID, Name = property.PropertyValueType.Name, DefinitionType = property.PropertyValueType }, LanguageSpecific = property.IsLanguageSpecific });

@@ -60,21 +60,20 @@ namespace EPiServer.Hosting
         }
 
         /// <summary>
-        /// Registers the content types, runs the initialization modules, registers the scheduled jobs,
+        /// Runs the initialization modules, registers the content types and the scheduled jobs,
         /// serves the stores at "stores/{name}", the edit calls at "cms/content" and starts a job by
         /// its name with a POST to "jobs/{name}".
         /// </summary>
         public static WebApplication UseCms(this WebApplication app)
         {
             var engine = app.Services.GetRequiredService<InitializationEngine>();
-            // The content types are registered from their model classes at start, as the CMS does.
-            var contentTypes = app.Services.GetRequiredService<IContentTypeRepository>();
-            foreach (var type in engine.Assemblies.SelectMany(a => a.GetTypes()).Where(t => t.GetCustomAttributes().Any(a => a.GetType().Name == "ContentTypeAttribute")))
-                contentTypes.Load(type);
             engine.Initialize(app.Services);
             var jobs = app.Services.GetRequiredService<IScheduledJobRepository>();
+            var contentTypes = app.Services.GetRequiredService<IContentTypeRepository>();
             foreach (var type in engine.Assemblies.SelectMany(a => a.GetTypes()))
             {
+                // The content types are registered from their model classes at start, as the CMS does.
+                if (type.GetCustomAttributes().Any(a => a.GetType().Name == "ContentTypeAttribute")) contentTypes.Load(type);
                 var plugIn = type.GetCustomAttribute<ScheduledPlugInAttribute>();
                 if (plugIn == null || type.IsAbstract) continue;
                 var execute = type.GetMethod("Execute", BindingFlags.Public | BindingFlags.Static | BindingFlags.Instance, Type.EmptyTypes);

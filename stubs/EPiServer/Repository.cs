@@ -138,15 +138,12 @@ namespace EPiServer
         }
         public T Get<T>(ContentReference contentLink, CultureInfo language) where T : IContentData => Get<T>(contentLink, language?.Name);
         /// <summary>The content in the selected language; none when the content has no version in it (a missing content throws).</summary>
-        public T Get<T>(ContentReference contentLink, LanguageSelector selector) where T : IContentData
-        {
-            if (TryGet(contentLink, LanguageOf(selector), out T content)) return content;
-            return Load(contentLink, null) != null ? default : Get<T>(contentLink, LanguageOf(selector));
-        }
+        public T Get<T>(ContentReference contentLink, LanguageSelector selector) where T : IContentData => Get<T>(contentLink, LanguageOf(selector), noneInOtherLanguages: true);
 
-        private T Get<T>(ContentReference contentLink, string language) where T : IContentData
+        private T Get<T>(ContentReference contentLink, string language, bool noneInOtherLanguages = false) where T : IContentData
         {
             var content = Load(contentLink, string.IsNullOrEmpty(language) ? null : language);
+            if (content == null && noneInOtherLanguages && Load(contentLink, null) != null) return default;
             if (content == null) throw new ContentNotFoundException(contentLink);
             if (content is T typed) return typed;
             throw new TypeMismatchException(contentLink, typeof(T));
