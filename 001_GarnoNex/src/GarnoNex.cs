@@ -133,6 +133,8 @@ namespace GarnoNex
             approveEvent.setCreateDate(DateTime.Now);
 
             _sender.sendEvent(approveEvent, "");
+            result.Success = true;
+            result.CanDeleteMessage = true;
 
             return result;
         }
@@ -155,6 +157,8 @@ namespace GarnoNex
             approveEvent.setCreateDate(DateTime.Now);
 
             _sender.sendEvent(approveEvent);
+            result.Success = true;
+            result.CanDeleteMessage = true;
 
             return result;
         }
@@ -180,6 +184,8 @@ namespace GarnoNex
             approveEvent.setCreateDate(DateTime.Now);
 
             _sender.sendEvent(approveEvent);
+            result.Success = true;
+            result.CanDeleteMessage = true;
 
             return result;
         }
