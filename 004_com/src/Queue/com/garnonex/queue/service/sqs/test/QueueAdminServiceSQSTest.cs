@@ -94,12 +94,12 @@ namespace Queue.com.garnonex.queue.service.sqs.test
 		 		try
 		 		{
 		 			queueAdminService.listQueues();
-		 		
-		 			Assert.Fail("");
 		 		}catch(Exception e)
 		 		{
 		 			Assert.True(true);
+		 			return;
 		 		}
+		 		Assert.Fail("");
 		 }
 
 		 [Test]
@@ -119,12 +119,12 @@ namespace Queue.com.garnonex.queue.service.sqs.test
 		 		try
 		 		{
 		 			queueAdminService.listQueuesByPrefix("test");
-		 		
-		 			Assert.Fail("");
 		 		}catch(Exception e)
 		 		{
 		 			Assert.True(true);
+		 			return;
 		 		}
+		 		Assert.Fail("");
 		 }
 		 	
 		 [Test]
