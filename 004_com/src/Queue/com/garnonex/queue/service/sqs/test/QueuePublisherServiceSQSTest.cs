@@ -1,7 +1,7 @@
 /*
  * Runs publisher tests against a live queue. Before each test, setUp creates a fresh queue through
  * the admin service and points a new publisher at its URL; TearDown then force-deletes that queue.
- * If queue creation throws, the exception is swallowed and the endpoint stays null for the test.
+ * If queue creation throws, the exception is rethrown from setUp and the test does not run.
  * The success test passes as long as sendMessage returns without throwing. The failure test needs
  * a QueueServiceException to escape.
  */
@@ -43,6 +43,7 @@ namespace  Queue.com.garnonex.queue.service.sqs.test
 			 	
 		 	}catch(Exception e)
 		 	{
+		 		throw;
 		 		
 		 	}
 		 	
