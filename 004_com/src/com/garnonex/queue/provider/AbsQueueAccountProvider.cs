@@ -45,6 +45,7 @@ namespace com.garnonex.queue.provider {
 				
 			}catch(QueueException e)
 			{	
+				throw;
 			}   	
 		}	
 		
