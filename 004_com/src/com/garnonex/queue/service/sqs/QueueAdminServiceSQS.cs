@@ -130,6 +130,7 @@ namespace com.garnonex.queue.service.sqs {
            
       		}catch (Exception ex) 
       		{
+      			throw new QueueServiceException(ex);
         	}
 	
             if (response.QueueUrls != null && response.QueueUrls.Count > 0) 
