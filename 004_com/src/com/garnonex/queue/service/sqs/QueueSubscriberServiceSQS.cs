@@ -67,10 +67,11 @@ namespace com.garnonex.queue.service.sqs {
                    return response.ApproximateNumberOfMessages;
 				}
 			}catch(Exception ex){
+				throw new QueueServiceException(ex);
 				
 			}
 			
-			// Reached when the call fails or gives no response, so a result of 1 does not prove
+			// Reached when the call gives no response, so a result of 1 does not prove
 			// that one message is waiting.
 			return 1;
 		}
