@@ -20,9 +20,9 @@ namespace com.garnonex.storage.service.s3
                 
                 foreach (S3Object s3object in s3ObjectList)
                 {
-                    if (s3object.Name.ToLower().CompareTo(sourceStorageObject.ToLower()) == 0)
+                    if (string.Equals(s3object.Name, sourceStorageObject, StringComparison.Ordinal))
                         sourceExists = true;
-                    if (s3object.Name.ToLower().CompareTo(targetStorageObject.ToLower()) == 0)
+                    if (string.Equals(s3object.Name, targetStorageObject, StringComparison.Ordinal))
                         targetExists = true;
                 }
                 s3ObjectList.Clear();
