@@ -104,6 +104,7 @@ namespace com.garnonex.storage.service.s3
         
 		public void deleteObject(string objectName)
 		{
+			objectName = appendAccountKeyPrefix(objectName);
 			S3RESTService s3Service = getS3Service();
 			try 
 			{
@@ -336,7 +337,7 @@ namespace com.garnonex.storage.service.s3
 			string[] objectNamesByPrefix = listStorageObjectsByPrefix(objectName);
 			foreach (string s in objectNamesByPrefix)
 			{
-				if (String.Compare(s, objectName, true) == 0)
+				if (String.Compare(s, appendAccountKeyPrefix(objectName), true) == 0)
 				{
 					return true;
 				}
@@ -392,7 +393,7 @@ namespace com.garnonex.storage.service.s3
                     result = chars[index].ToString() + result;
                 }
             }
-            return result;
+            return flag ? result : string.Empty;
         }
 
         public string uploadObject(string objectName, byte[] data)
