@@ -84,13 +84,14 @@ namespace com.garnonex.storage.service.s3.test
             try
             {
                 storageAdminService.createStorageBucket(testFailCreateStorageBucket);
-                Assert.Fail("");
 
             }
             catch (Exception)
             {
                 Assert.True(true);
+                return;
             }
+            Assert.Fail("");
         }
 
         [Test]
@@ -116,13 +117,14 @@ namespace com.garnonex.storage.service.s3.test
             try
             {
                 storageAdminService.deleteStorageBucket(testFailDeleteStorageBucket);
-                Assert.Fail("");
 
             }
             catch (Exception)
             {
                 Assert.True(true);
+                return;
             }
+            Assert.Fail("");
         }
 
         [Test]
@@ -147,13 +149,14 @@ namespace com.garnonex.storage.service.s3.test
             try
             {
                 storageAdminService.forceDeleteStorageBucket(testFailDeleteStorageBucket);
-                Assert.Fail("");
 
             }
             catch (Exception)
             {
                 Assert.True(true);
+                return;
             }
+            Assert.Fail("");
         }
 
         [Test]
@@ -181,12 +184,13 @@ namespace com.garnonex.storage.service.s3.test
             try
             {
                 storageAdminService.addGrant(testFailCreateStorageBucket, email, StoragePermission.FULL_CONTROL);
-                Assert.Fail("");
             }
             catch (Exception)
             {
                 Assert.True(true);
+                return;
             }
+            Assert.Fail("");
             
         }
 
@@ -227,12 +231,13 @@ namespace com.garnonex.storage.service.s3.test
                 // Targets the invalid-named bucket, so the call is expected to throw whether or
                 // not the object exists.
                 storageAdminService.deleteStorageObject(testFailCreateStorageBucket, noexists);
-                Assert.Fail("");
             }
             catch (Exception)
             {
                 Assert.True(true);
+                return;
             }
+            Assert.Fail("");
 
         }
 
@@ -274,12 +279,13 @@ namespace com.garnonex.storage.service.s3.test
                 // Lists the bucket whose name creation rejects, so there is no such bucket to
                 // list.
                 storageAdminService.listStorageObjects(testFailCreateStorageBucket);
-                Assert.Fail("");
             }
             catch (Exception)
             {
                 Assert.True(true);
+                return;
             }
+            Assert.Fail("");
         }
 
     }
