@@ -80,12 +80,13 @@ namespace com.garnonex.storage.service.s3.test
             try
             {
                 storageClientService.uploadAsset("F306C37F-FA3F-4495-89F4-5E82594E49E1", "txt", "./TestUpload1.txt_noexists");
-                Assert.Fail("");
             }
             catch (Exception)
             {
                 Assert.True(true);
+                return;
             }
+            Assert.Fail("");
         }
 
         [Test]
@@ -124,12 +125,13 @@ namespace com.garnonex.storage.service.s3.test
                 // though the first file exists.
                 sourceFilePaths[1] = "./TestUpload2.txt_noexists";
                 storageClientService.uploadBatch(storageObjects, sourceFilePaths);
-                Assert.Fail(""); 
             }
             catch (Exception)
             {
                 Assert.True(true);
+                return;
             }
+            Assert.Fail("");
         }
         
         [Test]
@@ -154,12 +156,13 @@ namespace com.garnonex.storage.service.s3.test
             {
                 // An id these tests never upload, so nothing should be found under it.
                 storageClientService.downloadAsset("invalidid", "txt", "./tmp/");
-                Assert.Fail("");
             }
             catch (Exception)
             {
                 Assert.True(true);
-            }     
+                return;
+            }
+            Assert.Fail("");
         }
 
         [Test]
@@ -189,12 +192,13 @@ namespace com.garnonex.storage.service.s3.test
                  storageObjects[0] = "TestUpload1.txt_noexists";
                  storageObjects[1] = "TestUpload2.txt_noexists";
                  storageClientService.downloadBatch(storageObjects, "./tmp/");
-                 Assert.Fail("");
              }
              catch (Exception)
              {
                  Assert.True(true);
+                 return;
              }
+             Assert.Fail("");
         }
 
         [Test]
@@ -245,18 +249,21 @@ namespace com.garnonex.storage.service.s3.test
             storageClientService.setStorageBucket("./noexists");
             // Both the private key and the bucket are changed above; either change alone is meant
             // to make the listing throw.
+            bool threw = false;
             try
             {
                 storageClientService.listStorageObjects();
-                Assert.Fail("");
             }
             catch (Exception)
             {
+                threw = true;
                 Assert.True(true);
             }
             // Restores only the bucket; the changed key stays until SetUp builds a new service for
             // the next test.
             storageClientService.setStorageBucket(testStorageBucket);
+            if (!threw)
+                Assert.Fail("");
         }
 
         [Test]
@@ -283,16 +290,19 @@ namespace com.garnonex.storage.service.s3.test
             storageClientService.setPrivateKey("coQ9c+umore");
             // or specify an invalid directory path.
             storageClientService.setStorageBucket("./noexists");
+            bool threw = false;
             try
             {
                 storageClientService.listStorageObjectsByPrefix("F306C37F");
-                Assert.Fail("");
             }
             catch (Exception)
             {
+                threw = true;
                 Assert.True(true);
             }
             storageClientService.setStorageBucket(testStorageBucket);
+            if (!threw)
+                Assert.Fail("");
         }
     }
 }
