@@ -43,7 +43,7 @@ namespace com.garnonex.storage.service.util
             }
 
             if (latestVersionString == null || latestVersionString.Length == 0)
-                throw new StorageServiceException("Unable to retrieve the latest version from: " + versions);
+                throw new StorageServiceException("Unable to retrieve the latest version from: " + string.Join(", ", versions));
 
             return latestVersionString;
         }
@@ -93,17 +93,21 @@ namespace com.garnonex.storage.service.util
 
         public static void WriteStringToFile(string fileNamePath, string fileString)
         {
-            StreamWriter oSW = new StreamWriter(fileNamePath);
-            oSW.Write(fileString);
-            oSW.Close();
+            using (StreamWriter oSW = new StreamWriter(fileNamePath))
+            {
+                oSW.Write(fileString);
+                oSW.Close();
+            }
         }
 
         public static string ReadStringFromFile(string fileNamePath)
         {
-            StreamReader oSR = new StreamReader(fileNamePath);
-            string rtnString = oSR.ReadToEnd();
-            oSR.Close();
-            return rtnString;
+            using (StreamReader oSR = new StreamReader(fileNamePath))
+            {
+                string rtnString = oSR.ReadToEnd();
+                oSR.Close();
+                return rtnString;
+            }
         }
 
         public static bool WriteByteArrayToFile(Byte[] buff, string fileNamePath)
@@ -111,9 +115,11 @@ namespace com.garnonex.storage.service.util
             bool returnBool = false;
             try
             {
-                BinaryWriter binFile = new BinaryWriter(new FileStream(fileNamePath, FileMode.Create, FileAccess.ReadWrite));
-                binFile.Write(buff);
-                binFile.Close();
+                using (BinaryWriter binFile = new BinaryWriter(new FileStream(fileNamePath, FileMode.Create, FileAccess.ReadWrite)))
+                {
+                    binFile.Write(buff);
+                    binFile.Close();
+                }
 
                 returnBool = true;
             }
@@ -126,7 +132,8 @@ namespace com.garnonex.storage.service.util
 
         public static byte[] ReadByteArrayFromFile(string fileNamePath)
         {
-            FileStream stream = File.OpenRead(fileNamePath);
+            using (FileStream stream = File.OpenRead(fileNamePath))
+            {
 
             byte[] block = new byte[0x8000];  // 32KB block
             int length = 0;
@@ -158,6 +165,7 @@ namespace com.garnonex.storage.service.util
             stream.Dispose();
 
             return result;
+            }
         }
     }
     public class Permission
