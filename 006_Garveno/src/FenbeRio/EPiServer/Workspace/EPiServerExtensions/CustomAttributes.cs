@@ -73,7 +73,7 @@ namespace FenbeRio.EPiServer.Workspace.EPiServerExtensions
                 var dashboardBlock = repository.GetChildren<GarveNoDashboard>(root).FirstOrDefault();
                 if (dashboardBlock != null && model.ContentTypeID == dashboardBlock.ContentTypeID)
                 {
-                    int count = 0;
+                    var hiddenGroups = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
                     foreach (ExtendedMetadata metadataField in metadata.Properties)
                     {
                         if (metadataField.GroupSettings != null)
@@ -82,13 +82,13 @@ namespace FenbeRio.EPiServer.Workspace.EPiServerExtensions
                                 || string.Equals(metadataField.GroupSettings.Name, "EPiServerCMS_SettingsPanel", StringComparison.OrdinalIgnoreCase))
                             {
                                 metadataField.GroupSettings.DisplayUI = false;
-                                count++;
+                                hiddenGroups.Add(metadataField.GroupSettings.Name);
                             }
                         }
                         // Stops once both groups are hidden. The return also skips the later
                         // checks, which is fine because a dashboard model cannot be an error-log
                         // block or a project.
-                        if (count == 2)
+                        if (hiddenGroups.Count == 2)
                             return;
                     }
                 }
