@@ -132,9 +132,8 @@ namespace FenbeRio.Optimizely.Workspace.Helpers
         };
 
         /// <summary>
-        /// The match is on the short type name only. Generic names such as
-        /// IList&lt;ContentReference&gt; never equal a runtime Type.Name, which takes the form
-        /// "IList`1".
+        /// The match is on the short type name, except that IList&lt;ContentReference&gt; is
+        /// matched by type, since a runtime Type.Name takes the form "IList`1".
         /// </summary>
         public static bool PropertyTypeValueShouldBeCopied(Type type)
         {
@@ -150,7 +149,7 @@ namespace FenbeRio.Optimizely.Workspace.Helpers
                 case "IList<ContentReference>":
                     return true;
                 default:
-                    return false;
+                    return type == typeof(IList<ContentReference>);
             }
         }
 
@@ -502,6 +501,9 @@ namespace FenbeRio.Optimizely.Workspace.Helpers
                     {
                         projectAsset.AssetStatus = assetStatus;
                     }
+                    // The save runs inside the try, so a deadlock while saving is retried once.
+                    MicrosoftLogger.LogErrorLion(_logger, $"Update asset status from {projectAsset.AssetStatus} to {assetStatus}");
+                    contentRepository.Save(projectAsset, SaveAction.ForceCurrentVersion | SaveAction.SkipValidation, AccessLevel.NoAccess);
                 }
             }
             catch (SqlException ex1) when (ex1.Number == 1205)
@@ -514,15 +516,6 @@ namespace FenbeRio.Optimizely.Workspace.Helpers
             catch (Exception e)
             {
                 MicrosoftLogger.LogErrorLion(_logger, $"Can not update asset status from {projectAsset.AssetStatus} to {assetStatus} due to {e.Message}");
-            }
-            finally {
-                // The save runs in finally, so the asset is saved even after a caught exception,
-                // and this happens after any retry has already saved its own copy.
-                if (projectAsset != null)
-                {
-                    MicrosoftLogger.LogErrorLion(_logger, $"Update asset status from {projectAsset.AssetStatus} to {assetStatus}");
-                    contentRepository.Save(projectAsset, SaveAction.ForceCurrentVersion | SaveAction.SkipValidation, AccessLevel.NoAccess);
-                }
             }
         }
 
@@ -743,6 +736,7 @@ namespace FenbeRio.Optimizely.Workspace.Helpers
             if (accessTokenResponse == null || string.IsNullOrEmpty(accessTokenResponse.AccessToken))
             {
                 MicrosoftLogger.LogErrorLion(_logger, $"GetApiAccessSetting:: Error: Could not get access token");
+                return null;
             }
             apiSetting.RestUrl = workspace.RestUrl;
             connector = new ContentApiService(apiSetting);
@@ -774,6 +768,7 @@ namespace FenbeRio.Optimizely.Workspace.Helpers
             if (accessTokenResponse == null || string.IsNullOrEmpty(accessTokenResponse.AccessToken))
             {
                 MicrosoftLogger.LogErrorLion(_logger, $"GetTranslationProviders:: Error: Could not get access token");
+                return null;
             }
             apiSetting.RestUrl = workspace.RestUrl;
             connector = new ContentApiService(apiSetting);
@@ -783,7 +778,7 @@ namespace FenbeRio.Optimizely.Workspace.Helpers
             {
                 MicrosoftLogger.LogErrorLion(_logger, $"GetTranslationProviders:: Error: Could not get provides");
             }
-            var providerItemTemplateList = translationProvider.Embedded.Providers;
+            var providerItemTemplateList = translationProvider?.Embedded?.Providers;
             if (providerItemTemplateList == null)
             {
                 MicrosoftLogger.LogErrorLion(_logger, $"GetTranslationProviders:: Error: provides is null");
