@@ -20,7 +20,7 @@ namespace FenbeRio.Optimizely.Workspace.Logger
                         .MinimumLevel.Debug()
                         .MinimumLevel.Override("Microsoft", LogEventLevel.Information)
                         .Enrich.FromLogContext()
-                        .WriteTo.File(Path.Combine(Environment.CurrentDirectory, "app_data", "garveno.log"), LogEventLevel.Verbose, fileSizeLimitBytes: 10000, rollingInterval: RollingInterval.Day, rollOnFileSizeLimit: true, retainedFileCountLimit: 20)
+                        .WriteTo.File(Path.Combine(Environment.CurrentDirectory, "app_data", "garveno.log"), LogEventLevel.Verbose, fileSizeLimitBytes: 1L * 1024 * 1024 * 1024, rollingInterval: RollingInterval.Day, rollOnFileSizeLimit: true, retainedFileCountLimit: 20)
                         .WriteTo.Console();
                 });
         }
