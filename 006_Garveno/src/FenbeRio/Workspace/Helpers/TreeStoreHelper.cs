@@ -93,7 +93,16 @@ namespace FenbeRio.Workspace.Helpers
 
                 foreach (var contentReference in references)
                 {
-                    var content = contentRepository.Get<IContent>(contentReference);
+                    IContent content;
+                    try
+                    {
+                        content = contentRepository.Get<IContent>(contentReference);
+                    }
+                    catch (Exception ex)
+                    {
+                        MicrosoftLogger.LogErrorLion(_logger, ex, new string[] {"GetReferencedContent: " + ex.Message + ex.StackTrace});
+                        continue;
+                    }
 
                     // Matching is by ID only, so two versions or language links of the same item
                     // count as one. Deleted items are skipped.
@@ -292,8 +301,8 @@ namespace FenbeRio.Workspace.Helpers
                                 }
                             }
                         }
-                        else if (prop.IsLanguageSpecific || prop.Name != "ContentReference" &&
-                                 prop.PropertyValueType.Name != "ContentArea" && prop.Name != "ContentArea")
+                        else if (prop.IsLanguageSpecific || prop.Name == "ContentReference" ||
+                                 prop.PropertyValueType.Name == "ContentArea" || prop.Name == "ContentArea")
                         {
                             var propArea = content.Property[prop.Name];
                             if (propArea != null)
@@ -315,20 +324,18 @@ namespace FenbeRio.Workspace.Helpers
                                                                                contentArea.GetType()
                                                                                    .IsSubclassOf(getaType)))
                                             {
-                                                if (contentArea is PageData)
-                                                {
-                                                    relatedPagesIds.Add(contentArea.ContentLink?.ID.ToString());
-                                                }
-                                                else if (getaType != null && contentArea.GetType().IsSubclassOf(getaType))
-                                                {
-                                                    relatedPagesIds.Add(contentArea.ContentLink?.ID.ToString());
-                                                }
+                                                relatedPagesIds.Add(contentArea.ContentLink?.ID.ToString());
 
                                                 // Blocks are walked to reach the pages inside them,
-                                                // even though only pages and getaType items are
-                                                // recorded.
+                                                // even though only pages and getaType items stay
+                                                // recorded; a block is listed only while it is walked.
                                                 GetRelatedPages(new[] { contentArea.ContentLink?.ID.ToString() },
                                                     languageSelector, contentRepository, relatedPagesIds, getaType);
+
+                                                if (!(contentArea is PageData) && !(getaType != null && contentArea.GetType().IsSubclassOf(getaType)))
+                                                {
+                                                    relatedPagesIds.Remove(contentArea.ContentLink?.ID.ToString());
+                                                }
                                             }
                                         }
                                     }
@@ -398,12 +405,14 @@ namespace FenbeRio.Workspace.Helpers
                                             // IDs, and any other item through its own ID.
                                             var arrayOfStrings = commerceContent ?? new[] { contentArea.ContentLink.ID.ToString() };
 
-                                            if (contentArea is PageData || commerceContent != null)
-                                            {
-                                                relatedPagesIds.AddRange(commerceContent ?? arrayOfStrings);
-                                            }
+                                            relatedPagesIds.AddRange(arrayOfStrings);
 
                                             GetRelatedPagesForCommerce(arrayOfStrings, languageSelector, contentRepository, relatedPagesIds);
+
+                                            if (!(contentArea is PageData) && commerceContent == null)
+                                            {
+                                                relatedPagesIds.Remove(contentArea.ContentLink.ID.ToString());
+                                            }
                                         }
                                     }
                                 }
