@@ -18,6 +18,7 @@ namespace Garveno.Translate
 	{
 		private readonly ILogger _logger;
 		private HttpClient _client;
+		private readonly HttpClientHandler _handler = new HttpClientHandler();
 		private readonly JsonSerializerSettings _serializerJsonSettings;
 
 		public ApiService(ILogger<ApiService> logger)
@@ -31,7 +32,7 @@ namespace Garveno.Translate
 
 			// Built without an Authorization header; requests fail authentication until SetClient
 			// has attached the bearer token.
-			_client = new HttpClient();
+			_client = new HttpClient(_handler, false);
 
 			if(!string.IsNullOrEmpty(CapiApiConstant.ApiSettingGlobal?.RestUrl))
 			{
@@ -55,7 +56,7 @@ namespace Garveno.Translate
 
 			// A new HttpClient replaces the previous one each call, so headers set earlier are
 			// dropped and must be set again below.
-			_client = new HttpClient
+			_client = new HttpClient(_handler, false)
 			{
 				BaseAddress = new Uri(baseUrl)
 			};
