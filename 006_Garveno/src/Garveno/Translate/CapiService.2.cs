@@ -143,7 +143,7 @@ namespace Garveno.Translate
             {
                 try
                 {
-                    SourceFile requestPostFileResult = await _apiService.SendPostRequestAsync<SourceFile, SourceFile>($"jobs/{sourceFileInfo.JobId}/sourcefiles?fileName={sourceFileInfo.Filename}", null, cancellationToken);
+                    SourceFile requestPostFileResult = await _apiService.SendPostRequestAsync<SourceFile, SourceFile>($"jobs/{sourceFileInfo.JobId}/sourcefiles?fileName={Uri.EscapeDataString(sourceFileInfo.Filename ?? "")}", null, cancellationToken);
                     if (requestPostFileResult == null)
                     {
                         throw new Exception($"AddFileToJobCapiApiAsync can not post Initiates uploading filename {sourceFileInfo.Filename}, jobId {sourceFileInfo.JobId}");
@@ -248,13 +248,13 @@ namespace Garveno.Translate
                 var content = new ByteArrayContent(sourceFile);
                 content.Headers.ContentType = System.Net.Http.Headers.MediaTypeHeaderValue.Parse("multipart/form-data");
                 form.Add(content, "file", Path.GetFileName(sourceFileInfo.Filename));
-                var client = new HttpClient
+                using var client = new HttpClient
                 {
                     DefaultRequestHeaders = {
                         { "sastoken", sourceFileInfo.FmsSASToken }
                     }
                 };
-                var response = await client.PostAsync(url, form, cancellationToken).ConfigureAwait(false);
+                using var response = await client.PostAsync(url, form, cancellationToken).ConfigureAwait(false);
 
                 if (response.IsSuccessStatusCode)
                 {
