@@ -209,7 +209,7 @@ namespace Garveno.Translate
             {
                 try
                 {
-                    SourceFile responseData = await _apiService.SendPostRequestAsync<SourceFile, SourceFile>($"jobs/{sourceFileInfo.JobId}/sourcefiles?fileName={sourceFileInfo.Filename}", null, cancellationToken);
+                    SourceFile responseData = await _apiService.SendPostRequestAsync<SourceFile, SourceFile>($"jobs/{sourceFileInfo.JobId}/sourcefiles?fileName={Uri.EscapeDataString(sourceFileInfo.Filename ?? "")}", null, cancellationToken);
 
                     // A null response is turned into an exception so that it goes through the same
                     // retry path as a transport error.
@@ -296,7 +296,7 @@ namespace Garveno.Translate
                 object requestPostFileResult = null;
 
                 //MUS-8817: better way to upload file to FMS
-                MultipartFormDataContent form = new MultipartFormDataContent();
+                using MultipartFormDataContent form = new MultipartFormDataContent();
                 // A missing multipart URL becomes an empty string, which the Uri constructor
                 // rejects, so that case ends in the catch below.
                 Uri uri = new Uri(sourceFileInfo.FmsPostMultipartUrl ?? "");
@@ -307,8 +307,8 @@ namespace Garveno.Translate
                 form.Add(fileContent, name: "file", fileName: Path.GetFileName(sourceFileInfo.Filename));
 
                 // The SAS token travels as a default header on a client created for this one post.
-                HttpClient client = new HttpClient() { DefaultRequestHeaders = { { "sastoken", sourceFileInfo.FmsSASToken } } };
-                var response = await client.PostAsync(uri, form, cancellationToken).ConfigureAwait(false);
+                using HttpClient client = new HttpClient() { DefaultRequestHeaders = { { "sastoken", sourceFileInfo.FmsSASToken } } };
+                using var response = await client.PostAsync(uri, form, cancellationToken).ConfigureAwait(false);
 
                 //Check the response
                 if (response.IsSuccessStatusCode)
