@@ -66,9 +66,8 @@ namespace Garveno.Translate
 
             if (name.Length <= position) return name;
 
-            // If the character at the cut point is already a space, the whole name is returned
-            // untrimmed.
-            if (name[position - 1] == ' ') return name;
+            // If the character at the cut point is already a space, the name is cut there.
+            if (name[position - 1] == ' ') return name.Substring(0, position - 1) + "...";
 
             var indexSpace = name.IndexOf(' ', position - 1);
 
