@@ -67,11 +67,10 @@ namespace Garveno.Translate
                 return name;
             }
 
-            // When the character right at the limit is a space, the whole name is returned with no
-            // ellipsis, however long it is.
+            // When the character right at the limit is a space, the name is cut at that space.
             if (name[position - 1] == ' ')
             {
-                return name;
+                return $"{name.Substring(0, position - 1)}...";
             }
 
             var index = name.IndexOf(' ', position - 1);
