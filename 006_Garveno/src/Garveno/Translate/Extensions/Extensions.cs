@@ -465,9 +465,12 @@ namespace Garveno.Translate.Extensions
                         tempBlocksReferences.Add(reference);
                         foreach (var block in blockData.Property)
                         {
-                            // The nested results are not added to the returned list, so only
-                            // blocks referenced directly by this property come back.
-                            GetReferencedContent(blockData, block.Name, sourceLanguage, tempBlocksReferences);
+                            // Nested results are added to the returned list, skipping any
+                            // already present.
+                            foreach (var nested in GetReferencedContent(blockData, block.Name, sourceLanguage, tempBlocksReferences))
+                            {
+                                if (!blocksToCondensed.Contains(nested)) blocksToCondensed.Add(nested);
+                            }
                         }
 
                     }
