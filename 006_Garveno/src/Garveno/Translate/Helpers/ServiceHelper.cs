@@ -19,6 +19,7 @@ using FenbeRio.EPiServer.Workspace.RestStores.Models;
 using FenbeRio.Workspace.Helpers;
 using Microsoft.Extensions.Logging;
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -47,6 +48,7 @@ namespace Garveno.Translate.Helpers
     public static class ServiceHelper
     {
         private static XmlSerializer _wrappedAssetSerializer;
+        private static readonly ConcurrentDictionary<Type, XmlSerializer> _assetSerializers = new ConcurrentDictionary<Type, XmlSerializer>();
         private static readonly ISourceXmlParser sourceXmlParser;
         private const string FormatDate = "dd/MM/yyyy hh:mm tt";
         private static ApiSetting _apiSetting;
@@ -195,7 +197,10 @@ namespace Garveno.Translate.Helpers
                                 ImportContent(contentRepository, workspace, asset, sourceContent, SourceLanguage, targetLanguageSelector, project);
                                 // Request IDs accumulate across the loop, so each approval call
                                 // includes every request imported so far in this project.
-                                listRequestIds.Add(asset.RequestId);
+                                if (asset.AssetStatus == AssetEnum.Imported)
+                                {
+                                    listRequestIds.Add(asset.RequestId);
+                                }
                             }
                         }
                         catch (Exception ex)
@@ -206,9 +211,9 @@ namespace Garveno.Translate.Helpers
                             contentRepository.Save(asset, SaveAction.ForceNewVersion | SaveAction.ForceCurrentVersion, AccessLevel.NoAccess);
                         }
 
-                        // This call is not awaited. Its own try/catch logs failures, so an
+                        // This call waits for completion. Its own try/catch logs failures, so an
                         // approval error never stops the import loop.
-                        DeliveryApproval(workspace, project.JobId, listRequestIds).ConfigureAwait(false);
+                        DeliveryApproval(workspace, project.JobId, listRequestIds).GetAwaiter().GetResult();
                     }
                 }
 
@@ -219,7 +224,7 @@ namespace Garveno.Translate.Helpers
             }
             // Languages requested after this run started are kept in DoImportLanguage for the next
             // run. When none remain, the import flag is cleared.
-            var missingLanguages = ProjectHelper.LanguageNotRun(project.GetImportLanguages(workspace.LanguageMappingXML), importLanguages).ToList();
+            var missingLanguages = ProjectHelper.LanguageNotRun(contentRepository.Get<TranslationProject>(new ContentReference(project.ContentLink.ID)).GetImportLanguages(workspace.LanguageMappingXML), importLanguages).ToList();
 
             if (missingLanguages.Any())
             {
@@ -419,7 +424,7 @@ namespace Garveno.Translate.Helpers
                     property.PropertyType.IsSubclassOf(typeof(BlockData)))
                 {
                     var sourceContentData = sourceContent[property.Name] as ContentData;
-                    typeName = dataAddForTranslatePiece?.PropertyValueType?.FullName;
+                    var blockTypeName = dataAddForTranslatePiece?.PropertyValueType?.FullName;
                     var destinationContentPropertyData = destinationContentData[property.Name] as ContentData;
 
                     // When either side lacks the block value, the property is skipped rather than
@@ -433,7 +438,7 @@ namespace Garveno.Translate.Helpers
                     if (dataAddForTranslatePiece != null)
                     {
                         var childData = writeable[property.Name] as ContentData;
-                        CreateLanguageBranchAndCopy(isMerge, workspace, sourceContentData, destinationContentPropertyData, childData, typeName, baseContent);
+                        CreateLanguageBranchAndCopy(isMerge, workspace, sourceContentData, destinationContentPropertyData, childData, blockTypeName, baseContent);
                     }
                     continue;
                 }
@@ -538,14 +543,14 @@ namespace Garveno.Translate.Helpers
         private static void DeserializeContent(TranslationProjectAsset asset, ContentData contentData,
             LanguageSelector sourceLanguage, LanguageSelector targetLanguage, TranslationProject project)
         {
-            var xmlSerializer = new XmlSerializer(GetAssetXmlType(asset),
+            var xmlSerializer = _assetSerializers.GetOrAdd(GetAssetXmlType(asset), assetType => new XmlSerializer(assetType,
                 new[] {
                 typeof(GenericString[]),
                 typeof(Block),
                 typeof(Block[]),
                 typeof(Link),
                 typeof(Link[])
-                    });
+                    }));
 
             var testNull = asset.DownloadedXML;
 
@@ -623,6 +628,7 @@ namespace Garveno.Translate.Helpers
             var doPublishLanguages = new List<string>(job.DoPublishLanguage.Split(','));
             doPublishLanguages.Remove(lang);
             project.DoPublishLanguage = string.Join(',', doPublishLanguages);
+            ServiceLocator.Current.GetInstance<IContentRepository>().Save(project, SaveAction.ForceNewVersion | SaveAction.ForceCurrentVersion, AccessLevel.NoAccess);
         }
         public static async Task DoPublishItem(IContentRepository contentRepository, Workspace workspace, TranslationProject projectItem, int retry = 0)
         {
@@ -909,6 +915,7 @@ namespace Garveno.Translate.Helpers
 
             try
             {
+                errorReturnMessage = string.Empty;
                 //Clear data before sending
                 contentRepository.DeleteChildren(translationProject.ContentLink, true, AccessLevel.NoAccess);
                 IsCancelled(contentRepository, translationProject);
@@ -984,6 +991,10 @@ namespace Garveno.Translate.Helpers
                         translationProject.PercentageCompleted = ProjectHelper.GetCompletePercentageOfTranslation(job.StatusCode.ToEnum<JobStatusCodeEnum>());
                         translationProject.TranslationServiceStatus = job.StatusCode;
                     }
+                    else
+                    {
+                        errorReturnMessage = translationProject.ErrorMessage;
+                    }
 
                     contentRepository.Save(translationProject, SaveAction.ForceNewVersion | SaveAction.ForceCurrentVersion, AccessLevel.NoAccess);
                 }
@@ -998,6 +1009,7 @@ namespace Garveno.Translate.Helpers
                 translationProject.SendDate = null;
                 translationProject.Error = true;
                 translationProject.ErrorMessage = exception.Message;
+                errorReturnMessage = exception.Message;
 
                 contentRepository.Save(translationProject, SaveAction.ForceNewVersion | SaveAction.ForceCurrentVersion, AccessLevel.NoAccess);
 
@@ -1007,6 +1019,7 @@ namespace Garveno.Translate.Helpers
                 if (!IsCancelled(contentRepository, translationProject))
                 {
                     translationProject.Status = (int)ProjectStatus.NotYetActivated;
+                    contentRepository.Save(translationProject, SaveAction.ForceNewVersion | SaveAction.ForceCurrentVersion, AccessLevel.NoAccess);
 
                     if (childProjects.Any())
                     {
@@ -1015,11 +1028,11 @@ namespace Garveno.Translate.Helpers
                             ConnectorHelper.UpdateAssetStatus(translationProject, item.AssetID, AssetEnum.Draft, false);
                         }
 
-                        return string.Empty;
+                        return errorReturnMessage;
                     }
                 }
             }
-            return string.Empty;
+            return errorReturnMessage;
         }
         private static async Task<TranslationJob> SendJobToContentApi(IContentRepository contentRepository, TranslationProject translationProject, SendProjectModel sendProjectModel, Workspace workspace, string[] targetLanguages)
         {
@@ -1139,7 +1152,8 @@ namespace Garveno.Translate.Helpers
                                 contentRepository.Save(cmsAsset, SaveAction.ForceNewVersion | SaveAction.ForceCurrentVersion, AccessLevel.NoAccess);
                             }
                         }
-                        uploadFiles.Add(uploadResult);
+                        if (uploadResult != null)
+                            uploadFiles.Add(uploadResult);
                     }
                     catch (Exception exception)
                     {
@@ -1590,6 +1604,10 @@ namespace Garveno.Translate.Helpers
         {
             IContentRepository contentRepository = ServiceLocator.Current.GetInstance<IContentRepository>();
             Workspace workspace = contentRepository.GetChildren<Workspace>(ContentReference.RootPage).FirstOrDefault();
+            if (workspace == null)
+            {
+                return;
+            }
             IEnumerable<TranslationProject> projectItems = contentRepository.GetChildren<TranslationProject>(workspace.ContentLink);
             foreach (TranslationProject item in projectItems)
             {
