@@ -49,7 +49,7 @@ namespace Garveno.Translate
         public RestResult Delete(ContentReference id)
         {
             var repository = ServiceLocator.Current.GetInstance<IContentRepository>();
-            var result = ProjectHelper.DeleteAsync(id, repository);
+            var result = ProjectHelper.DeleteAsync(id, repository).GetAwaiter().GetResult();
             return Rest(result);
         }
     }
