@@ -18,7 +18,7 @@ namespace Garveno.Translate
         public static string Arabic_Qatar = "ar-QA";
         public static string Arabic_Saudi_Arabia = "ar-SA";
         public static string Arabic_Syria = "ar-SY";
-        public static string Arabic_Tunisia = "ar-TM";
+        public static string Arabic_Tunisia = "ar-TN";
         public static string Arabic_UAE = "ar-AE";
         public static string Arabic_Yemen = "ar-YE";
         public static string Armenian = "hy-AM";
@@ -79,7 +79,7 @@ namespace Garveno.Translate
         public static string French_Reunion = "fr-RE";
         public static string French_Senegal = "fr-SN";
         public static string French_Switzerland = "fr-CH";
-        public static string Frisian_Netherlands = "fy-NK";
+        public static string Frisian_Netherlands = "fy-NL";
         public static string Fulfulde_Nigeria = "ff-NG";
         public static string FYRO_Macedonian = "mk-MK";
         public static string Gaelic_Ireland = "gd-IE";
