@@ -112,6 +112,7 @@ namespace Garveno.Translate
                         writeableAsset.IsError = false;
                         writeableAsset.AssetStatus = AssetEnum.Imported;
                         writeableAsset.ImportedDate = DateTime.UtcNow.ToUniversalTime();
+                        _contentRepository.Save(writeableAsset, SaveAction.ForceCurrentVersion | SaveAction.SkipValidation, AccessLevel.NoAccess);
                         approveRequests.Add(writeableAsset.RequestId);
                         succeededTotal++;
                         _logger.LogInfoLion(writeableAsset, "Import Asset Success!!!");
@@ -216,12 +217,22 @@ namespace Garveno.Translate
                         {
                             importedRef =ImportContent(sourceVersion, targetLanguage, xmlContent, writeableAsset, writeableJob, workspace);
                         }
-                        catch
+                        catch (SqlException retryError) when (retryError.Number == 1205)
                         {
 
                         }
+                        catch (Exception retryError)
+                        {
+                            exceptions.Add(retryError);
+                            writeableAsset.FailedImportedContents.Items.Add(new ContentAreaItem() { ContentLink = sourceContent.ContentLink });
+                            break;
+                        }
                     }
                     while (ContentReference.IsNullOrEmpty(importedRef));
+                    if (!ContentReference.IsNullOrEmpty(importedRef))
+                    {
+                        writeableAsset.SuccessImportedContents.Items.Add(new ContentAreaItem() {ContentLink = importedRef});
+                    }
                 }
                 catch (Exception e)
                 {
@@ -679,7 +690,7 @@ namespace Garveno.Translate
                     if (sourceContent.IsDeleted) continue;
                        var sourceVersion = sourceContent.GetContentDataLastVersion<ContentData>(writeableJob.SourceLanguage);
                         var mergeLionBlock = writeableJob.ImportOption == 1.ToString();
-                        var targetLastestVersion = _contentRepository.Get<ContentData>((sourceVersion as IContent).ContentLink.ToReferenceWithoutVersion(), targetLanguage);
+                        var targetLastestVersion = _contentRepository.TryGet<ContentData>((sourceVersion as IContent).ContentLink.ToReferenceWithoutVersion(), targetLanguage, out var loadedTargetVersion) ? loadedTargetVersion : null;
                         // Uses the existing target-language content when it loads. Otherwise it
                         // creates a language branch from the source content.
                         var targetLastestWriteable = targetLastestVersion != null ? targetLastestVersion.CreateWritableClone() as ContentData : _contentRepository.CreateLanguageBranch<ContentData>((sourceVersion as IContent).ContentLink, targetLanguage).CreateWritableClone() as ContentData;
@@ -697,15 +708,15 @@ namespace Garveno.Translate
                         // case where nothing was imported.
                         p++;
                 }
+                // The asset is marked imported even when p is 0.
+                asset.IsError = false;
+                asset.AssetStatus = AssetEnum.Imported;
+                asset.ImportedDate = DateTime.UtcNow.ToUniversalTime();
                 _contentRepository.Save(asset, SaveAction.ForceCurrentVersion | SaveAction.SkipValidation, AccessLevel.NoAccess);            
                 if (p == 0)
                 {
                     _logger.LogInfoLion(asset, "No Content Imported!!!");
                 }
-                // The asset is marked imported even when p is 0.
-                asset.IsError = false;
-                asset.AssetStatus = AssetEnum.Imported;
-                asset.ImportedDate = DateTime.UtcNow.ToUniversalTime();
                 succeededTotal++;
                 _logger.LogInfoLion(asset, "Import Asset Success!!!");
             }
