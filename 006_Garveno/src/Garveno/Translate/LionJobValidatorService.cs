@@ -249,7 +249,7 @@ namespace Garveno.Translate
         public async Task<bool> IsAllowSendToTranslation(TranslationProject job,
             CancellationToken cancellationToken = default)
         {
-            var latestProject = _contentRepository.Get<TranslationProject>(new ContentReference(job.ContentLink.ID));
+            _contentRepository.TryGet<TranslationProject>(new ContentReference(job.ContentLink.ID), out var latestProject);
             // The remote job is deleted only when a JobId exists, meaning it was already created
             // remotely, and the project is cancelled or gone.
             if (!string.IsNullOrEmpty(job.JobId) && latestProject?.Status == (int)TranslationStatus.Cancelled
