@@ -48,9 +48,9 @@ namespace Garveno.Translate
                 }
                 else
                 {
-                    // Only the second space-separated token is returned, so "12 Acme Ltd" gives
-                    // "Acme" and "12" gives an empty string.
-                    var splitted = ProviderIdAndName.Split(' ');
+                    // Everything after the first space is returned, so "12 Acme Ltd" gives
+                    // "Acme Ltd" and "12" gives an empty string.
+                    var splitted = ProviderIdAndName.Split(new[] { ' ' }, 2);
                     return splitted.Length < 2 ? string.Empty : splitted[1];
                 }
             }
