@@ -79,10 +79,9 @@ namespace Garveno.Translate
 
                 foreach (var contentReference in contentReferences.ToList())
                 {
-                    // This check runs outside the try, so an exception while loading the content
-                    // leaves the method instead of being recorded on the asset. Empty or deleted
-                    // contents count as neither success nor failure.
-                    if (ContentReference.IsNullOrEmpty(contentReference) || _contentRepository.Get<IContent>(contentReference).IsDeleted)
+                    // This check runs outside the try. Empty, missing or deleted contents count
+                    // as neither success nor failure.
+                    if (ContentReference.IsNullOrEmpty(contentReference) || !_contentRepository.TryGet<IContent>(contentReference, out var existingContent) || existingContent.IsDeleted)
                     {
                         continue;
                     }
@@ -212,11 +211,12 @@ namespace Garveno.Translate
                 _logger.LogInfoLion(writeableJob, "Publish Job Success!!!");
             }
 
-            // Reads the job's child assets from the repository. The job status becomes the lowest
+            // Reads the job's child assets from the repository, using the in-memory asset passed in
+            // for any child it matches. The job status becomes the lowest
             // numeric AssetStatus among them, so one Imported and one Published child give
             // whichever of the two has the smaller value. If there are no children, Min throws
             // InvalidOperationException.
-            var childs = _contentRepository.GetChildren<TranslationProjectAsset>(writeableJob.ContentLink).Where(x => !ContentReference.IsNullOrEmpty(x.ContentLink)).ToList();
+            var childs = _contentRepository.GetChildren<TranslationProjectAsset>(writeableJob.ContentLink).Where(x => !ContentReference.IsNullOrEmpty(x.ContentLink)).Select(x => writeableAssets.FirstOrDefault(w => !ContentReference.IsNullOrEmpty(w.ContentLink) && w.ContentLink.ID == x.ContentLink.ID) ?? x).ToList();
             writeableJob.Status = childs.Min(s => (int)s.AssetStatus);
             // SkipValidation skips validation when the job is saved, and ForceNewVersion stores
             // the save as a new version.
