@@ -146,9 +146,9 @@ namespace Garveno.Translate
 
             var countPublish = 0;
             var countFailedPublish = 0;
-            // Includes every fetched project whose date has passed under either rule, whatever its
+            // Includes every fetched project whose date has passed under the rule chosen by its
             // own AutoPublish setting.
-            foreach (var scheduledJob in jobs.Where(j => IsCanScheduledPublishAllLang(j) || IsCanScheduledPublishAnyLang(j)) .ToList())
+            foreach (var scheduledJob in jobs.Where(j => "When all languages are imported".Equals(j.AutoPublish) ? IsCanScheduledPublishAllLang(j) : IsCanScheduledPublishAnyLang(j)).ToList())
             {
                 try
                 {
