@@ -41,6 +41,9 @@ namespace Garveno.Translate
         // Dictionary to hold semaphores for each job
         private static readonly Dictionary<string, SemaphoreSlim> _jobSemaphores = new Dictionary<string, SemaphoreSlim>();
 
+        // Number of callers holding or waiting on each job's semaphore
+        private static readonly Dictionary<string, int> _jobSemaphoreUsers = new Dictionary<string, int>();
+
         private readonly IContentRepository _contentRepository;
         private readonly ISiteDefinitionRepository _siteDefinitionRepository;
         private readonly IContentVersionRepository _contentVersionRepository;
@@ -99,19 +102,24 @@ namespace Garveno.Translate
                     semaphore = new SemaphoreSlim(1, 1);
                     _jobSemaphores[writeableJob.ContentLink.ID.ToString()] = semaphore;
                 }
+
+                _jobSemaphoreUsers.TryGetValue(writeableJob.ContentLink.ID.ToString(), out var users);
+                _jobSemaphoreUsers[writeableJob.ContentLink.ID.ToString()] = users + 1;
             }
 
+            var acquired = false;
             try
             {
                 // Waiting happens outside the dictionary lock, so callers for other projects are
                 // not blocked while this one waits.
                 await semaphore.WaitAsync(cancellationToken);
+                acquired = true;
 
                 // dont send when job is cancel
                 if (_contentRepository.Get<TranslationProject>(writeableJob.ContentLink).Status >= (int)TranslationStatus.Sending)
                 {
                     // Returning here still runs the finally block, which releases the semaphore
-                    // and removes the entry.
+                    // and removes the entry once no other caller uses it.
                     return;
                 }
 
@@ -246,14 +254,20 @@ namespace Garveno.Translate
             }
             finally
             {
-                // Releases the semaphore and removes its entry, so the dictionary does not keep an
-                // entry for every project ever sent.
-                semaphore.Release();
+                // Releases the semaphore and, once no other caller holds or waits on it, removes
+                // its entry, so the dictionary does not keep an entry for every project ever sent.
+                if (acquired)
+                {
+                    semaphore.Release();
+                }
                 lock (_semaphoreLock)
                 {
-                    if (_jobSemaphores.ContainsKey(writeableJob.ContentLink.ID.ToString()))
+                    var remaining = _jobSemaphoreUsers[writeableJob.ContentLink.ID.ToString()] - 1;
+                    _jobSemaphoreUsers[writeableJob.ContentLink.ID.ToString()] = remaining;
+                    if (remaining <= 0 && _jobSemaphores.ContainsKey(writeableJob.ContentLink.ID.ToString()))
                     {
                         _jobSemaphores.Remove(writeableJob.ContentLink.ID.ToString());
+                        _jobSemaphoreUsers.Remove(writeableJob.ContentLink.ID.ToString());
                     }
                 }
             }
@@ -496,6 +510,7 @@ namespace Garveno.Translate
                 writeableRequest.AssetStatus = AssetEnum.InTranslation;
 
                 AddSuccessSendingContentToAsset(writeableRequest, successContentRefs);
+                _contentRepository.Save(writeableRequest, SaveAction.ForceCurrentVersion | SaveAction.SkipValidation, AccessLevel.NoAccess);
 
                 MicrosoftLogger.LogInfoLion(_logger, writeableRequest, "Send Asset Success!!!");
             }
