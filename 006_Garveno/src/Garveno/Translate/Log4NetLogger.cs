@@ -23,7 +23,6 @@ namespace Garveno.Translate
         public void LogInfo(string message)
         {
             _logger.Log(Level.Information, message);
-            _logger.Error(message);
             SerilogSingleton.Instance.LogInfo(message);
         }
 
