@@ -36,9 +36,10 @@ namespace Garveno.Translate
 
         public PageDataParser(IContentRepository contentRepository, BuildHelper buildHelper, string languageMappingXml)
         {
-            // The wrapped serializer is static and is rebuilt by every constructor call, so the
-            // latest instance's serializer is the one all instances use.
-            _wrappedAssetSerializer = new XmlSerializer(typeof(Xml.TranslationProject), new Type[] { typeof(Xml.Information), typeof(Xml.TargetLanguages), typeof(Xml.GenericString[]), typeof(Xml.Page), typeof(Xml.Page[]), typeof(Xml.CommerceNode), typeof(Xml.Block), typeof(Xml.Block[]), typeof(Xml.Link), typeof(Xml.Link[]), typeof(XmlCDataSection) });
+            // The wrapped serializer is static and is built by the first constructor call, so one
+            // serializer is shared by all instances.
+            if (_wrappedAssetSerializer == null)
+                _wrappedAssetSerializer = new XmlSerializer(typeof(Xml.TranslationProject), new Type[] { typeof(Xml.Information), typeof(Xml.TargetLanguages), typeof(Xml.GenericString[]), typeof(Xml.Page), typeof(Xml.Page[]), typeof(Xml.CommerceNode), typeof(Xml.Block), typeof(Xml.Block[]), typeof(Xml.Link), typeof(Xml.Link[]), typeof(XmlCDataSection) });
 
             _contentRepository = contentRepository;
             _buildHelper = buildHelper;
@@ -105,9 +106,9 @@ namespace Garveno.Translate
                         translationProject.ErrorMessage = message;
                         continue;
                     }
-                    // Items from a content provider get a "c" prefix, so page 12 and provider item
-                    // 12 have different keys ("12" and "c12").
-                    var Key = string.IsNullOrEmpty(content.ContentLink.ProviderName) ? content.ContentLink.ID.ToString() : "c" + content.ContentLink.ID.ToString();
+                    // Items from a content provider get a "c" prefix and their provider name, so
+                    // page 12 and provider item 12 have different keys.
+                    var Key = string.IsNullOrEmpty(content.ContentLink.ProviderName) ? content.ContentLink.ID.ToString() : "c" + content.ContentLink.ProviderName + ":" + content.ContentLink.ID.ToString();
                     // A key counts as a duplicate only when that key is present and its provider
                     // name is also among the stored values.
                     if (added.Keys.Contains(Key) && added.Values.Contains(content.ContentLink.ProviderName))
