@@ -61,9 +61,8 @@ namespace Garveno.Translate
                             .Where(a => !ContentReference.IsNullOrEmpty(a.ContentLink) && a.ContentLink.ID != asset.ItemRef?.ID)
                             .Select(a => a.ContentLink).ToList());
                     }
-                    // recordsTotal counts every reference, including ones TryGet later fails to
-                    // load, so it can exceed the rows actually listed and paged.
-                    recordsTotal += assetPages.Count();
+                    // recordsTotal counts only the references that TryGet loads, so it matches
+                    // the rows actually listed and paged.
                     foreach (var contentRef in assetPages)
                     {
                         if (_contentRepository.TryGet(contentRef, out IContent content))
@@ -133,17 +132,18 @@ namespace Garveno.Translate
                             }
 
                             newData.Add(assetModel);
+                            recordsTotal++;
                         }
 
                     }
                 }
 
-                int iStart = string.IsNullOrEmpty(start) ? 1 : Convert.ToInt32(start);
+                int iStart = string.IsNullOrEmpty(start) ? 0 : Convert.ToInt32(start);
                 int iPageSize = string.IsNullOrEmpty(length) ? 10 : Convert.ToInt32(length);
                 // Any orderby other than exactly "asc", including null, sorts descending.
                 var sortColumns = new SortColumn() { ColumnName = ordercolumn, SortDescending = orderby != "asc" };
-                // Skip takes iStart as a count of rows to pass over, so the default of 1 leaves
-                // out the first row when no start is sent; start=20, length=10 returns rows 21 to
+                // Skip takes iStart as a count of rows to pass over, so the default of 0 starts
+                // at the first row when no start is sent; start=20, length=10 returns rows 21 to
                 // 30.
                 var results = newData.AsQueryable().OrderBy(sortColumns).Skip(iStart).Take(iPageSize);
                 responseModel.data.AddRange(results);
