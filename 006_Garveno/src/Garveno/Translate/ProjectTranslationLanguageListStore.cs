@@ -222,10 +222,9 @@ namespace Garveno.Translate
             }
 
             model.Status =  ConnectorHelper.GetTranslationProjectStatus((int)minAssetStatus, minAssetStatus);
-            // workspace is dereferenced without a null check; a missing workspace throws, and the
-            // caller's catch drops the whole result.
-            model.CanImport = ProjectHelper.CanImport(translationProject, asset.Value) && !translationProject.GetImportLanguages(workspace.LanguageMappingXML).Contains(model.TargetLanguages);
-            model.CanPublish = ProjectHelper.CanPublish(translationProject, asset.Value) && !translationProject.GetPublishLanguages(workspace.LanguageMappingXML).Contains(model.TargetLanguages);
+            // A missing workspace leaves import and publish unavailable for the language.
+            model.CanImport = workspace != null && ProjectHelper.CanImport(translationProject, asset.Value) && !translationProject.GetImportLanguages(workspace.LanguageMappingXML).Contains(model.TargetLanguages);
+            model.CanPublish = workspace != null && ProjectHelper.CanPublish(translationProject, asset.Value) && !translationProject.GetPublishLanguages(workspace.LanguageMappingXML).Contains(model.TargetLanguages);
         }
         public RestResult Post(string entity)
         {
