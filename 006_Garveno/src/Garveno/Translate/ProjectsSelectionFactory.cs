@@ -9,6 +9,7 @@ using System.ComponentModel.DataAnnotations;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using EPiServer.PlugIn;
+using EPiServer.Logging;
 
 namespace Garveno.Translate
 {
@@ -19,6 +20,7 @@ namespace Garveno.Translate
     public class ProjectsSelectionFactory : ISelectionFactory
     {
         private const string FormatDate = "dd/MM/yyyy HH:ss";
+        private static readonly ILogger Logger = LogManager.GetLogger(typeof(ProjectsSelectionFactory));
 
         public IEnumerable<ISelectItem> GetSelections(ExtendedMetadata metadata)
         {
@@ -48,8 +50,9 @@ namespace Garveno.Translate
 
                 return items;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Logger.Error("Failed to list projects for the project selection.", ex);
                 return items;
             }
         }
