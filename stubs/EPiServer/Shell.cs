@@ -174,9 +174,9 @@ namespace EPiServer.Shell.ObjectEditing
     public class UIDescriptor
     {
         public Type ForType { get; protected set; }
-        public string DefaultView { get; set; }
+        public virtual string DefaultView { get; set; }
         public bool IsPrimaryType { get; set; }
-        public IList<string> DisabledViews { get; } = new List<string>();
+        public virtual ICollection<string> DisabledViews { get; } = new List<string>();
         public void AddDisabledView(string view) => DisabledViews.Add(view);
     }
 }

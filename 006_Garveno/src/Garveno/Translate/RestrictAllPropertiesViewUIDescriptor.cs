@@ -10,7 +10,7 @@ namespace Garveno.Translate
     [UIDescriptorRegistration]
     public class RestrictAllPropertiesViewUIDescriptor : UIDescriptor<Workspace>
     {
-        public string DefaultView
+        public override string DefaultView
         {
             get
             {
@@ -20,7 +20,7 @@ namespace Garveno.Translate
             }
         }
 
-        public ICollection<string> DisabledViews
+        public override ICollection<string> DisabledViews
         {
             get
             {
