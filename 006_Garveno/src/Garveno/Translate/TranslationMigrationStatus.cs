@@ -20,7 +20,7 @@ namespace Garveno.Translate
     [ScheduledPlugIn(DisplayName = "Translation job status migration", Description = "Updates translation job status migration")]
     public class TranslationMigrationStatus
     {
-        static string _typeName = "Garveno/Translate/TranslationProjectsJob";
+        static string _typeName = "Garveno/Translate/TranslationMigrationStatus";
         //Fix schedule job with typename there are different between old and new version. CMS 11 is none .Normal , CMSS.NET12 is /
         static string _assemblyName = null;
         private static string AssemblyName
