@@ -472,14 +472,14 @@ namespace Garveno.Translate
         {
             foreach (var property in content.Property)
             {
-                // Only closed generic PropertyBlock<T> instances count as blocks. They are cast to
+                // Only closed generic PropertyBlock<T> instances count as blocks. Their values are cast to
                 // IContentData so their own Property collection can be walked.
                 if (property.GetType().IsGenericType &&
                     property.GetType().GetGenericTypeDefinition() == typeof(PropertyBlock<>))
                 {
                     var subResult = new Dictionary<string, object>();
                     result.Add(property.Name, subResult);
-                    GetAllContentProperties((IContentData)property, subResult);
+                    GetAllContentProperties((IContentData)property.Value, subResult);
                 }
                 else if (property.Value != null)
                 {
