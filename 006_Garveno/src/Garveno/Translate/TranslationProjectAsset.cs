@@ -182,7 +182,7 @@ namespace Garveno.Translate
                     // The sub-dictionary is added before recursing, so it is present in the result
                     // even when the block has no non-null properties.
                     result.Add(property.Name, cvalue);
-                    GetAllContentProperties((IContentData)property, cvalue);
+                    GetAllContentProperties((IContentData)property.Value, cvalue);
                 }
                 else if (property.Value != null)
                 {
@@ -192,8 +192,8 @@ namespace Garveno.Translate
             return result;
         }
         /// <summary>
-        /// Builds the summary model for the item in ItemRef; the item must exist and have a
-        /// non-null PageName property, otherwise this throws.
+        /// Builds the summary model for the item in ItemRef; the item must exist, otherwise this
+        /// throws. The name comes from the content name, falling back to the PageName property.
         /// </summary>
         internal TranslationProjectAssetJson ToJsonModel(IContentRepository cr)
         {
@@ -201,7 +201,7 @@ namespace Garveno.Translate
             return new TranslationProjectAssetJson
             {
                 ID = ItemRef.ID.ToString(),
-                Name = item.Property["PageName"].Value.ToString(),
+                Name = (item as IContent)?.Name ?? item.Property["PageName"].Value.ToString(),
                 Status = $"{PercentageComplete}%"
             };
         }
