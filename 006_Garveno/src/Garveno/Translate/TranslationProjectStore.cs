@@ -261,7 +261,7 @@ namespace Garveno.Translate
                 var numberOfAssets = workspace.LimitNumberOfAssets;
                 if (!string.IsNullOrEmpty(translationProject.CommerceContentIds))
                 {
-                    totalNumberOfItems = totalNumberOfItems + translationProject.CommerceContentIds.Split(';').Length;
+                    totalNumberOfItems = (totalNumberOfItems ?? 0) + translationProject.CommerceContentIds.Split(';').Length;
                 }
 
                 if (totalNumberOfItems != null)
@@ -369,7 +369,7 @@ namespace Garveno.Translate
                         writableData.StatusStr = "";
                         writableData.Error = false;
                         writableData.ErrorMessage = string.Empty;
-                        translationProject.SendDate = DateTime.UtcNow;
+                        writableData.SendDate = DateTime.UtcNow;
                         repository.Save(writableData, SaveAction.ForceCurrentVersion | SaveAction.SkipValidation, AccessLevel.NoAccess);
                     }
                     return Rest(resultmodel);
@@ -387,11 +387,14 @@ namespace Garveno.Translate
             }
             catch (Exception ex)
             {
-                var obj = (TranslationProject)repository.Get<TranslationProject>(new ContentReference(int.Parse(commerceIds[0])))
-                    .CreateWritableClone();
-                obj.Log = ex.Message + " + " + ex.StackTrace + @", ex";
+                TranslationProject obj = null;
+                if (int.TryParse(commerceIds[0], out var failedId) && repository.TryGet<TranslationProject>(new ContentReference(failedId), out var existing))
+                {
+                    obj = (TranslationProject)existing.CreateWritableClone();
+                }
                 if (obj != null)
                 {
+                    obj.Log = ex.Message + " + " + ex.StackTrace + @", ex";
                     if (obj.Status != TranslationStatusEnum.Cancelled)
                     {
                         obj.Status = TranslationStatusEnum.None;
