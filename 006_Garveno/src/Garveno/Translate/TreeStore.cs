@@ -218,10 +218,9 @@ namespace Garveno.Translate
             IEnumerable<IContent> translationProjectAssets = null;
             if (translationProject.Content != null)
             {
-                // Unlike Get, this uses Get and not TryGet, so one missing project item fails the
-                // whole request.
+                // As in Get, this uses TryGet, so missing project items are quietly skipped.
                 translationProjectAssets = translationProject.Content.Items
-                    .Where(c => !ContentReference.IsNullOrEmpty(c.ContentLink)).Select(x => contentRepo.Get<IContent>(x.ContentLink, languageSelector)).ToList();
+                    .Where(c => !ContentReference.IsNullOrEmpty(c.ContentLink)).Select(x => contentRepo.TryGet(x.ContentLink, languageSelector, out IContent asset) ? asset : null).Where(x => x != null).ToList();
             }
             else
             {
