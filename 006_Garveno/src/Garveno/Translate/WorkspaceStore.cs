@@ -90,14 +90,16 @@ namespace Garveno.Translate
                 // to null, still returns an empty Result.
                 if (listJobsDto != null && listJobsDto.Action == "deleteall")
                 {
-                    // The returned task is not awaited, so the response returns before deletion
-                    // finishes, and a failure inside the task never reaches this catch.
-                    _lionJobService.DeleteJobsAsync(listJobsDto);
+                    // The returned task is waited on, so the response returns after deletion
+                    // finishes, and a failure inside the task reaches this catch.
+                    _lionJobService.DeleteJobsAsync(listJobsDto).GetAwaiter().GetResult();
                     return Rest(result);
                 }
             }
             catch (Exception ex)
             {
+                result.Error = true;
+                result.ErrorMessage = ex.Message;
                 MicrosoftLogger.LogErrorLion(_logger.Service, ex, "Error delete jobs");
             }
 
