@@ -262,6 +262,10 @@ namespace Garveno.Translate.Xml
                 {
                     _data = ((XmlCDataSection)value).Value;
                 }
+                else if (value is XmlNode[] && ((XmlNode[])value).Length == 1 && ((XmlNode[])value)[0] is XmlCDataSection)
+                {
+                    _data = ((XmlCDataSection)((XmlNode[])value)[0]).Value;
+                }
                 else
                 {
                     _data = value;
