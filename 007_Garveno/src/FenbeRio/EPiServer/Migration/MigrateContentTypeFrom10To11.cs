@@ -238,7 +238,7 @@ namespace FenbeRio.EPiServer.Migration
 
         private void MigrateContentType(IEnumerable<global::EPiServer.DataAbstraction.ContentType> contentTypes, Type newType, Type tempType)
         {
-            var target = contentTypes.Where(t => t.ModelType == null && !String.IsNullOrEmpty(t.ModelTypeString) && t.ModelTypeString.StartsWith(newType.FullName)).FirstOrDefault();
+            var target = contentTypes.Where(t => t.ModelType == null && !String.IsNullOrEmpty(t.ModelTypeString) && (t.ModelTypeString == newType.FullName || t.ModelTypeString.StartsWith(newType.FullName + ","))).FirstOrDefault();
 
             if (target != null)
             {
