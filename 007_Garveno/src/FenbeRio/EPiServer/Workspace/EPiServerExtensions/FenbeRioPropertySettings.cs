@@ -8,11 +8,11 @@ namespace FenbeRio.EPiServer.Workspace.EPiServerExtensions
     {
         protected override void SetupEditControls()
         {
-            base.EditControl.Text = ToString();
+            base.SetupEditControls();
             var settings = (FenbeRioPropertySettings)PropertyData
                 .GetSetting(typeof(FenbeRioPropertySettings));
 
-            base.EditControl.Checked = settings.DisallowSyneRexTranslate;
+            base.EditControl.Checked = PropertyData.Value is bool && (bool)PropertyData.Value;
         }
     }
 
