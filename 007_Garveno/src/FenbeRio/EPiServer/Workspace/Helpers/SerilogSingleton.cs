@@ -122,7 +122,7 @@ namespace FenbeRio.EPiServer.Workspace.Helpers
                 var timeout = Policy.Timeout(_executeTime, Polly.Timeout.TimeoutStrategy.Pessimistic);
                 timeout.Execute(() =>
                 {
-                    if (_grayLogValid) _logger.Error(message, exception);
+                    if (_grayLogValid) _logger.Error(exception, message);
                 });
             }
             catch
