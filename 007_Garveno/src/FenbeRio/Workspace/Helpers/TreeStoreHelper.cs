@@ -127,7 +127,16 @@ namespace FenbeRio.Workspace.Helpers
 
                 foreach (var contentReference in references)
                 {
-                    var content = contentRepository.Get<IContent>(contentReference);
+                    IContent content;
+                    try
+                    {
+                        content = contentRepository.Get<IContent>(contentReference);
+                    }
+                    catch (Exception ex)
+                    {
+                        LogHelper.GetLogger().LogError("GetReferencedContent: " + ex.Message + ex.StackTrace, ex);
+                        continue;
+                    }
 
                     // avoid duplication 
                     if (alreadyReferencedBlocks.Any(cr => cr.ID == contentReference.ID))
@@ -305,17 +314,17 @@ namespace FenbeRio.Workspace.Helpers
                                 continue;
                             }
 
-                            if (innerContent is PageData)
-                            {
-                                relatedPagesIds.Add(innerContent.ContentLink?.ID.ToString());
-                            }
-                            else if (getaType != null && innerContent.GetType().IsSubclassOf(getaType))
-                            {
-                                relatedPagesIds.Add(innerContent.ContentLink?.ID.ToString());
-                            }
+                            // A block is listed only while it is walked, so blocks that contain each other do
+                            // not recurse without end; pages and getaType items stay listed.
+                            relatedPagesIds.Add(innerContent.ContentLink?.ID.ToString());
 
                             string[] innerProp = { innerContent.ContentLink?.ID.ToString() };
                             GetRelatedPages(innerProp, languageSelector, contentRepository, relatedPagesIds, getaType);
+
+                            if (!(innerContent is PageData) && !(getaType != null && innerContent.GetType().IsSubclassOf(getaType)))
+                            {
+                                relatedPagesIds.Remove(innerContent.ContentLink?.ID.ToString());
+                            }
                         }
                     }
                     catch (Exception exception)
@@ -388,12 +397,14 @@ namespace FenbeRio.Workspace.Helpers
                         string[] id = { innerContent.ContentLink.ID.ToString() };
 
                         string[] valuesIds = commerceContentId ?? id;
-                        if (innerContent is PageData || (commerceContentId != null))
-                        {
-                            relatedPagesIds.AddRange(commerceContentId ?? id);
-                        }
+                        relatedPagesIds.AddRange(valuesIds);
 
                         GetRelatedPagesForCommerce(valuesIds, languageSelector, contentRepository, relatedPagesIds);
+
+                        if (!(innerContent is PageData) && commerceContentId == null)
+                        {
+                            relatedPagesIds.Remove(innerContent.ContentLink.ID.ToString());
+                        }
                     }
                 }
             }
