@@ -30,7 +30,8 @@ namespace Garveno.Translate
 
         public void SetClient(string baseUrl = null)
         {
-            baseUrl = CapiApiConstant.ApiSettingGlobal?.RestUrl;
+            if (string.IsNullOrWhiteSpace(baseUrl))
+                baseUrl = CapiApiConstant.ApiSettingGlobal?.RestUrl;
             if (string.IsNullOrWhiteSpace(baseUrl))
                 return;
             _client = new HttpClient {BaseAddress = new Uri(baseUrl)};
