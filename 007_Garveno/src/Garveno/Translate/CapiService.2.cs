@@ -173,12 +173,14 @@ namespace Garveno.Translate
 
             try
             {
-                await epiApiService.PutRejectTranslatedAssets(CapiApiConstant.Token.AccessToken, jobId, new ArrayOfRequestIdsNote() { RequestIds = failRequests }).ConfigureAwait(false);
+                await SetTokenCapiApiAsync().ConfigureAwait(false);
+                await epiApiService.PutRejectTranslatedAssets(CapiApiConstant.Token?.AccessToken, jobId, new ArrayOfRequestIdsNote() { RequestIds = failRequests }).ConfigureAwait(false);
                 _logger.LogInfoLion("Send reject request Success!!!");
             }
             catch (Exception e)
             {
                 _logger.LogErrorLion("Send reject request failed!!!", e);
+                throw;
             }
         }
 
@@ -193,7 +195,7 @@ namespace Garveno.Translate
                     _apiService.SetClient();
 
                     var requestResult =
-                        await _apiService.SendPostRequestAsync<SourceFile, SourceFile>($"jobs/{sourceFileInfo.JobId}/sourcefiles?fileName={sourceFileInfo.Filename}", null, cancellationToken)
+                        await _apiService.SendPostRequestAsync<SourceFile, SourceFile>($"jobs/{sourceFileInfo.JobId}/sourcefiles?fileName={Uri.EscapeDataString(sourceFileInfo.Filename ?? "")}", null, cancellationToken)
                                             .ConfigureAwait(false);
                     if (requestResult == null)
                     {
