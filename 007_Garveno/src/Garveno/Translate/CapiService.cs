@@ -130,7 +130,7 @@ namespace Garveno.Translate
                     // The token is refreshed on every attempt, so an expired token does not fail
                     // all of the retries.
                     await SetTokenCapiApiAsync().ConfigureAwait(false);
-                    var url = $"jobs/{sourceFileInfo.JobId}/sourcefiles?fileName={sourceFileInfo.Filename}";
+                    var url = $"jobs/{sourceFileInfo.JobId}/sourcefiles?fileName={Uri.EscapeDataString(sourceFileInfo.Filename)}";
                     var file = await _apiService.SendPostRequestAsync<SourceFile, SourceFile>(url, null, cancellationToken).ConfigureAwait(false);
 
                     // A null response counts as a failure and takes the same retry path as a
@@ -220,18 +220,18 @@ namespace Garveno.Translate
             try
             {
                 object result = null;
-                var formDataContent = new MultipartFormDataContent();
+                using var formDataContent = new MultipartFormDataContent();
                 // A null multipart URL becomes an empty string, which the Uri constructor rejects,
                 // so the error surfaces through the catch below.
                 var uri = new Uri(sourceFileInfo.FmsPostMultipartUrl ?? "");
                 var byteArrayContent = new ByteArrayContent(sourceFile);
                 byteArrayContent.Headers.ContentType = MediaTypeHeaderValue.Parse("multipart/form-data");
                 formDataContent.Add(byteArrayContent, "file", System.IO.Path.GetFileName(sourceFileInfo.Filename));
-                var httpClient = new HttpClient
+                using var httpClient = new HttpClient
                 {
                     DefaultRequestHeaders = { { "sastoken", sourceFileInfo.FmsSASToken } }
                 };
-                var response = await httpClient.PostAsync(uri, formDataContent, cancellationToken).ConfigureAwait(false);
+                using var response = await httpClient.PostAsync(uri, formDataContent, cancellationToken).ConfigureAwait(false);
                 if (response.IsSuccessStatusCode)
                 {
                     await response.Content.ReadAsStringAsync().ContinueWith(x =>
@@ -336,17 +336,17 @@ namespace Garveno.Translate
 
         /// <summary>
         /// Each value comes from the workspace when it is non-empty; otherwise it comes from the
-        /// appSettings key formed by WorkspaceSetting.Name followed by that field's constant. The
-        /// workspace must not be null, because its properties are read directly. The combined
+        /// appSettings key formed by WorkspaceSetting.Name followed by that field's constant. A
+        /// null workspace takes every value from appSettings. The combined
         /// settings are stored in the shared CapiApiConstant.ApiSettingGlobal, which CapiUrlService
         /// reads for its base URL.
         /// </summary>
         public ApiSetting GetWorkspaceSetting(Workspace workspace)
         {
-            var clientId = !string.IsNullOrEmpty(workspace.ClientId) ? workspace.ClientId : ConfigurationManager.AppSettings[$"{WorkspaceSetting.Name}{WorkspaceSetting.ClientId}"];
-            var clientSecret = !string.IsNullOrEmpty(workspace.ClientSecret) ? workspace.ClientSecret : ConfigurationManager.AppSettings[$"{WorkspaceSetting.Name}{WorkspaceSetting.ClientSecret}"];
-            var restUrl = !string.IsNullOrEmpty(workspace.RestUrl) ? workspace.RestUrl : ConfigurationManager.AppSettings[$"{WorkspaceSetting.Name}{WorkspaceSetting.RestUrl}"];
-            var oAuthRestUrl = !string.IsNullOrEmpty(workspace.OAuthRestUrl) ? workspace.OAuthRestUrl : ConfigurationManager.AppSettings[$"{WorkspaceSetting.Name}{WorkspaceSetting.OAuthUrl}"];
+            var clientId = !string.IsNullOrEmpty(workspace?.ClientId) ? workspace.ClientId : ConfigurationManager.AppSettings[$"{WorkspaceSetting.Name}{WorkspaceSetting.ClientId}"];
+            var clientSecret = !string.IsNullOrEmpty(workspace?.ClientSecret) ? workspace.ClientSecret : ConfigurationManager.AppSettings[$"{WorkspaceSetting.Name}{WorkspaceSetting.ClientSecret}"];
+            var restUrl = !string.IsNullOrEmpty(workspace?.RestUrl) ? workspace.RestUrl : ConfigurationManager.AppSettings[$"{WorkspaceSetting.Name}{WorkspaceSetting.RestUrl}"];
+            var oAuthRestUrl = !string.IsNullOrEmpty(workspace?.OAuthRestUrl) ? workspace.OAuthRestUrl : ConfigurationManager.AppSettings[$"{WorkspaceSetting.Name}{WorkspaceSetting.OAuthUrl}"];
 
             CapiApiConstant.ApiSettingGlobal = new ApiSetting
             {
