@@ -13,7 +13,7 @@ namespace Garveno.Translate
 
     public class ClientProviderSelectionFactory : ISelectionFactory
     {
-        private const string FormatDate = "dd/MM/yyyy HH:ss";
+        private const string FormatDate = "dd/MM/yyyy HH:mm";
 
         public IEnumerable<ISelectItem> GetSelections(ExtendedMetadata metadata)
         {
@@ -64,7 +64,7 @@ namespace Garveno.Translate
 
             if(name[position-1] == ' ')
             {
-                return name;
+                return name.Substring(0, position - 1) + "...";
             }
 
             var indexWhiteSpace = name.IndexOf(' ', position-1);
