@@ -48,7 +48,7 @@ namespace Garveno.Translate
 
             if (name[position - 1] == ' ')
             {
-                return name;
+                return name.Substring(0, position - 1) + "...";
             }
 
             var positionSpace = name.IndexOf(' ', position - 1);
