@@ -543,7 +543,9 @@ namespace Garveno.Translate.Extensions
                         blocksToBeTranslatedFinal.Add(childBlock);
                         foreach (PropertyData prop2 in loadedBlock.Property)
                         {
-                            loadedBlock.GetReferencedContent(prop2.Name, sourceLanguage, blocksToBeTranslatedFinal);
+                            var nestedReferences = loadedBlock.GetReferencedContent(prop2.Name, sourceLanguage, blocksToBeTranslatedFinal);
+                            contentReferences.AddRange(nestedReferences);
+                            blocksToBeTranslatedFinal.AddRange(nestedReferences);
                         }
                     }
                 }
