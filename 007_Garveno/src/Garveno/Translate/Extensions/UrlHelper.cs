@@ -42,7 +42,7 @@ namespace Garveno.Translate.Extensions
                 return ServiceLocator.Current.GetInstance<ISiteDefinitionRepository>().List().ToList().FirstOrDefault()?.SiteUrl?.AbsoluteUri;
             }
 
-            return $"{urlObj.Scheme}://{urlObj.Host}";
+            return $"{urlObj.Scheme}://{urlObj.Authority}";
         }
 
         /// <summary>
