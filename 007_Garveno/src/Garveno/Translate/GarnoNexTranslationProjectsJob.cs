@@ -39,7 +39,7 @@ using FenbeRio.Optimizely.Workspace.Helpers;
             }
         }
 
-        private const string FormatDate = "dd/MM/yyyy HH:ss";
+        private const string FormatDate = "dd/MM/yyyy HH:mm";
 
         public static void Uninstall()
         {
@@ -222,7 +222,7 @@ using FenbeRio.Optimizely.Workspace.Helpers;
 
                         if (deliveryByTranslationServices)
                         {
-                            var clonedProject = parentProject.CreateWritableClone() as TranslationProject;
+                            var clonedProject = assetsFinderService.ProjectExists(message.AssetNativeId).CreateWritableClone() as TranslationProject;
                             if (clonedProject != null)
                             {
                                 clonedProject.Status = (int)EnumGarnoNexStatus.DeliveryByTranslationServices;
