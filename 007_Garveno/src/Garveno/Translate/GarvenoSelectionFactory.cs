@@ -14,11 +14,14 @@ using EPiServer.Shell.ObjectEditing.EditorDescriptors;
 using FenbeRio.EPiServer.Workspace.Models.Enum;
 using FenbeRio.Workspace.Helpers;
 using Exception = System.Exception;
+using Microsoft.Extensions.Logging;
 
 namespace Garveno.Translate
 {
 	public class AlowProviderSelectionFactory : ISelectionFactory
 	{
+		private static readonly Injected<ILogger<AlowProviderSelectionFactory>> _logger;
+
 		public IEnumerable<ISelectItem> GetSelections(ExtendedMetadata metadata)
 		{
 			var workSpaceRoot = ServiceLocator.Current.GetInstance<IContentRepository>()
@@ -53,8 +56,9 @@ namespace Garveno.Translate
 
 				return providerList;
 			}
-			catch
+			catch (Exception ex)
 			{
+				_logger.Service.LogError(ex, "Failed to load translation providers.");
 				return providerList;
 			}
 		}
