@@ -455,7 +455,11 @@ namespace Garveno.Translate.Helpers
                                                         // so two links to the same block in one field add
                                                         // one reference.
                                                         var id = match.Groups[1].Value;
-                                                        var item = contentRepository.Get<IContent>(new Guid(id)).GetContentDataLastVersion(langID.LanguageBranch);
+                                                        Guid guid;
+                                                        IContent linkedContent;
+                                                        var item = Guid.TryParse(id, out guid) && contentRepository.TryGet<IContent>(guid, out linkedContent)
+                                                            ? linkedContent.GetContentDataLastVersion(langID.LanguageBranch)
+                                                            : null;
                                                         if (item != null
                                                             && !blocksToBeTranslated.Contains(item.ContentLink))
                                                         {
@@ -605,7 +609,7 @@ namespace Garveno.Translate.Helpers
         /// <summary>
         /// Reloads the project, finds its child asset whose AssetID equals assetId, and takes a
         /// writable clone of it. The status written is assetStatus, except that Cancelled is
-        /// written when the reloaded project's Status equals 8. The save sits in the finally block
+        /// written when the reloaded project's Status equals 8. The save sits in the try block
         /// and runs whenever an asset was found. When no child matches, nothing is saved.
         /// </summary>
         public static void UpdateAssetStatus(TranslationProject project, string assetId, AssetEnum assetStatus, bool retry = false)
@@ -633,6 +637,7 @@ namespace Garveno.Translate.Helpers
                     {
                         projectAsset.AssetStatus = assetStatus;
                     }
+                    contentRepository.Save(projectAsset, SaveAction.Save, AccessLevel.NoAccess);
                 }
             }
             catch (SqlException ex) when (ex.Number == 1205 /*SqlExceptionNumber*/ )
@@ -653,7 +658,6 @@ namespace Garveno.Translate.Helpers
                 if (projectAsset != null)
                 {
                     logger.LogError($"Update asset status from {projectAsset.AssetStatus} to {assetStatus}");
-                    contentRepository.Save(projectAsset, SaveAction.Save, AccessLevel.NoAccess);
                 }
             }
         }
@@ -935,7 +939,7 @@ namespace Garveno.Translate.Helpers
             // with the updated setting for the provider call.
             apiSetting.RestUrl = workspace.RestUrl;
             contentApiService = new ContentApiService(apiSetting);
-            var accessToken = accessTokenResponse.AccessToken;
+            var accessToken = accessTokenResponse?.AccessToken;
 
 
             //Get translation providers
@@ -946,7 +950,7 @@ namespace Garveno.Translate.Helpers
             }
 
             // Callers read the access token from AuthProvider.
-            apiSetting.AuthProvider = accessTokenResponse.AccessToken;
+            apiSetting.AuthProvider = accessTokenResponse?.AccessToken;
 
             return apiSetting;
         }
@@ -982,7 +986,7 @@ namespace Garveno.Translate.Helpers
 
             apiSetting.RestUrl = workspace.RestUrl;
             contentApiService = new ContentApiService(apiSetting);
-            var accessToken = accessTokenResponse.AccessToken;
+            var accessToken = accessTokenResponse?.AccessToken;
 
 
             //Get translation providers
@@ -992,7 +996,7 @@ namespace Garveno.Translate.Helpers
                 logger.LogError("GetTranslationProviders:: Error: Could not get provides");
             }
 
-            var result = thetranslationProvider.Embedded.Providers;
+            var result = thetranslationProvider?.Embedded?.Providers;
             if (result == null)
             {
                 logger.LogError("GetTranslationProviders:: Error: provides is null");
