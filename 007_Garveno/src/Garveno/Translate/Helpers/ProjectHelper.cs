@@ -359,6 +359,7 @@ namespace Garveno.Translate.Helpers
                         $"Can not delete the translation job because the it is being send to translation provider. Please try soon!";
                     logger.LogInfo(
                         $"CancelAsync: Can not delete the translation job {cloneProject.JobId} because the it is being sent to translation provider. Please try soon!");
+                    return ret;
                 }
                 else
                 {
