@@ -25,7 +25,16 @@ namespace Garveno.Translate.Helpers
                     Guid contentId;
                     if (Guid.TryParse(indexResponseItem.Id.Split('|')[0], out contentId))
                     {
-                        var content = repository.Get<IContent>(contentId);
+                        IContent content;
+                        try
+                        {
+                            content = repository.Get<IContent>(contentId);
+                        }
+                        catch (Exception loadEx)
+                        {
+                            LogHelper.GetLogger().LogError("Failed to load content from search result. ", loadEx);
+                            continue;
+                        }
                         if (content != null && content is ContentData)
                         {
                             result.Add(content as ContentData);
