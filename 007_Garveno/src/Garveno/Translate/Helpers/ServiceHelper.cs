@@ -239,8 +239,8 @@ namespace Garveno.Translate.Helpers
                     asset.IsError = true;
                     log.LogError(asset, exception, userMessage);
                 }
-                DeliveryApproval(workspace, project.JobId, AprroveCompleteRequests, log).ConfigureAwait(false);
             }
+            DeliveryApproval(workspace, project.JobId, AprroveCompleteRequests, log).GetAwaiter().GetResult();
                    
             var inQueue = ProjectHelper.LanguageNotRun(project.GetImportLanguages(workspace.LanguageMappingXML), importLanguages).ToList();
             if (inQueue.Any())
@@ -272,13 +272,13 @@ namespace Garveno.Translate.Helpers
         {
             try
             {
-                _apiSetting = await ConnectorHelper.GetApiAccessSetting(workspace).ConfigureAwait(false);
-                _instanceContentApiService = new SyneRex.ContentApi.Services.ContentApiService(_apiSetting);
+                var apiSetting = await ConnectorHelper.GetApiAccessSetting(workspace).ConfigureAwait(false);
+                var contentApiService = new SyneRex.ContentApi.Services.ContentApiService(apiSetting);
                 var dltProjects = new SyneRex.ContentApi.Models.ArrayOfRequestIds
                 {
                     RequestIds = approveRequests
                 };
-                var result = await _instanceContentApiService.PutApproveTranslatedAssets(_apiSetting.AuthProvider,
+                var result = await contentApiService.PutApproveTranslatedAssets(apiSetting.AuthProvider,
                     jobId, dltProjects).ConfigureAwait(false);
                 if (result != null)
                 {
@@ -671,6 +671,7 @@ namespace Garveno.Translate.Helpers
             DoPublishLanguageList.Remove(lang);
 
             jobItem.DoPublishLanguage = string.Join(",", DoPublishLanguageList);
+            ServiceLocator.Current.GetInstance<IContentRepository>().Save(jobItem, SaveAction.Publish | SaveAction.ForceCurrentVersion, AccessLevel.NoAccess);
         }
 
         #endregion
@@ -1142,7 +1143,9 @@ namespace Garveno.Translate.Helpers
                         }
                     }
                 }
+                contentRepository.Save(translationProject, SaveAction.Publish | SaveAction.ForceCurrentVersion, AccessLevel.NoAccess);
                 ConnectorHelper.SaveGarveNoLog(translationProject, "DoProjectSendItem", Level.Critical.ToString());
+                return e.Message;
             }
             return string.Empty;
         }
@@ -1248,6 +1251,7 @@ namespace Garveno.Translate.Helpers
                     {
                         var uploadedFile = await CreateAndSendRequest(jobId, asset, translationRequest, setting, logger, debugMessages).ConfigureAwait(false);
                         if (uploadedFile != null) {
+                            uploadFiles.Add(uploadedFile);
                             var trackAsset = childrentAssets.ToList().FirstOrDefault(a => a.ContentLink.ID == asset.CmsAssetId);
                             
                             //Use model to store RequestId instead of TranslationProvider
@@ -1257,7 +1261,6 @@ namespace Garveno.Translate.Helpers
                                 contentRepository.Save(trackAssetWritable, SaveAction.ForceCurrentVersion, AccessLevel.NoAccess);
                             }
                         }     
-                        uploadFiles.Add(uploadedFile);
                     }
                     catch (Exception exception)
                     {
@@ -1405,7 +1408,7 @@ namespace Garveno.Translate.Helpers
         {
             var latestProject = contentRepository.Get<TranslationProject>(new ContentReference(translationProject.ContentLink.ID));
 
-            if ((!string.IsNullOrEmpty(translationProject.JobId) && latestProject.Status == TranslationProjectStatus.Cancelled) || (latestProject == null && !string.IsNullOrEmpty(translationProject.JobId)))
+            if ((!string.IsNullOrEmpty(translationProject.JobId) && latestProject != null && latestProject.Status == TranslationProjectStatus.Cancelled) || (latestProject == null && !string.IsNullOrEmpty(translationProject.JobId)))
             {
                 await _instanceContentApiService.DeleteTransactionJob(_apiSetting.AuthProvider, translationProject.JobId).ConfigureAwait(false);
             }
@@ -1708,7 +1711,7 @@ namespace Garveno.Translate.Helpers
             {
                 translationProject.Information.TargetLanguage = assetDto.TargetLanguage;
                 var stringWriter = new FenbeRio.Workspace.Helpers.Utf8StringWriter();
-                _wrappedAssetSerializer = new XmlSerializer(typeof(Garveno.Translate.Xml.TranslationProject), new[] {
+                _wrappedAssetSerializer = _wrappedAssetSerializer ?? new XmlSerializer(typeof(Garveno.Translate.Xml.TranslationProject), new[] {
                     typeof(Garveno.Translate.Xml.Information),
                     typeof(Garveno.Translate.Xml.TargetLanguages),
                     typeof(Garveno.Translate.Xml.GenericString[]),
