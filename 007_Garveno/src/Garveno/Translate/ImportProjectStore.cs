@@ -52,7 +52,7 @@ namespace Garveno.Translate
         public RestResult Delete(ContentReference id)
         {
             var repository = ServiceLocator.Current.GetInstance<IContentRepository>();
-            var result = ProjectHelper.DeleteAsync(id, repository);
+            var result = Task.Run(() => ProjectHelper.DeleteAsync(id, repository)).GetAwaiter().GetResult();
             return Rest(result);
         }
     }
@@ -91,7 +91,7 @@ namespace Garveno.Translate
         public RestResult Delete(ContentReference id)
         {
             var repository = ServiceLocator.Current.GetInstance<IContentRepository>();
-            var result = ProjectHelper.DeleteAsync(id, repository);
+            var result = Task.Run(() => ProjectHelper.DeleteAsync(id, repository)).GetAwaiter().GetResult();
             return Rest(result);
         }
     }
