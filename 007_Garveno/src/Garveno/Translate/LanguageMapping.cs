@@ -30,12 +30,12 @@ namespace Garveno.Translate
             if (languageMappingXml != null)
             {
                 var deserializeXmlLanguages = DeserializeLanguageXml(languageMappingXml);
-                var lang = deserializeXmlLanguages.Language.FirstOrDefault(x => x.Optimizely.Equals(garnoNexlangString));
+                var lang = deserializeXmlLanguages.Language.FirstOrDefault(x => x.CAPI == garnoNexlangString);
                 if (lang == null)
                 {
                     return GetGarnoNexFallBack(garnoNexlangString);
                 }
-                return lang.CAPI ?? GetGarnoNexFallBack(garnoNexlangString);
+                return lang.Optimizely ?? GetGarnoNexFallBack(garnoNexlangString);
             }
             return GetGarnoNexFallBack(garnoNexlangString);
         }
