@@ -6,12 +6,12 @@ namespace Garveno.Translate
 {
     public class LionJobModel<T> where T:BasicContent
     {
-        public readonly string SourceLanguage;
-        public readonly string TargetLanguage;
-        public readonly string SEOTranslation;
-        public readonly string PoReference;
-        public readonly string SpecialInstruction;
-        public readonly string JobClient;
+        public string SourceLanguage;
+        public string TargetLanguage;
+        public string SEOTranslation;
+        public string PoReference;
+        public string SpecialInstruction;
+        public string JobClient;
         public T CurrentJob { get; set; }
         public List<SendProjectAssetModel> Assets { get; set; }
 
