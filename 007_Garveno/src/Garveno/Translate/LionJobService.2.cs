@@ -62,6 +62,10 @@ namespace Garveno.Translate
         private const string _contentApiServiceType = "Translate File";
         private const string _translationFileExtension = "xml";
         private static XmlSerializer _wrappedAssetSerializer;
+        private static XmlSerializer _tpSerializer;
+        private static XmlSerializer _pageSerializer;
+        private static XmlSerializer _commerceSerializer;
+        private static XmlSerializer _blockSerializer;
 
         public LionJobService(
             ILionStorageService lionStorageService,
@@ -141,6 +145,7 @@ namespace Garveno.Translate
                     {
                         writeableJob.Error = true;
                         writeableJob.ErrorMessage = t.Exception.Message;
+                        _contentRepository.Save(writeableJob, SaveAction.ForceCurrentVersion | SaveAction.SkipValidation);
                     }
                     _logger.LogErrorLion(writeableJob, t.Exception, "Send Job Failed!!!");
                 }, TaskContinuationOptions.OnlyOnFaulted)
@@ -157,6 +162,7 @@ namespace Garveno.Translate
                     {
                         writeableJob.Error = true;
                         writeableJob.ErrorMessage = t.Exception.Message;
+                        _contentRepository.Save(writeableJob, SaveAction.ForceCurrentVersion | SaveAction.SkipValidation);
                     }
                     _logger.LogErrorLion(writeableJob, t.Exception, "Send Job Failed!!!");
                 }, TaskContinuationOptions.OnlyOnFaulted)
@@ -312,6 +318,7 @@ namespace Garveno.Translate
                         writeableAsset.AssetStatus = AssetEnum.InTranslation;
                         writeableAsset.SuccessSendContents = new ContentArea();
                         writeableAsset.SuccessSendContents.Items.Add(new ContentAreaItem { ContentLink = content.ContentLink });
+                        _contentRepository.Save(writeableAsset, SaveAction.Save);
                         _logger.LogInfoLion(writeableAsset, "Send Copy Success!!!");
                     }
                 }
@@ -368,7 +375,6 @@ namespace Garveno.Translate
                     successItemsCount++;
                 }
 
-                _contentRepository.Save(asset, SaveAction.ForceCurrentVersion | SaveAction.SkipValidation);
                 if (successItemsCount == 0)
                 {
                     _logger.LogInfoLion(asset, "No Content Imported!!!");
@@ -377,6 +383,7 @@ namespace Garveno.Translate
                 asset.IsError = false;
                 asset.AssetStatus = AssetEnum.Imported;
                 asset.ImportedDate = DateTime.UtcNow.ToUniversalTime();
+                _contentRepository.Save(asset, SaveAction.ForceCurrentVersion | SaveAction.SkipValidation);
                 successAssets += 1;
                 _logger.LogInfoLion(asset, "Import Asset Success!!!");
             }
@@ -505,6 +512,7 @@ namespace Garveno.Translate
                     writeableAsset.IsError = false;
                     writeableAsset.AssetStatus = AssetEnum.Imported;
                     writeableAsset.ImportedDate = DateTime.UtcNow.ToUniversalTime();
+                    _contentRepository.Save(writeableAsset, SaveAction.ForceCurrentVersion | SaveAction.SkipValidation);
 
                     approveRequests.Add(writeableAsset.RequestId);
                     successAssets += 1;
@@ -523,6 +531,7 @@ namespace Garveno.Translate
                     writeableAsset.AssetStatus = AssetEnum.ReadyForImport;
                     writeableAsset.IsError = true;
                     writeableAsset.ServiceErrorMessage = message;
+                    _contentRepository.Save(writeableAsset, SaveAction.ForceCurrentVersion | SaveAction.SkipValidation);
                     _logger.LogErrorLion(writeableAsset, e, "Import Asset Failed!!!");
                 }
             }
@@ -646,6 +655,7 @@ namespace Garveno.Translate
                     successAssets += 1;
                     _logger.LogInfoLion(writeableAsset, "Publish Asset Success!!!");
                 }
+                _contentRepository.Save(writeableAsset, SaveAction.ForceCurrentVersion | SaveAction.SkipValidation);
             }
 
             if (!publishSuccess)
@@ -733,7 +743,7 @@ namespace Garveno.Translate
             var reader = XmlReader.Create(new StringReader(xml));
             var results = new List<IAssetDtoType>();
 
-            var tpSerializer = new XmlSerializer(typeof(Xml.TranslationProject),
+            var tpSerializer = _tpSerializer = _tpSerializer ?? new XmlSerializer(typeof(Xml.TranslationProject),
                                                   new[]
                                                   {
                                                       typeof(GenericString[]),
@@ -744,7 +754,7 @@ namespace Garveno.Translate
                                                       typeof(XmlCDataSection)
                                                   }
                                                 );
-            var pageSerializer = new XmlSerializer(typeof(Page),
+            var pageSerializer = _pageSerializer = _pageSerializer ?? new XmlSerializer(typeof(Page),
                                                     new[]
                                                     {
                                                         typeof(GenericString[]),
@@ -755,7 +765,7 @@ namespace Garveno.Translate
                                                         typeof(XmlCDataSection)
                                                     }
                                                   );
-            var commerceSerializer = new XmlSerializer(typeof(CommerceNode),
+            var commerceSerializer = _commerceSerializer = _commerceSerializer ?? new XmlSerializer(typeof(CommerceNode),
                                                     new[]
                                                     {
                                                         typeof(GenericString[]),
@@ -766,7 +776,7 @@ namespace Garveno.Translate
                                                         typeof(XmlCDataSection)
                                                     }
                                                   );
-            var blockSerializer = new XmlSerializer(typeof(Block),
+            var blockSerializer = _blockSerializer = _blockSerializer ?? new XmlSerializer(typeof(Block),
                                                     new[]
                                                     {
                                                         typeof(GenericString[]),
@@ -873,10 +883,12 @@ namespace Garveno.Translate
                         {
                             newContentReference = ImportContent(workspace, sourceData, sourceLanguage, culture, job, xcontent, writeableAsset);
                         }
-                        catch
+                        catch (SqlException retryEx) when (retryEx.Number == 1205)
                         {
                         }
                     } while (ContentReference.IsNullOrEmpty(newContentReference));
+                    writeableAsset.SuccessImportedContents.Items.Add(new ContentAreaItem { ContentLink = newContentReference });
+                    successItemsCount++;
                 }
                 catch (Exception ex)
                 {
@@ -1224,6 +1236,7 @@ namespace Garveno.Translate
                 };
                 writeableData[propertyName] = newVal;
                 writeableData.Property[propertyName].IsModified = true;
+                isSuccess = true;
             }
             else if (data is GenericString[])
             {
@@ -1459,6 +1472,7 @@ namespace Garveno.Translate
                     writeableAsset.AssetStatus = AssetEnum.InTranslation;
                     writeableAsset.SuccessSendContents = new ContentArea();
                     writeableAsset.SuccessSendContents.Items.Add(new ContentAreaItem { ContentLink = content.ContentLink });
+                    _contentRepository.Save(writeableAsset, SaveAction.Save);
                     _logger.LogInfoLion(writeableAsset, "Send Success!!!");
                 }
             }
@@ -1540,6 +1554,7 @@ namespace Garveno.Translate
                     writeableAsset.AssetStatus = AssetEnum.InTranslation;
                     writeableAsset.SuccessSendContents = new ContentArea();
                     writeableAsset.SuccessSendContents.Items.Add(new ContentAreaItem { ContentLink = content.ContentLink });
+                    _contentRepository.Save(writeableAsset, SaveAction.Save);
                     _logger.LogInfoLion(writeableAsset, "Send Success!!!");
                 }
             }
