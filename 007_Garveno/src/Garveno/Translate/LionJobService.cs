@@ -72,6 +72,11 @@ namespace Garveno.Translate
         /// </summary>
         private static readonly Dictionary<string, SemaphoreSlim> _jobSemaphores = new Dictionary<string, SemaphoreSlim>();
 
+        /// <summary>
+        /// Number of sends that hold or await each job's semaphore, kept under the same lock.
+        /// </summary>
+        private static readonly Dictionary<string, int> _jobSemaphoreUsers = new Dictionary<string, int>();
+
         private readonly ILionStorageService _lionStorageService;
         private readonly ILionEditorService _lionEditorService;
         private readonly ILionJobValidatorService _lionJobValidatorService;
@@ -213,6 +218,7 @@ namespace Garveno.Translate
                     {
                         writeableJob.Error = true;
                         writeableJob.ErrorMessage = t.Exception.Message;
+                        _contentRepository.Save(writeableJob, SaveAction.ForceCurrentVersion | SaveAction.SkipValidation, AccessLevel.NoAccess);
                     }
                     _logger.LogErrorLion(writeableJob, t.Exception, "Send Job Failed!!!");
                 }, TaskContinuationOptions.OnlyOnFaulted).ConfigureAwait(
@@ -234,6 +240,7 @@ namespace Garveno.Translate
                             {
                                 writeableJob.Error = true;
                                 writeableJob.ErrorMessage = t.Exception.Message;
+                                _contentRepository.Save(writeableJob, SaveAction.ForceCurrentVersion | SaveAction.SkipValidation, AccessLevel.NoAccess);
                             }
                             _logger.LogErrorLion(writeableJob, t.Exception, "Send Job Failed!!!");
                         }, TaskContinuationOptions.OnlyOnFaulted)
@@ -342,6 +349,7 @@ namespace Garveno.Translate
                         asset.AssetStatus = AssetEnum.InTranslation;
                         asset.SuccessSendContents = new ContentArea();
                         asset.SuccessSendContents.Items.Add(new ContentAreaItem() { ContentLink = item.ContentLink });
+                        _contentRepository.Save(asset, SaveAction.Save, AccessLevel.NoAccess);
 
                         _logger.LogInfoLion(asset, "Send Copy Success!!!");
                     }
@@ -440,6 +448,7 @@ namespace Garveno.Translate
                     writeableAsset.IsError = false;
                     writeableAsset.AssetStatus = AssetEnum.Imported;
                     writeableAsset.ImportedDate = DateTime.UtcNow.ToUniversalTime();
+                    _contentRepository.Save(writeableAsset, SaveAction.ForceCurrentVersion | SaveAction.SkipValidation, AccessLevel.NoAccess);
                     index++;
 
                     _logger.LogInfoLion(writeableAsset, "Import Asset Success!!!");
@@ -467,8 +476,8 @@ namespace Garveno.Translate
         /// Performs the remote side of a send under a per-job lock. It creates the remote job,
         /// stores the returned job ID and workspace settings on the job, and prunes the content
         /// list. It then creates and uploads the per-language requests, uploads support files, and
-        /// submits. The finally block releases and removes the semaphore entry whatever the
-        /// outcome.
+        /// submits. The finally block releases the semaphore if it was acquired and removes its
+        /// entry once no other send of the job uses it.
         /// </summary>
         private async Task SendJobAndRequestToCapiAsync(
             TranslationProject writeableJob,
@@ -490,12 +499,15 @@ namespace Garveno.Translate
                     semaphore = new SemaphoreSlim(1, 1);
                     _jobSemaphores[semaphoreKey] = semaphore;
                 }
+                _jobSemaphoreUsers[semaphoreKey] = (_jobSemaphoreUsers.TryGetValue(semaphoreKey, out var users) ? users : 0) + 1;
             }
 
+            var acquired = false;
             try
             {
                 // A second send of the same job waits here until the first releases the semaphore.
                 await semaphore.WaitAsync(cancellationToken);
+                acquired = true;
 
                 // The stored job is read again after entering, because a send that finished
                 // meanwhile may have moved the status past InProgress. In that case nothing is
@@ -621,15 +633,17 @@ namespace Garveno.Translate
             }
             finally
             {
-                // Runs on success, failure and early return alike. The entry is then removed, so
-                // the table keeps no entry for a job after its send ends.
-                semaphore.Release();
+                // Runs on success, failure and early return alike. The entry is removed once no
+                // other send of the job holds or awaits it, so the table keeps no entry for a job
+                // after its last send ends.
+                if (acquired) semaphore.Release();
 
                 lock (_jobSemaphores)
                 {
-                    if (_jobSemaphores.ContainsKey(semaphoreKey))
+                    if (--_jobSemaphoreUsers[semaphoreKey] == 0)
                     {
                         _jobSemaphores.Remove(semaphoreKey);
+                        _jobSemaphoreUsers.Remove(semaphoreKey);
                     }
                 }
             }
@@ -789,6 +803,7 @@ namespace Garveno.Translate
                             // The timestamp is in UTC; the RequestId is queued for approval only
                             // after the import succeeded.
                             writeableAsset.ImportedDate = DateTime.UtcNow.ToUniversalTime();
+                            _contentRepository.Save(writeableAsset, SaveAction.ForceCurrentVersion | SaveAction.SkipValidation, AccessLevel.NoAccess);
                             approveRequests.Add(writeableAsset.RequestId);
                             successAssets++;
                             _logger.LogInfoLion(writeableAsset, "Import Asset Success!!!");
@@ -812,6 +827,7 @@ namespace Garveno.Translate
                             writeableAsset.AssetStatus = AssetEnum.ReadyForImport;
                             writeableAsset.IsError = true;
                             writeableAsset.ServiceErrorMessage = message;
+                            _contentRepository.Save(writeableAsset, SaveAction.ForceCurrentVersion | SaveAction.SkipValidation, AccessLevel.NoAccess);
                             _logger.LogErrorLion(writeableAsset, ex, "Import Asset Failed!!!");
                         }
                     }
@@ -979,6 +995,7 @@ namespace Garveno.Translate
                         successAssets++;
                         _logger.LogInfoLion(writeableAsset, "Publish Asset Success!!!");
                     }
+                    _contentRepository.Save(writeableAsset, SaveAction.ForceCurrentVersion | SaveAction.SkipValidation, AccessLevel.NoAccess);
                 }
             }
 
@@ -1119,9 +1136,9 @@ namespace Garveno.Translate
                         //Deadlock handling and retry
                         var message = $"The connector retried to import it";
                         // SQL Server error 1205 marks this session as a deadlock victim. The asset
-                        // is flagged with a retry message and ImportContent is repeated. Each
-                        // retry's exception is discarded, and the loop ends only when
-                        // ImportContent returns a non-empty reference.
+                        // is flagged with a retry message and ImportContent is repeated. A retry
+                        // that is again a deadlock victim is repeated; any other retry error is
+                        // recorded as a failure and ends the loop.
                         writeableAsset.ImportedDate = null;
                         writeableAsset.AssetStatus = AssetEnum.ReadyForImport;
                         writeableAsset.IsError = true;
@@ -1136,11 +1153,22 @@ namespace Garveno.Translate
                             {
                                 importedRef = ImportContent(workspace, sourceLatestVersionContent, targetLanguage, writeableJob, item, writeableAsset);
                             }
-                            catch
+                            catch (SqlException retryEx) when (retryEx.Number == 1205)
                             {
-                                //ignore the exception
+                                //ignore the deadlock and retry
+                            }
+                            catch (Exception retryEx)
+                            {
+                                exceptions.Add(retryEx);
+                                writeableAsset.FailedImportedContents.Items.Add(new ContentAreaItem() { ContentLink = existingContent.ContentLink });
+                                break;
                             }
                         } while (ContentReference.IsNullOrEmpty(importedRef));
+
+                        if (!ContentReference.IsNullOrEmpty(importedRef))
+                        {
+                            writeableAsset.SuccessImportedContents.Items.Add(new ContentAreaItem() { ContentLink = importedRef });
+                        }
                     }
                     catch (Exception ex)
                     {
@@ -1757,6 +1785,7 @@ namespace Garveno.Translate
                             asset.AssetStatus = AssetEnum.InTranslation;
                             asset.SuccessSendContents = new ContentArea();
                             asset.SuccessSendContents.Items.Add(new ContentAreaItem() { ContentLink = content.ContentLink });
+                            _contentRepository.Save(asset, SaveAction.Save, AccessLevel.NoAccess);
 
                             _logger.LogInfoLion(asset, "Send Success!!!");
                         }
