@@ -263,7 +263,8 @@ namespace Garveno.Translate {
         /// <param name="job"></param>
         /// <returns></returns>
         public async Task<bool> IsAllowSendToTranslation(TranslationProject job, CancellationToken cancellationToken = default(CancellationToken)) {
-            var latestProject = _contentRepository.Get<TranslationProject>(new ContentReference(job.ContentLink.ID));
+            TranslationProject latestProject;
+            _contentRepository.TryGet(new ContentReference(job.ContentLink.ID), out latestProject);
             if ((!string.IsNullOrEmpty(job.JobId) && latestProject != null && latestProject.Status == (int)ProjectStatusEnum.Cancelled) ||
                 (latestProject == null && !string.IsNullOrEmpty(job.JobId))) {
                 await _capiService.DeleteJobCapiApiAsync(job.JobId, cancellationToken);
