@@ -232,7 +232,7 @@ namespace Garveno.Translate
             // Reloads the project by id so the decision uses the stored status, not the possibly
             // stale instance passed in.
             var latestProject = _contentRepository.Get<TranslationProject>(new ContentReference(job.ContentLink.ID));
-            if ((!string.IsNullOrEmpty(job.JobId) && latestProject.Status == (int)JobStatusEnum.Cancelled) || (latestProject == null && !string.IsNullOrEmpty(job.JobId)))
+            if ((!string.IsNullOrEmpty(job.JobId) && latestProject != null && latestProject.Status == (int)JobStatusEnum.Cancelled) || (latestProject == null && !string.IsNullOrEmpty(job.JobId)))
             {
                 // Removes the remote job only when the project already has a JobId, so projects
                 // never sent cause no remote call.
