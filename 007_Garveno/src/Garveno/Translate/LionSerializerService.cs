@@ -102,6 +102,14 @@ namespace Garveno.Translate
             });
 
         /// <summary>
+        /// Serializers for bare Page, CommerceNode and Block documents, built on first use and
+        /// shared by all instances.
+        /// </summary>
+        private static XmlSerializer _xmlPageSerializer;
+        private static XmlSerializer _xmlCommerceSerializer;
+        private static XmlSerializer _xmlBlockSerializer;
+
+        /// <summary>
         /// Log4Net Logger
         /// </summary>
         private readonly Log4NetLogger _logger;
@@ -405,7 +413,7 @@ namespace Garveno.Translate
             var results = new List<IAssetDtoType>();
             // Serializers for documents whose root is a single Page, CommerceNode or Block rather
             // than a whole project.
-            var xmlPageSerializer = new XmlSerializer(typeof(Page),
+            var xmlPageSerializer = _xmlPageSerializer ?? (_xmlPageSerializer = new XmlSerializer(typeof(Page),
                 new[]
                 {
                     typeof(GenericString[]),
@@ -413,10 +421,10 @@ namespace Garveno.Translate
                     typeof(Link),
                     typeof(Link[]),
                     typeof(XmlCDataSection)
-                });
+                }));
             // The CommerceNode serializer is probed after Page and before Block, so an XML root
             // matching several root types resolves in that order.
-            var xmlCommerceSerializer = new XmlSerializer(typeof(CommerceNode),
+            var xmlCommerceSerializer = _xmlCommerceSerializer ?? (_xmlCommerceSerializer = new XmlSerializer(typeof(CommerceNode),
                 new[]
                 {
                     typeof(GenericString[]),
@@ -424,9 +432,9 @@ namespace Garveno.Translate
                     typeof(Link),
                     typeof(Link[]),
                     typeof(XmlCDataSection)
-                });
+                }));
             // The Block serializer is the last probe.
-            var xmlBlockSerializer = new XmlSerializer(typeof(Block),
+            var xmlBlockSerializer = _xmlBlockSerializer ?? (_xmlBlockSerializer = new XmlSerializer(typeof(Block),
                 new[]
                 {
                     typeof(GenericString[]),
@@ -434,7 +442,7 @@ namespace Garveno.Translate
                     typeof(Link),
                     typeof(Link[]),
                     typeof(XmlCDataSection)
-                });
+                }));
 
             // The root element decides the format. A TranslationProject wrapper is tried first,
             // then a bare page, a bare commerce node and a bare block. The first match wins.
