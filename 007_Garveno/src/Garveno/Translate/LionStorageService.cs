@@ -87,7 +87,7 @@ namespace Garveno.Translate
                 }
                 else if (item as PropertyBlock != null)
                 {
-                    GetNestedContents((IContentData)(item as PropertyBlock), languageSelector, contents);
+                    GetNestedContents((IContentData)item.Value, languageSelector, contents);
                 }
             }
 
@@ -291,7 +291,7 @@ namespace Garveno.Translate
                 }
                 else if (item as PropertyBlock != null)
                 {
-                    contents.AddRange(GetRelatedContent((IContentData)(item as PropertyBlock), languageSelector, contents));
+                    contents.AddRange(GetRelatedContent((IContentData)item.Value, languageSelector, contents));
                 }
             }
 
@@ -364,7 +364,7 @@ namespace Garveno.Translate
                 }
                 else if (item as PropertyBlock != null)
                 {
-                    contents.AddRange(GetRelatedContent((IContentData)(item as PropertyBlock), languageSelector, contents));
+                    contents.AddRange(GetRelatedContent((IContentData)item.Value, languageSelector, contents));
                 }
             }
 
