@@ -18,7 +18,7 @@ namespace Garveno.Translate
         [Display(Name = "Publish Contents", Order = 40)]
         public const string PublishLog = "Lion Publish Log";
 
-        [Display(Name = "Provider Setting", Order = 40)]
+        [Display(Name = "Provider Setting", Order = 50)]
         public const string ProviderSetting = "Lion Provider Setting";
     }
 }
