@@ -13,8 +13,8 @@ namespace Garveno.Translate
 {
     public class Log4NetLogger : IMyLogger
     {
-        private static readonly string _prefixError = $"[Garveno Error][{DateTime.Now.ToUniversalTime()}] ";
-        private static readonly string _prefixInfo = $"[Garveno Information][{DateTime.Now.ToUniversalTime()}] ";
+        private static string _prefixError => $"[Garveno Error][{DateTime.Now.ToUniversalTime()}] ";
+        private static string _prefixInfo => $"[Garveno Information][{DateTime.Now.ToUniversalTime()}] ";
         private readonly ILogger _logger;
         private const string exceptionsHr = "\n=======================================================\n";
         private const string innerExceptionsHr = "\n.......................................................\n";
