@@ -87,7 +87,7 @@ namespace Garveno.Translate
                 {
                     long nodeCode;
                     bool parsed = long.TryParse(commerceNodeCode, out nodeCode);
-                    if (parsed && nodeCode > 0)
+                    if (parsed && nodeCode > 0 && nodeCode <= int.MaxValue)
                     {
                         var commerceHelper = new CommerceHelper();
                         var contentRef = commerceHelper.GetContentReference(Convert.ToInt32(commerceNodeCode));
@@ -112,7 +112,7 @@ namespace Garveno.Translate
                         continue;
                     }
 
-                    var contentId = string.IsNullOrEmpty(content.ContentLink.ProviderName) ? content.ContentLink.ID.ToString() : "c" + content.ContentLink.ID.ToString();
+                    var contentId = string.IsNullOrEmpty(content.ContentLink.ProviderName) ? content.ContentLink.ID.ToString() : "c" + content.ContentLink.ProviderName + ":" + content.ContentLink.ID.ToString();
 
                     if (!processedList.Keys.Contains(contentId) ||
                         !processedList.Values.Contains(content.ContentLink.ProviderName))
