@@ -36,7 +36,7 @@ namespace Garveno.Translate
             if (assets != null
                 && (!assets.Any()))
             {
-                return new JsonResult() { Data = projectList };
+                return new JsonResult() { Data = projectList, JsonRequestBehavior = JsonRequestBehavior.AllowGet };
             }
 
             var count = 0;
@@ -68,7 +68,6 @@ namespace Garveno.Translate
                     }
                     #endregion
 
-                    count += pageReferences.Count();
                     foreach (var pageReference in pageReferences)
                     {
                         if (_contentRepository.TryGet<IContent>(pageReference, out IContent content))
@@ -130,11 +129,12 @@ namespace Garveno.Translate
                                 }
                             }
                             localModelList.Add(projectAsset);
+                            count++;
                         }
                     }
                 }
 
-                var startRow = string.IsNullOrEmpty(start) ? 1 : Convert.ToInt32(start);
+                var startRow = string.IsNullOrEmpty(start) ? 0 : Convert.ToInt32(start);
                 var take = string.IsNullOrEmpty(length) ? 10 : Convert.ToInt32(length);
 
                 var datas = localModelList
