@@ -124,7 +124,7 @@ namespace Garveno.Translate
                     },
                     PercentageCompleted = !translationProject.CanImport && !translationProject.CanPublish && translationProject.DoImport == null && translationProject.DoPublish == null ? translationProject.PercentageCompleted : 100,
                     Error = assetsNotFilleddown.Any(a => a.IsError),
-                    ErrorMessage = projectErrors.Count == 1 ? projectErrors.FirstOrDefault() : "Various errors: please check the assets for more details.",
+                    ErrorMessage = projectErrors.Count == 0 ? string.Empty : projectErrors.Count == 1 ? projectErrors.FirstOrDefault() : "Various errors: please check the assets for more details.",
                     Archive = translationProject.Archive,
                     FreewayLink = freeywayLink,
                     ItemLink = _contentRepository.GetAbsoluteContentLink(workspace, translationProject.ContentGuid, LanguageSelector.MasterLanguage().LanguageBranch),
@@ -188,8 +188,8 @@ namespace Garveno.Translate
                 minAssetStatus = (AssetEnum)translationProject.Status;
             }
             model.Status = ConnectorHelper.GetTranslationProjectStatus((int)minAssetStatus, minAssetStatus);
-            model.CanImport = ProjectHelper.CanImport(translationProject, asset.Value) && !translationProject.GetImportLanguages(workspace.LanguageMappingXML).Contains(model.TargetLanguages);
-            model.CanPublish = ProjectHelper.CanPublish(translationProject, asset.Value) && !translationProject.GetPublishLanguages(workspace.LanguageMappingXML).Contains(model.TargetLanguages);
+            model.CanImport = workspace != null && ProjectHelper.CanImport(translationProject, asset.Value) && !translationProject.GetImportLanguages(workspace.LanguageMappingXML).Contains(model.TargetLanguages);
+            model.CanPublish = workspace != null && ProjectHelper.CanPublish(translationProject, asset.Value) && !translationProject.GetPublishLanguages(workspace.LanguageMappingXML).Contains(model.TargetLanguages);
         }
 
         public RestResult Post(string entity)
