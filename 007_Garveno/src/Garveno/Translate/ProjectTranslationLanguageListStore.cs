@@ -248,10 +248,10 @@ namespace Garveno.Translate
 
             model.Status = ConnectorHelper.GetTranslationProjectStatus((int)status, status);
             //Set if each language is available to be published or imported
-            model.CanImport = ProjectHelper.CanImport(translationProject, asset.Value) && !translationProject.GetImportLanguages(workspace.LanguageMappingXML).Contains(model.TargetLanguages);
+            model.CanImport = workspace != null && ProjectHelper.CanImport(translationProject, asset.Value) && !translationProject.GetImportLanguages(workspace.LanguageMappingXML).Contains(model.TargetLanguages);
             // Both flags also require that the row's language is not already in the project's
             // import or publish list, read through the workspace language mapping.
-            model.CanPublish = ProjectHelper.CanPublish(translationProject, asset.Value) && !translationProject.GetPublishLanguages(workspace.LanguageMappingXML).Contains(model.TargetLanguages);
+            model.CanPublish = workspace != null && ProjectHelper.CanPublish(translationProject, asset.Value) && !translationProject.GetPublishLanguages(workspace.LanguageMappingXML).Contains(model.TargetLanguages);
 
         }
 
