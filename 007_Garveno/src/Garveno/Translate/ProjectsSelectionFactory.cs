@@ -17,7 +17,7 @@ namespace Garveno.Translate
 
     public class ProjectsSelectionFactory : ISelectionFactory
     {
-        private const string FormatDate = "dd/MM/yyyy HH:ss";
+        private const string FormatDate = "dd/MM/yyyy HH:mm";
 
         public IEnumerable<ISelectItem> GetSelections(ExtendedMetadata metadata)
         {
