@@ -18,7 +18,7 @@ namespace Garveno.Translate
     [ScheduledPlugIn(DisplayName = "Translation job status migration", Description = "Updates translation job status migration")]
     public class TranslationMigrationStatus
     {
-        private static readonly string _typeName = "Garveno/Translate/TranslationProjectsJob";
+        private static readonly string _typeName = "Garveno/Translate/TranslationMigrationStatus";
         private static string _assemblyName = null;
         private static readonly GarvenoLogService _garvenoLogService =
             ConnectorHelper.GetGarvenoLogService();
