@@ -30,7 +30,7 @@ namespace Garveno.Translate
     {
         private const string importOptionDefaultValue = "0";
         private const string publishOptionDefaultValue = "0";
-        private const string FormatDate = @"dd/MM/yyyy HH:ss";
+        private const string FormatDate = @"dd/MM/yyyy HH:mm";
         [EditorDescriptor(EditorDescriptorType = typeof(MultiSelectEditorDescriptor))]
         [Display(
             Name = "Pages to translate",
@@ -561,7 +561,7 @@ namespace Garveno.Translate
             var selectItems = new List<SelectItemExtend>();
             var workspace = contentRepository.GetChildren<Workspace>(ContentReference.RootPage).FirstOrDefault();
 
-            if (workspace.ProjectConfiguration != null &&
+            if (workspace != null && workspace.ProjectConfiguration != null &&
                 workspace.ProjectConfiguration.Any())
             {
                 selectItems = workspace.ProjectConfiguration
@@ -590,7 +590,7 @@ namespace Garveno.Translate
 
             if (name[position - 1] == ' ')
             {
-                return name;
+                return name.Substring(0, position - 1) + "...";
             }
 
             var end = name.IndexOf(' ', position - 1);
