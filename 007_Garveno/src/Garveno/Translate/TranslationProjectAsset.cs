@@ -161,7 +161,7 @@ namespace Garveno.Translate
                 {
                     var node = new Dictionary<string, object>();
                     result.Add(prop.Name, node);
-                    GetAllContentProperties((IContentData)prop, node);
+                    GetAllContentProperties((IContentData)prop.Value, node);
                 }
                 else
                 {
@@ -180,7 +180,7 @@ namespace Garveno.Translate
             return new TranslationProjectAssetJson()
             {
                 ID = ItemRef.ID.ToString(),
-                Name = content.Property["PageName"].Value.ToString(),
+                Name = content.Property["PageName"]?.Value?.ToString() ?? (content as IContent)?.Name,
                 Status = (PercentageComplete.ToString() + "%")
             };
         }
