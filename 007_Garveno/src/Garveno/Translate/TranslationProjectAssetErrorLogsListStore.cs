@@ -35,6 +35,7 @@ namespace Garveno.Translate
             catch (Exception ex)
             {
                 LogHelper.GetLogger().LogError("translationprojectasseterrorlogsliststore", ex);
+                throw;
             }
 
             return new JsonResult()
