@@ -28,7 +28,11 @@ namespace Garveno.Translate
             var workspace = _contentRepository.GetChildren<Workspace>(ContentReference.RootPage).FirstOrDefault();
             if (workspace == null)
             {
-                return new JsonResult();
+                return new JsonResult()
+                {
+                    Data = new TranslationProjectListModel { data = new List<TranslationProjectModel>() },
+                    JsonRequestBehavior = JsonRequestBehavior.AllowGet
+                };
             }
 
             var isArchive = id == "true";
@@ -117,7 +121,7 @@ namespace Garveno.Translate
                         AssetLogs = GetAssetErrorLog(project, _contentRepository),
                         PercentageCompleted = (project.CanImport || project.CanPublish || project.DoImport != null || project.DoPublish != null) ? 100 : project.PercentageCompleted,
                         Error = assets.Any(a => a.IsError) || project.Error && project.Status < ProjectStatus.ReadyForGarveno,
-                        ErrorMessage = ErrorMessageList.Count == 1 ? ErrorMessageList.FirstOrDefault() : "Various errors: please check the assets for more details.",
+                        ErrorMessage = ErrorMessageList.Count <= 1 ? ErrorMessageList.FirstOrDefault() : "Various errors: please check the assets for more details.",
                         Archive = project.Archive,
                         FreewayLink = FreeWayUrl,
                         ItemLink = ContentReferenceHelper.GetAbsoluteContentLink(_contentRepository, workspace, project.ContentGuid, LanguageSelector.MasterLanguage().LanguageBranch),
