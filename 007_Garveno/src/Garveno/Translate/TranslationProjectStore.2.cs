@@ -51,6 +51,7 @@ namespace Garveno.Translate
                     {
                         translationProject.Error = true;
                         translationProject.ErrorMessage = "Login failed wrong user credentials, Please specify your account  information in settings.";
+                        return translationProject;
                     }
 
                     if (translationProject.CanImport || translationProject.CanPublish || translationProject.Status == (int)ProjectEnum.Exported || translationProject.Status == (int)ProjectEnum.Imported)
