@@ -257,7 +257,7 @@ namespace Garveno.Translate
                     errorMessage += "<br/>Login failed wrong user credentials, Please specify your account  information in settings.";
                 }
 
-                var webContentCount = translationProject?.Content?.Count;
+                var webContentCount = (int?)(translationProject?.Content?.Count ?? 0);
                 var languageCount = translationProject?.TargetLanguages?.Split(',').Length;
 
                 var commerceContentCount = translationProject?.CommerceContentIds?.Split(';').Length;
@@ -393,10 +393,13 @@ namespace Garveno.Translate
             }
             catch (Exception ex)
             {
-                var content = repository.Get<TranslationProject>(new ContentReference(int.Parse(objects[0])))
-                    .CreateWritableClone() as TranslationProject;
+                var content = translationProject != null
+                    ? repository.Get<TranslationProject>(translationProject.ContentLink)
+                        .CreateWritableClone() as TranslationProject
+                    : null;
                 var logger = LogHelper.GetLogger();
-                content.Log = ex.Message + " + " + ex.StackTrace + ", ex";
+                if (content != null)
+                    content.Log = ex.Message + " + " + ex.StackTrace + ", ex";
                 if (content != null && content.Status != (int)EnumProjectStatus.Cancelled)
                 {
                     content.Status = (int)EnumProjectStatus.None;
