@@ -25,7 +25,7 @@ namespace Garveno.Translate
             {
                 return true;
             }
-            return _environment.ToString().Equals(env);
+            return _environment.ToString().Equals(env, StringComparison.OrdinalIgnoreCase);
         }
     }
 
