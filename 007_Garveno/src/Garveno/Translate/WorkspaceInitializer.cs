@@ -145,7 +145,7 @@ namespace Garveno.Translate
         }
 
         /// <summary>
-        /// Uninstalls TranslationProjectsJob and LionSchedulePublishJob. It then deletes the
+        /// Uninstalls TranslationProjectsJob, TranslationBackgroundWorkJob and LionSchedulePublishJob. It then deletes the
         /// children of each Workspace under the root page and then the Workspace itself. The true
         /// flag forces deletion even where other content still links to the items.
         /// </summary>
@@ -153,6 +153,7 @@ namespace Garveno.Translate
         {
             IContentRepository localContentrepository = ServiceLocator.Current.GetInstance<IContentRepository>();
             TranslationProjectsJob.Uninstall();
+            TranslationBackgroundWorkJob.Uninstall();
             LionSchedulePublishJob.Uninstall();
             var allContents = localContentrepository.GetChildren<Workspace>(ContentReference.RootPage);
             foreach (var item in allContents)
