@@ -56,12 +56,12 @@ namespace Garveno.Translate
                             _contentRepository.GetChildren<TranslationProject>(workspaceRoot.ContentLink).Where(j => j.Archive != true).OrderBy(j => j.Created).ToList();
                         break;
                     case "Name":
-                        projects = isdesc == "true" ?
+                        projects = isdesc != "true" ?
                             _contentRepository.GetChildren<TranslationProject>(workspaceRoot.ContentLink).Where(j => j.Archive != true).OrderBy(j => j.Name).ToList() :
                             _contentRepository.GetChildren<TranslationProject>(workspaceRoot.ContentLink).Where(j => j.Archive != true).OrderByDescending(j => j.Name).ToList();
                         break;
                     case "Status":
-                        projects = isdesc == "true" ?
+                        projects = isdesc != "true" ?
                                 _contentRepository.GetChildren<TranslationProject>(workspaceRoot.ContentLink).Where(j => j.Archive != true).OrderBy(j => _contentRepository.GetChildren<TranslationProjectAsset>(j.ContentLink) != null && _contentRepository.GetChildren<TranslationProjectAsset>(j.ContentLink).Any() ? _contentRepository.GetChildren<TranslationProjectAsset>(j.ContentLink).Min(a => a.AssetStatus) : AssetEnum.Draft).ThenBy(j => j.PercentageCompleted).ToList():
                                 _contentRepository.GetChildren<TranslationProject>(workspaceRoot.ContentLink).Where(j => j.Archive != true).OrderByDescending(j => _contentRepository.GetChildren<TranslationProjectAsset>(j.ContentLink) != null && _contentRepository.GetChildren<TranslationProjectAsset>(j.ContentLink).Any() ? _contentRepository.GetChildren<TranslationProjectAsset>(j.ContentLink).Min(a => a.AssetStatus) : AssetEnum.Draft).ThenByDescending(j => j.PercentageCompleted).ToList();
                         break;
