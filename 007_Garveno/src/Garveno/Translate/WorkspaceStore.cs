@@ -96,7 +96,7 @@ namespace Garveno.Translate
                 if (string.IsNullOrEmpty(dto.Action)) throw new WrongDtoException();
                 if (dto.Action == "deleteall")
                 {
-                    var t = _lionEditorService.DeleteJobsAsync(dto);
+                    _lionEditorService.DeleteJobsAsync(dto).GetAwaiter().GetResult();
                     return Rest(returnValue);
                 }
                 else if (dto.Action == "clone")
