@@ -136,7 +136,7 @@ namespace FenbeRio.Common.Domain
 		{
 			// pageIndex is one-based: page 3 of size 20 skips 40 and takes 20. Page 0 gives a
 			// negative skip, which fails.
-			return Database.GetDbSet<T>().Skip((pageIndex - 1) * pageSize).Take(pageSize).ToList();
+			return Database.GetDbSet<T>().OrderBy(x => x.Id).Skip((pageIndex - 1) * pageSize).Take(pageSize).ToList();
 		}
 
 		/// <summary>
@@ -145,7 +145,7 @@ namespace FenbeRio.Common.Domain
 		public List<T> List<T>(int pageIndex, int pageSize, Expression<Func<T, bool>> where) where T : class, IServiceEntity
 		{
 			// Filtering happens before paging, so page numbers count only matching rows.
-			return Database.GetDbSet<T>().Where(where).Skip((pageIndex - 1) * pageSize).Take(pageSize).ToList();
+			return Database.GetDbSet<T>().Where(where).OrderBy(x => x.Id).Skip((pageIndex - 1) * pageSize).Take(pageSize).ToList();
 		}
 
 		/// <summary>
@@ -153,7 +153,7 @@ namespace FenbeRio.Common.Domain
 		/// </summary>
 		public IQueryable<T> ListAsQueryable<T>(int pageIndex, int pageSize, Expression<Func<T, bool>> where) where T : class, IServiceEntity
 		{
-			return Database.GetDbSet<T>().Where(where).Skip((pageIndex - 1) * pageSize).Take(pageSize);
+			return Database.GetDbSet<T>().Where(where).OrderBy(x => x.Id).Skip((pageIndex - 1) * pageSize).Take(pageSize);
 		}
 
 		#endregion
@@ -313,10 +313,11 @@ namespace FenbeRio.Common.Domain
 		{
 			try
 			{
-				// The context's SaveChanges already ran synchronously; this checks whether the
+				// Waits for the context's save to finish; this checks whether the
 				// returned task finished and did not fault.
-				var save = Task.FromResult(Database.SaveChanges());
-				return save.Result.IsCompleted && !save.Result.IsFaulted;
+				var save = Database.SaveChanges();
+				save.Wait();
+				return save.IsCompleted && !save.IsFaulted;
 			}
 			catch (Exception ex)
 			{
