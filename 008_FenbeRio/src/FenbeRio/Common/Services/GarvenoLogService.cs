@@ -42,9 +42,10 @@ namespace FenbeRio.Common.Services
 
         public List<GarvenoLog> GetGarvenoLogs(LogSearchCriteria logSearchCriteria)
         {
-            // This predicate reads From and To, so it is only evaluated when criteria are given.
-            Func<GarvenoLog, bool> predicate = r => r.Created >= logSearchCriteria.From
-                                                        && r.Created <= logSearchCriteria.To;
+            // This predicate reads From and To only when criteria are given.
+            Func<GarvenoLog, bool> predicate = r => logSearchCriteria == null
+                                                        || (r.Created >= logSearchCriteria.From
+                                                        && r.Created <= logSearchCriteria.To);
 
             // With criteria the event type must match exactly; a null LogType then only matches
             // logs with a null EventType.
