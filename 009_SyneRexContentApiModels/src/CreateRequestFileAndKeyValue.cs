@@ -74,7 +74,7 @@ namespace SyneRex.ContentApi.Models
             sb.Append("  RequestName: ").Append(RequestName).Append("\n");
             sb.Append("  SourceNativeId: ").Append(SourceNativeId).Append("\n");
             sb.Append("  SourceNativeLanguageCode: ").Append(SourceNativeLanguageCode).Append("\n");
-            sb.Append("  TargetNativeIds: ").Append(TargetNativeIds).Append("\n");
+            sb.Append("  TargetNativeIds: ").Append(TargetNativeIds != null ? string.Join(", ", TargetNativeIds) : null).Append("\n");
             if (TargetNativeLanguageCodes != null)
             {
                 sb.Append("  TargetNativeLanguageCodes: ").Append(string.Join(", ", TargetNativeLanguageCodes)).Append("\n");
