@@ -54,6 +54,7 @@ namespace SyneRex.ContentApi.Repositories
                 _credentialsInfo = credentialsInfo;
 
                 _client.DefaultRequestHeaders.Remove("AuthProvider");
+                _client.DefaultRequestHeaders.Remove("Accept");
                 _client.DefaultRequestHeaders.Add("Accept", new[] { "application/json" });
                 _client.DefaultRequestHeaders.Add("AuthProvider", credentialsInfo.AuthProvider);
             }
@@ -354,7 +355,7 @@ namespace SyneRex.ContentApi.Repositories
             {
                 try
                 {
-                    var sourceFile = await _httpClientHelper.PostRequest<SourceFile>($"jobs/{sourceFileInfo.JobId}/sourcefiles?fileName={sourceFileInfo.Filename}")
+                    var sourceFile = await _httpClientHelper.PostRequest<SourceFile>($"jobs/{sourceFileInfo.JobId}/sourcefiles?fileName={Uri.EscapeDataString(sourceFileInfo.Filename)}")
                         .ConfigureAwait(continueOnCapturedContext: false);
 
                     if (sourceFile == null)
@@ -433,17 +434,20 @@ namespace SyneRex.ContentApi.Repositories
 
                 #region Option 1 - HttpClient
 
-                var content = new MultipartFormDataContent();
-                var fmsPostMultipartUrl = new Uri(sourceFileInfo.FmsPostMultipartUrl ?? "");
-                ByteArrayContent fileContent = new ByteArrayContent(sourceFile);
-                fileContent.Headers.ContentType = MediaTypeHeaderValue.Parse("multipart/form-data");
-
-                content.Add(fileContent, "file", Path.GetFileName(sourceFileInfo.Filename));
-                _client = new HttpClient();
-                _client.DefaultRequestHeaders.Add("sastoken", sourceFileInfo.FmsSASToken);
+                HttpResponseMessage response;
                 var cancellationToken = new CancellationToken();
-                HttpResponseMessage response = await _client.PostAsync(fmsPostMultipartUrl, content, cancellationToken)
-                                                            .ConfigureAwait(continueOnCapturedContext: false);
+                using (var content = new MultipartFormDataContent())
+                using (var uploadClient = new HttpClient())
+                {
+                    var fmsPostMultipartUrl = new Uri(sourceFileInfo.FmsPostMultipartUrl ?? "");
+                    ByteArrayContent fileContent = new ByteArrayContent(sourceFile);
+                    fileContent.Headers.ContentType = MediaTypeHeaderValue.Parse("multipart/form-data");
+
+                    content.Add(fileContent, "file", Path.GetFileName(sourceFileInfo.Filename));
+                    uploadClient.DefaultRequestHeaders.Add("sastoken", sourceFileInfo.FmsSASToken);
+                    response = await uploadClient.PostAsync(fmsPostMultipartUrl, content, cancellationToken)
+                                                                .ConfigureAwait(continueOnCapturedContext: false);
+                }
                 if (response.IsSuccessStatusCode)
                 {
                     await response.Content.ReadAsStringAsync().ContinueWith(x =>
@@ -460,7 +464,7 @@ namespace SyneRex.ContentApi.Repositories
                     throw new HttpRequestException($"{sourceFileInfo.FmsUploadUrl} failed with a status code : {response.StatusCode} and response content: {message}");
                 }
 
-                return response;
+                return result;
 
                 #endregion
 
@@ -485,6 +489,11 @@ namespace SyneRex.ContentApi.Repositories
             catch (Exception ex)
             {
                 throw new ArgumentException("GetSourceFile " + jobId + ": " + ex.Message);
+            }
+            finally
+            {
+                _client.DefaultRequestHeaders.Remove("Accept");
+                _client.DefaultRequestHeaders.Add("Accept", new[] { "application/json" });
             }
         }
 
