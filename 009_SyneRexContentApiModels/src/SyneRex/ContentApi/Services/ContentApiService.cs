@@ -48,7 +48,7 @@ namespace SyneRex.ContentApi.Services
         /// <returns></returns>
         public async Task<Token> GetAccessToken(ApiSetting setting)
         {
-            SetCredentials(setting);
+            await _contentApiRepository.SetCredentialsAsync(setting).ConfigureAwait(false);
             return await _contentApiRepository.GetAccessToken().ConfigureAwait(false);
         }
 
@@ -59,7 +59,7 @@ namespace SyneRex.ContentApi.Services
         /// <returns></returns>
         public async Task<Token> GetAccessTokenAuthor2(ApiSetting setting)
         {
-            SetCredentials(setting);
+            await _contentApiRepository.SetCredentialsAsync(setting).ConfigureAwait(false);
             return await _contentApiRepository.GetAccessTokenAuthor2().ConfigureAwait(false);
         }
 
@@ -262,6 +262,7 @@ namespace SyneRex.ContentApi.Services
         /// <returns> SourceFile Object Containing the UploadUrl from where the file can be uploaded and a unique id .</returns>
         public async Task<SourceFile> PostSourceFile(string accessToken, SourceFile sourceFileInfo, byte[] sourceFile, string uploadOption, string networkFolderSharePath)
         {
+            SetAuthentication(accessToken);
             SourceFile requestPostFileResult = null;
             // Default upload option
             if (((int)ContentApiUploadOptions.Default).ToString().Equals(uploadOption))
