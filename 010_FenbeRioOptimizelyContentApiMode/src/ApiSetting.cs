@@ -16,8 +16,14 @@ namespace FenbeRio.Optimizely.ContentApi.Models
             {
                 return false;
             }
-            return this.Client_Id.Equals(item.Client_Id)
-                   && this.Client_Secret.Equals(item.Client_Secret);
+            return string.Equals(this.Client_Id, item.Client_Id)
+                   && string.Equals(this.Client_Secret, item.Client_Secret);
+        }
+
+        public override int GetHashCode()
+        {
+            int hash = this.Client_Id == null ? 0 : this.Client_Id.GetHashCode();
+            return (hash * 397) ^ (this.Client_Secret == null ? 0 : this.Client_Secret.GetHashCode());
         }
     }
 }
