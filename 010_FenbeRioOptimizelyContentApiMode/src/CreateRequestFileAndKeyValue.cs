@@ -97,7 +97,7 @@ namespace FenbeRio.Optimizely.ContentApi.Models
             sb.Append("  RequestName: ").Append(RequestName).Append("\n");
             sb.Append("  SourceNativeId: ").Append(SourceNativeId).Append("\n");
             sb.Append("  SourceNativeLanguageCode: ").Append(SourceNativeLanguageCode).Append("\n");
-            sb.Append("  TargetNativeIds: ").Append(TargetNativeIds).Append("\n");
+            sb.Append("  TargetNativeIds: ").Append(TargetNativeIds != null ? String.Join(", ", TargetNativeIds) : null).Append("\n");
             if (TargetNativeLanguageCodes != null)
                 sb.Append("  TargetNativeLanguageCodes: ").Append(String.Join(", ", TargetNativeLanguageCodes)).Append("\n");
             sb.Append("  WordCount: ").Append(WordCount).Append("\n");
