@@ -443,7 +443,7 @@ namespace FenbeRio.Optimizely.ContentApi.Repositories
             {
                 try
                 {
-                    var resPost = await _httpClientHelper.PostRequest<SourceFile>($"jobs/{sourceFileInfo.JobId}/sourcefiles?fileName={sourceFileInfo.Filename}", null, CancellationToken.None).ConfigureAwait(false);
+                    var resPost = await _httpClientHelper.PostRequest<SourceFile>($"jobs/{sourceFileInfo.JobId}/sourcefiles?fileName={Uri.EscapeDataString(sourceFileInfo.Filename ?? "")}", null, CancellationToken.None).ConfigureAwait(false);
                     if (resPost == null)
                     {
                         throw new ArgumentException($"PostSourceFile can not post Initiates uploading filename " +
@@ -522,14 +522,14 @@ namespace FenbeRio.Optimizely.ContentApi.Repositories
             try
             {
                 object result = null;
-                var multiContent = new MultipartFormDataContent();
+                using var multiContent = new MultipartFormDataContent();
                 var uri = new Uri(sourceFileInfo.FmsPostMultipartUrl ?? "");
                 var content = new ByteArrayContent(sourceFile);
                 content.Headers.ContentType = MediaTypeHeaderValue.Parse("multipart/form-data");
                 multiContent.Add(content, "file", Path.GetFileName(sourceFileInfo.Filename));
-                _client = new HttpClient();
-                _client.DefaultRequestHeaders.Add("sastoken", sourceFileInfo.FmsSASToken);
-                var response = await _client.PostAsync(uri, multiContent).ConfigureAwait(false);
+                using var client = new HttpClient();
+                client.DefaultRequestHeaders.Add("sastoken", sourceFileInfo.FmsSASToken);
+                var response = await client.PostAsync(uri, multiContent).ConfigureAwait(false);
 
                 if (response.IsSuccessStatusCode)
                 {
@@ -537,9 +537,7 @@ namespace FenbeRio.Optimizely.ContentApi.Repositories
                     {
                         result = Newtonsoft.Json.JsonConvert.DeserializeObject<SourceFile>(x.Result);
                     });
-#pragma warning disable CA2000 // Dispose objects before losing scope
-                    return response;
-#pragma warning restore CA2000 // Dispose objects before losing scope
+                    return result;
                 }
                 else
                 {
@@ -574,6 +572,11 @@ namespace FenbeRio.Optimizely.ContentApi.Repositories
             {
                 throw new ArgumentException($"GetSourceFile {jobId}: " + ex.Message);
             }
+            finally
+            {
+                _client.DefaultRequestHeaders.Remove("Accept");
+                _client.DefaultRequestHeaders.Add("Accept", new string[] { "application/json" });
+            }
         }
 
         /// <summary>
@@ -593,6 +596,11 @@ namespace FenbeRio.Optimizely.ContentApi.Repositories
             catch (Exception ex)
             {
                 throw new ArgumentException($"GetTranslatedFile {jobId}: " + ex.Message);
+            }
+            finally
+            {
+                _client.DefaultRequestHeaders.Remove("Accept");
+                _client.DefaultRequestHeaders.Add("Accept", new string[] { "application/json" });
             }
         }
         #endregion
