@@ -219,6 +219,8 @@ namespace FenbeRio.Optimizely.ContentApi.Services
         /// <returns>SourceFile</returns>
         public async Task<SourceFile> PostSourceFile(string accessToken, SourceFile sourceFileInfo, byte[] sourceFile, string uploadOption, string networkFolderSharePath)
         {
+            SetAuthentication(accessToken);
+
             SourceFile requestPostFileResult = null;
             if (0.ToString().Equals(uploadOption))
             {
