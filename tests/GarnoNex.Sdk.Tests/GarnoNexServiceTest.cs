@@ -168,6 +168,7 @@ namespace GarnoNex.Sdk.Tests
             Assert.AreEqual("Completed", project.Status);
             Assert.AreEqual(100, project.PercentDone);
             Assert.AreEqual(9, project.HandleResults.Count);
+            Assert.That(project.HandleResults.Where(r => r.Type.EndsWith(".ReviewAssetTask")).Select(r => r.Success), Has.Exactly(4).True);
         }
 
         [Test]

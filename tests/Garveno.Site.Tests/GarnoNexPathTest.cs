@@ -121,6 +121,8 @@ namespace Garveno.Site.Tests
             Assert.That((string)languages["data"][0]["status"], Is.EqualTo("Ready for import"));
             Assert.That((bool)languages["data"][0]["canImport"], Is.True);
             Assert.That(assets["data"].Count(), Is.EqualTo(1), assets.ToString());
+            var withoutStart = JObject.Parse(_client.GetStringAsync("/stores/projectassetliststore/" + projectLink.ID + "?language=sv-SE&draw=1").Result);
+            Assert.That(withoutStart["data"].Count(), Is.EqualTo(1), withoutStart.ToString());
 
             var translated = (TranslationProject)_repository.Get<TranslationProject>(projectLink.ToReferenceWithoutVersion()).CreateWritableClone();
             translated.Status = 1;
