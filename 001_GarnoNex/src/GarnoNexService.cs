@@ -117,7 +117,6 @@ namespace GarnoNex
 			var projectMeta = new FreewayMetadataGroup();
 			projectMeta.setSpecialInstruction(model.SpecialInstruction);
 
-			// PBV-1095 Start
 			// Add project analysis codes.
 			if (model.AnalysisCodes != null && model.AnalysisCodes.Count > 0)
 			{
@@ -133,7 +132,6 @@ namespace GarnoNex
 			}
 
 			jobMetadata.addMetadataGroup(projectMeta);
-			// PBV-1095 End
 
 			jobMetadata.setJobId(projectId);
 			jobMetadata.setJobName(model.JobName);
@@ -387,7 +385,7 @@ namespace GarnoNex
 						returnThing.HandleResults.Add(handleResult);
 						// Setting this only marks the result. Nothing in this method deletes the
 						// message.
-						handleResult.CanDeleteMessage = true;		// Delete when message belongs to this project =PBV-1363
+						handleResult.CanDeleteMessage = true;		// Delete when message belongs to this project
 					}
 
 					_mylog.LogInfo("Event is of type: " + handleResult.Type);
@@ -462,7 +460,7 @@ namespace GarnoNex
 			return false;
 		}
 
-		// PBV-1301 Heartbeat
+		// Heartbeat
 		public static void SendHeartbeat(string sourceXml, string targetXml, HeartBeat heartBeat)
 		{
 			ConnectionContext context = new ConnectionContext(false);

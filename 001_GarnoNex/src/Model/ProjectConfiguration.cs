@@ -1,7 +1,7 @@
 namespace GarnoNex.Model
 {
     /// <summary>
-    /// For storing project-specific configuration information =PBV-1095
+    /// For storing project-specific configuration information
     /// </summary>
     public class ProjectConfiguration
     {

@@ -59,7 +59,7 @@ namespace GarnoNex.Model
         public int AssetTaskCount { get; set; }
 
         /// <summary>
-        /// For storing project-specific data needed to add project analysis codes =PBV-1095
+        /// For storing project-specific data needed to add project analysis codes
         /// </summary>
         public IList<AnalysisCode> AnalysisCodes { get; set; }
     }

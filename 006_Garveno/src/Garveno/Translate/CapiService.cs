@@ -76,7 +76,7 @@ namespace Garveno.Translate
                 return;
             }
 
-            // MUS-8943 ensure caching of token
+            // Ensure caching of token
             CapiApiConstant.Token = getTokenResult;
             _apiService.SetClient();
         }
@@ -295,7 +295,7 @@ namespace Garveno.Translate
 
                 object requestPostFileResult = null;
 
-                //MUS-8817: better way to upload file to FMS
+                // Uploads the file to FMS with a multipart post
                 using MultipartFormDataContent form = new MultipartFormDataContent();
                 // A missing multipart URL becomes an empty string, which the Uri constructor
                 // rejects, so that case ends in the catch below.
