@@ -177,7 +177,7 @@ namespace Garveno.Translate
 
                     // Replaced further down by the status computed from the child assets before
                     // the job is saved.
-                    writeableJob.Status = 7;
+                    writeableJob.Status = (int)AssetEnum.Published;
                     var _instanceContentApiService = new FenbeRio.Optimizely.ContentApi.Services.ContentApiService(_apiSetting);
                     FenbeRio.Optimizely.ContentApi.Models.TranslationRequest requests = await _instanceContentApiService.GetRequests(_apiSetting.AuthProvider, writeableJob.JobId);
                     // Approves every request returned for the job. The job is submitted as

@@ -179,7 +179,7 @@ namespace Garveno.Translate
                         {
                             // Without assets the project status number is reused directly as the
                             // asset status.
-                            assetStatus = (AssetEnum)(project.Status == 8 ? 8 : project.Status);
+                            assetStatus = (AssetEnum)project.Status;
                         }
 
                         string projectStatus = ConnectorHelper.GetTranslationProjectStatus(project.Status, assetStatus);

@@ -37,13 +37,13 @@ namespace FenbeRio.Optimizely.Workspace.Helpers
         #region methods
 
         /// <summary>
-        /// Projects in status 0 or 8, or with no assets, count as uniform. Otherwise true only when
+        /// Projects that are new or cancelled, or with no assets, count as uniform. Otherwise true only when
         /// every asset across all target languages has one and the same status; grouping by
         /// language does not change that result.
         /// </summary>
         public static bool HasSameStatusAtLanguageLevel(TranslationProject project, IEnumerable<TranslationProjectAsset> translationProjectAsset)
         {
-            if (project != null && (project.Status == 0 || project.Status == 8))
+            if (project != null && (project.Status == ProjectStatus.New || project.Status == ProjectStatus.Cancelled))
             {
                 return true;
             }
@@ -78,7 +78,7 @@ namespace FenbeRio.Optimizely.Workspace.Helpers
             {
                 return false;
             }
-            if (project.Status == 8)
+            if (project.Status == ProjectStatus.Cancelled)
                 return false;
             return translationProjectAsset.Any(asset => asset.PercentageComplete != 100) != true && translationProjectAsset.Any(asset => asset.PercentageComplete == 100 && !asset.ImportedDate.HasValue) == true;
         }
@@ -93,7 +93,7 @@ namespace FenbeRio.Optimizely.Workspace.Helpers
             {
                 return false;
             }
-            if (project.Status == 8)
+            if (project.Status == ProjectStatus.Cancelled)
                 return false;
             return translationProjectAsset.Any(asset => !asset.ImportedDate.HasValue) != true && translationProjectAsset.Any(asset => asset.ImportedDate.HasValue && !asset.PublishedDate.HasValue) == true;
         }
@@ -293,7 +293,7 @@ namespace FenbeRio.Optimizely.Workspace.Helpers
                     return resultmodel;
                 }
                 TranslationProject writableProject = (TranslationProject)project.CreateWritableClone();
-                writableProject.Status = 8;
+                writableProject.Status = ProjectStatus.Cancelled;
                 writableProject.CanImport = false;
                 writableProject.IsSending = false;
                 writableProject.PercentageCompleted = 0;
@@ -363,7 +363,7 @@ namespace FenbeRio.Optimizely.Workspace.Helpers
 
                 MicrosoftLogger.LogInfoLion(_logger, $"Deleted project {writableProject.Name} - projectId: {writableProject.JobId}");
 
-                writableProject.Status = 8;
+                writableProject.Status = ProjectStatus.Cancelled;
                 writableProject.StatusStr = LionJobStatus.Cancelled;
                 writableProject.PercentageCompleted = 0;
 
