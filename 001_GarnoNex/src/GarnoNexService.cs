@@ -233,20 +233,20 @@ namespace GarnoNex
 			ProjectMessageModel returnMessage = new ProjectMessageModel();
 			returnMessage.Source = message;
 
-			AbsEvent Response1 = AbsEvent.fromXml(message.getBody());
+			AbsEvent receivedEvent = AbsEvent.fromXml(message.getBody());
 
 			// Processing errors are logged and deleted immediately but still go on through the
 			// conversion below. The cast works only if AssetTaskProcessingError derives from
 			// ProcessingError.
-			if (Response1.GetType() == typeof(com.garnonex.model.Event.platform.ProcessingError) || Response1.GetType() == typeof(com.garnonex.model.Event.platform.AssetTaskProcessingError))
+			if (receivedEvent.GetType() == typeof(com.garnonex.model.Event.platform.ProcessingError) || receivedEvent.GetType() == typeof(com.garnonex.model.Event.platform.AssetTaskProcessingError))
 			{
-				_mylog.LogError(((com.garnonex.model.Event.platform.ProcessingError)Response1).getErrorMessage());
+				_mylog.LogError(((com.garnonex.model.Event.platform.ProcessingError)receivedEvent).getErrorMessage());
 				_queueSubscriberService.deleteMessage(message);
 			}
 
 			string xml = message.getBody();
 
-			HandleResult handleResult = _receiver.ReceiveEvent(Response1);
+			HandleResult handleResult = _receiver.ReceiveEvent(receivedEvent);
 			XDocument parsedMessage = XDocument.Parse(xml);
 
 			_mylog.LogInfo("Event is of type: " + handleResult.Type);
@@ -365,7 +365,7 @@ namespace GarnoNex
 			if (_sender == null)
 				throw new Exception("Use Connect(true) before calling SendProject");
 
-			ReadProjectModel returnThing = new ReadProjectModel();
+			ReadProjectModel projectModel = new ReadProjectModel();
 
 			_mylog.LogInfo("Check SQS message for Translated Item. Start at " + DateTime.Now.ToString() +  "\t");
 			Message receivedMsg = _queueSubscriberService.receiveMessage();
@@ -374,15 +374,15 @@ namespace GarnoNex
 			{
 				try
 				{
-					AbsEvent Response1 = AbsEvent.fromXml(receivedMsg.getBody());
+					AbsEvent receivedEvent = AbsEvent.fromXml(receivedMsg.getBody());
 					string xml = receivedMsg.getBody();
 
-					HandleResult handleResult = _receiver.ReceiveEvent(Response1);
+					HandleResult handleResult = _receiver.ReceiveEvent(receivedEvent);
 					XDocument parsedMessage = XDocument.Parse(xml);
 
 					if (matchesThisProject(parsedMessage, id))
 					{
-						returnThing.HandleResults.Add(handleResult);
+						projectModel.HandleResults.Add(handleResult);
 						// Setting this only marks the result. Nothing in this method deletes the
 						// message.
 						handleResult.CanDeleteMessage = true;		// Delete when message belongs to this project
@@ -400,7 +400,7 @@ namespace GarnoNex
 						// for the project wins.
 						if (matchesThisProject(parsedMessage, id))
 						{
-							returnThing.Updated = true;
+							projectModel.Updated = true;
 							var es = parsedMessage.Descendants("nativeState");
 							var assetStatus = from c in es select c;
 							XElement element = assetStatus.FirstOrDefault();
@@ -410,12 +410,12 @@ namespace GarnoNex
 
 							if (element != null)
 							{
-								returnThing.Status = element.Value;
+								projectModel.Status = element.Value;
 							}
 
 							if (element2 != null)
 							{
-								returnThing.PercentDone = int.Parse(element2.Value);
+								projectModel.PercentDone = int.Parse(element2.Value);
 							}
 						}
 					}
@@ -439,7 +439,7 @@ namespace GarnoNex
 				receivedMsg = _queueSubscriberService.receiveMessage();
 			}
 
-			return returnThing;
+			return projectModel;
 		}
 
 		/// <summary>

@@ -32,7 +32,7 @@ namespace Garveno.Translate
             var newData = new List<ProjectAssetModel>();
             var referenceId = new ContentReference(id);
             var translationProject = _contentRepository.Get<TranslationProject>(referenceId);
-            var worksapce = _contentRepository.GetChildren<Workspace>(ContentReference.RootPage).FirstOrDefault();
+            var workspace = _contentRepository.GetChildren<Workspace>(ContentReference.RootPage).FirstOrDefault();
             var dict = new Dictionary<int, IContent>();
             var localContentRepository = ServiceLocator.Current.GetInstance<IContentRepository>();
             var allAssets = localContentRepository.GetChildren<TranslationProjectAsset>(translationProject.ContentLink)
@@ -83,7 +83,7 @@ namespace Garveno.Translate
                                 {
                                     assetModel.Type = ProjectLanguage.Page;
                                     assetModel.Name = pageData.Name;
-                                    assetModel.Link = ContentReferenceHelper.GetAbsoluteContentLink(localContentRepository, worksapce, pageData.ContentGuid, asset.EPiServerTargetLanguage);
+                                    assetModel.Link = ContentReferenceHelper.GetAbsoluteContentLink(localContentRepository, workspace, pageData.ContentGuid, asset.EPiServerTargetLanguage);
                                     // dict caches content by ID for this request so FindLocation
                                     // does not reload shared ancestors for each row.
                                     if (!dict.ContainsKey(pageData.ContentLink.ID))
@@ -102,7 +102,7 @@ namespace Garveno.Translate
                                     var blockData = content as IContent;
                                     assetModel.Type = ProjectLanguage.Block;
                                     assetModel.Name = blockData.Name;
-                                    assetModel.Link = ContentReferenceHelper.GetAbsoluteContentLink(localContentRepository, worksapce, blockData.ContentGuid, asset.EPiServerTargetLanguage);
+                                    assetModel.Link = ContentReferenceHelper.GetAbsoluteContentLink(localContentRepository, workspace, blockData.ContentGuid, asset.EPiServerTargetLanguage);
                                     if (!dict.ContainsKey(blockData.ContentLink.ID))
                                     {
                                         dict.Add(blockData.ContentLink.ID, blockData);
@@ -117,7 +117,7 @@ namespace Garveno.Translate
                                 {
                                     assetModel.Type = ProjectLanguage.GetaCategory;
                                     assetModel.Name = content.Name;
-                                    assetModel.Link = ContentReferenceHelper.GetAbsoluteContentLink(localContentRepository, worksapce, content.ContentGuid, asset.EPiServerTargetLanguage);
+                                    assetModel.Link = ContentReferenceHelper.GetAbsoluteContentLink(localContentRepository, workspace, content.ContentGuid, asset.EPiServerTargetLanguage);
                                     if (!dict.ContainsKey(content.ContentLink.ID))
                                     {
                                         dict.Add(content.ContentLink.ID, content);

@@ -32,7 +32,7 @@ namespace Garveno.Translate
             var translationProject = _contentRepository.Get<TranslationProject>(referenceId);
             var result = new ProjectTranslationLanguageListModel();
             result.data = new List<ProjectTranslationLanguageModel>();
-            var worksapce = _contentRepository.GetChildren<Workspace>(ContentReference.RootPage).FirstOrDefault();
+            var workspace = _contentRepository.GetChildren<Workspace>(ContentReference.RootPage).FirstOrDefault();
             var allAssets = _contentRepository.GetChildren<TranslationProjectAsset>(translationProject.ContentLink).ToList();
             try
             {
@@ -44,7 +44,7 @@ namespace Garveno.Translate
 
                 foreach (var asset in grouped)
                 {
-                    var projectLanguageModel = new ProjectTranslationLanguageModel()
+                    var model = new ProjectTranslationLanguageModel()
                     {
                         Assets = ProjectLanguage.Assets,
                         SourceLanguages = translationProject.SourceLanguage,
@@ -55,17 +55,16 @@ namespace Garveno.Translate
                              string.Join("\n", asset.Value.Where(a => a.IsError).Select(a => a.ServiceErrorMessage?.Replace('"', ' ')?.Replace("'", "") ?? "Undefined Error!!!").Distinct().ToList()),
                         AssetUrl = (asset.Value.Count() == 1) ? PageEditing.GetEditUrl(asset.Value.FirstOrDefault().ContentLink) : string.Empty
                     };
-                    var model = projectLanguageModel;
-                    UpdateProjectLanguageAssetByAsset(model, worksapce, translationProject, asset);
+                    UpdateProjectLanguageAssetByAsset(model, workspace, translationProject, asset);
                     // A language's allowed actions follow its least advanced item, by the numeric
                     // order of AssetEnum.
                     model.AllowActions = ConnectorHelper.GetAllowAssetActions(asset.Value.Min(x => (AssetEnum)x.AssetStatus));
                     result.data.Add(model);
                 }
 
-                var freewayLink = string.IsNullOrEmpty(worksapce?.FreewayLink)
+                var freewayLink = string.IsNullOrEmpty(workspace?.FreewayLink)
                         ? FenbeRio.Optimizely.Constants.Workspace.FreewayURL
-                        : worksapce.FreewayLink;
+                        : workspace.FreewayLink;
                 var currentDate = DateTime.Now.Date;
                 var canImport = false;
                 var canPublish = false;
@@ -81,18 +80,18 @@ namespace Garveno.Translate
                         // Import is offered if any language has an item ready for import whose
                         // language is not already in the project's import list; the workspace must
                         // exist.
-                        if (asset.Value.Any(x => (worksapce != null
+                        if (asset.Value.Any(x => (workspace != null
                                                   && x.AssetStatus == AssetEnum.ReadyForImport
-                                                  && !translationProject.GetImportLanguages(worksapce.LanguageMappingXML)
+                                                  && !translationProject.GetImportLanguages(workspace.LanguageMappingXML)
                                                       .Contains(x.TargetLanguage)))
                             && !canImport)
                         {
                             canImport = true;
                         }
 
-                        if (asset.Value.Any(x => (worksapce != null
+                        if (asset.Value.Any(x => (workspace != null
                                                   && x.AssetStatus == AssetEnum.Imported
-                                                  && !translationProject.GetPublishLanguages(worksapce.LanguageMappingXML)
+                                                  && !translationProject.GetPublishLanguages(workspace.LanguageMappingXML)
                                                       .Contains(x.TargetLanguage)))
                             && !canPublish)
                         {
@@ -159,7 +158,7 @@ namespace Garveno.Translate
                     ErrorMessage = errorsList.Count > 1 ? "Various errors: please check the assets for more details." : errorsList.FirstOrDefault(),
                     Archive = translationProject.Archive,
                     FreewayLink = freewayLink,
-                    ItemLink = ContentReferenceHelper.GetAbsoluteContentLink(_contentRepository, worksapce, translationProject.ContentGuid, LanguageSelector.MasterLanguage().LanguageBranch),
+                    ItemLink = ContentReferenceHelper.GetAbsoluteContentLink(_contentRepository, workspace, translationProject.ContentGuid, LanguageSelector.MasterLanguage().LanguageBranch),
                     Status = status,
                     AllowActions = allowActions,
                     HasSameStatusAtLanguageLevel = hasSameStatusAtLanguageLevel,

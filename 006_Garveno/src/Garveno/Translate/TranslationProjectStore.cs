@@ -120,43 +120,43 @@ namespace Garveno.Translate
                 {
                     return Rest(resultmodel);
                 }
-                var reseasonForNotSend = "";
+                var reasonForNotSend = "";
 
                 if (translationProject.Content == null || translationProject.Content.Count == 0)
                 {
                     if (string.IsNullOrEmpty(translationProject.CommerceContentIds))
                     {
-                        if (string.IsNullOrEmpty(reseasonForNotSend))
+                        if (string.IsNullOrEmpty(reasonForNotSend))
                         {
-                            reseasonForNotSend += "<br/>";
+                            reasonForNotSend += "<br/>";
                         }
-                        reseasonForNotSend += "<br/>No content selected for translation.";
+                        reasonForNotSend += "<br/>No content selected for translation.";
                     }
                 }
                 if (string.IsNullOrEmpty(translationProject.SourceLanguage))
                 {
-                    if (string.IsNullOrEmpty(reseasonForNotSend))
+                    if (string.IsNullOrEmpty(reasonForNotSend))
                     {
-                        reseasonForNotSend += "<br/>";
+                        reasonForNotSend += "<br/>";
                     }
-                    reseasonForNotSend += "<br/>No source language selected.";
+                    reasonForNotSend += "<br/>No source language selected.";
                 }
                 if (string.IsNullOrEmpty(translationProject.TargetLanguages))
                 {
-                    if (string.IsNullOrEmpty(reseasonForNotSend))
+                    if (string.IsNullOrEmpty(reasonForNotSend))
                     {
-                        reseasonForNotSend += "<br/>";
+                        reasonForNotSend += "<br/>";
                     }
-                    reseasonForNotSend += "<br/>No target language selected.";
+                    reasonForNotSend += "<br/>No target language selected.";
                 }
                 var rg = new Regex(@"^Job_\d+_.*");
                 if (!workspace.ValidateDefaultJobName && rg.IsMatch(translationProject.Name))
                 {
-                    if (string.IsNullOrEmpty(reseasonForNotSend))
+                    if (string.IsNullOrEmpty(reasonForNotSend))
                     {
-                        reseasonForNotSend += "<br/>";
+                        reasonForNotSend += "<br/>";
                     }
-                    reseasonForNotSend += "<br/>Default job name needs to be updated.";
+                    reasonForNotSend += "<br/>Default job name needs to be updated.";
                 }
 
                 if (!string.IsNullOrEmpty(translationProject.SourceLanguage) && translationProject.TargetLanguages != null)
@@ -164,11 +164,11 @@ namespace Garveno.Translate
                     var languages = translationProject.TargetLanguages.Split(',');
                     if (languages.Contains(translationProject.SourceLanguage))
                     {
-                        if (string.IsNullOrEmpty(reseasonForNotSend))
+                        if (string.IsNullOrEmpty(reasonForNotSend))
                         {
-                            reseasonForNotSend += "<br/>";
+                            reasonForNotSend += "<br/>";
                         }
-                        reseasonForNotSend += "<br/>Source and target language cannot be the same.";
+                        reasonForNotSend += "<br/>Source and target language cannot be the same.";
                     }
                     if (!string.IsNullOrEmpty(translationProject.CommerceContentIds))
                     {
@@ -201,21 +201,21 @@ namespace Garveno.Translate
                                 }
                                 if (numberOfDissabledLanguage == 1)
                                 {
-                                    if (string.IsNullOrEmpty(reseasonForNotSend))
+                                    if (string.IsNullOrEmpty(reasonForNotSend))
                                     {
-                                        reseasonForNotSend += "<br/>";
+                                        reasonForNotSend += "<br/>";
                                     }
-                                    reseasonForNotSend += "<br/>The language " + disabledLanguages +
+                                    reasonForNotSend += "<br/>The language " + disabledLanguages +
                                                           " is currently disabled for the commerce catalog: <u>" + language.Key + @" </u>." +
                                                           "<br/>";
                                 }
                                 if (numberOfDissabledLanguage >= 2)
                                 {
-                                    if (string.IsNullOrEmpty(reseasonForNotSend))
+                                    if (string.IsNullOrEmpty(reasonForNotSend))
                                     {
-                                        reseasonForNotSend += "<br/>";
+                                        reasonForNotSend += "<br/>";
                                     }
-                                    reseasonForNotSend += "<br/>The languages " + disabledLanguages +
+                                    reasonForNotSend += "<br/>The languages " + disabledLanguages +
                                                           " are currently disabled for the commerce catalog: <u>" + language.Key + "</u>." +
                                                           "<br/>";
                                 }
@@ -228,33 +228,33 @@ namespace Garveno.Translate
 
                 if (translationProject.EndDate < DateTime.Now.AddDays(1))
                 {
-                    reseasonForNotSend += "<br/>The end date must be at least one day in the future.";
+                    reasonForNotSend += "<br/>The end date must be at least one day in the future.";
                 }
 
                 if (string.IsNullOrEmpty(translationProject.ProviderId))
                 {
-                    if (string.IsNullOrEmpty(reseasonForNotSend))
+                    if (string.IsNullOrEmpty(reasonForNotSend))
                     {
-                        reseasonForNotSend += "<br/>";
+                        reasonForNotSend += "<br/>";
                     }
-                    reseasonForNotSend += "<br/>No translation provider selected.";
+                    reasonForNotSend += "<br/>No translation provider selected.";
                 }
                 if (string.IsNullOrEmpty(workspace.ClientId) || string.IsNullOrEmpty(workspace.ClientSecret) || string.IsNullOrEmpty(workspace.RestUrl))
                 {
-                    if (string.IsNullOrEmpty(reseasonForNotSend))
+                    if (string.IsNullOrEmpty(reasonForNotSend))
                     {
-                        reseasonForNotSend += "<br/>";
+                        reasonForNotSend += "<br/>";
                     }
-                    reseasonForNotSend += "<br/>There are something wrong in content api configuration setting, Please specify your account information in settings.";
+                    reasonForNotSend += "<br/>There are something wrong in content api configuration setting, Please specify your account information in settings.";
                 }
                 var apiSetting = await ConnectorHelper.GetApiAccessSetting(workspace);
                 if (apiSetting == null || string.IsNullOrEmpty(apiSetting.AuthProvider))
                 {
-                    if (string.IsNullOrEmpty(reseasonForNotSend))
+                    if (string.IsNullOrEmpty(reasonForNotSend))
                     {
-                        reseasonForNotSend += "<br/>";
+                        reasonForNotSend += "<br/>";
                     }
-                    reseasonForNotSend += "<br/>Login failed wrong user credentials, Please specify your account  information in settings.";
+                    reasonForNotSend += "<br/>Login failed wrong user credentials, Please specify your account  information in settings.";
                 }
                 int? totalNumberOfItems = translationProject?.Content?.Count;
                 var totalNumberOfLanguages = translationProject?.TargetLanguages?.Split(',').Count();
@@ -274,11 +274,11 @@ namespace Garveno.Translate
 
                             var exmessage = "<br/>The numbers of content included in project (" + totalItems +
                                             ") is in excess of the allowed amount (" + numberOfAssets + ").\nThe project has not been sent.";
-                            if (string.IsNullOrEmpty(reseasonForNotSend))
+                            if (string.IsNullOrEmpty(reasonForNotSend))
                             {
-                                reseasonForNotSend += "<br/>";
+                                reasonForNotSend += "<br/>";
                             }
-                            reseasonForNotSend += exmessage;
+                            reasonForNotSend += exmessage;
                         }
                     }
                 }
@@ -308,11 +308,11 @@ namespace Garveno.Translate
                                                      !security.HasAccess(User, AccessLevel.FullAccess) &&
                                                      !security.HasAccess(User, AccessLevel.Publish)))
                             {
-                                if (string.IsNullOrEmpty(reseasonForNotSend))
+                                if (string.IsNullOrEmpty(reasonForNotSend))
                                 {
-                                    reseasonForNotSend += "<br/>";
+                                    reasonForNotSend += "<br/>";
                                 }
-                                reseasonForNotSend += "<br/>The page(s) unauthorized user can not translate.";
+                                reasonForNotSend += "<br/>The page(s) unauthorized user can not translate.";
                                 break;
                             }
                             var page = content as PageData;
@@ -321,31 +321,31 @@ namespace Garveno.Translate
                             {
                                 if (page != null && page.IsDeleted)
                                 {
-                                    if (string.IsNullOrEmpty(reseasonForNotSend))
+                                    if (string.IsNullOrEmpty(reasonForNotSend))
                                     {
-                                        reseasonForNotSend += "<br/>";
+                                        reasonForNotSend += "<br/>";
                                     }
-                                    reseasonForNotSend += "<br/>The page(s) deleted can not translate. Please remove it.";
+                                    reasonForNotSend += "<br/>The page(s) deleted can not translate. Please remove it.";
                                     break;
                                 }
                                 var blockContent = block as IContent;
                                 if (blockContent != null && blockContent.IsDeleted)
                                 {
-                                    if (string.IsNullOrEmpty(reseasonForNotSend))
+                                    if (string.IsNullOrEmpty(reasonForNotSend))
                                     {
-                                        reseasonForNotSend += "<br/>";
+                                        reasonForNotSend += "<br/>";
                                     }
-                                    reseasonForNotSend += "<br/>The block(s) deleted can not translate. Please remove it.";
+                                    reasonForNotSend += "<br/>The block(s) deleted can not translate. Please remove it.";
                                     break;
                                 }
                             }
                         }
                     }
                 }
-                if (!string.IsNullOrEmpty(reseasonForNotSend))
+                if (!string.IsNullOrEmpty(reasonForNotSend))
                 {
                     resultmodel.Error = true;
-                    resultmodel.ErrorMessage = reseasonForNotSend;
+                    resultmodel.ErrorMessage = reasonForNotSend;
                     translationProject.IsSending = false;
                     var obj = (TranslationProject)repository.Get<TranslationProject>(new ContentReference(int.Parse(commerceIds[0])))
                         .CreateWritableClone();

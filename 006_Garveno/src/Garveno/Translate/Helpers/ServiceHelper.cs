@@ -552,16 +552,16 @@ namespace Garveno.Translate.Helpers
                 typeof(Link[])
                     }));
 
-            var testNull = asset.DownloadedXML;
+            var downloadedXml = asset.DownloadedXML;
 
             // A leading byte order mark is stripped before parsing, because the XmlReader reading
             // from a string would reject it as content before the root element. Indexing [0]
             // requires DownloadedXML to be non-empty.
-            if (testNull[0] == '\uFEFF')
+            if (downloadedXml[0] == '\uFEFF')
             {
-                testNull = testNull.Substring(1);
+                downloadedXml = downloadedXml.Substring(1);
             }
-            using (var stream = new System.IO.StringReader(testNull))
+            using (var stream = new System.IO.StringReader(downloadedXml))
             {
                 using (var xmlReader = System.Xml.XmlReader.Create(stream))
                 {
