@@ -116,7 +116,7 @@ namespace Garveno.Translate
 
             var autoPublishCount = 0;
             var autoPublishCountFail = 0;
-            foreach (TranslationProject project in projects.Where(j => IsCanScheduledPublishAllLang(j) || IsCanScheduledPublishAnyLang(j)).ToList())
+            foreach (TranslationProject project in projects.Where(j => "When all languages are imported".Equals(j.AutoPublish) ? IsCanScheduledPublishAllLang(j) : IsCanScheduledPublishAnyLang(j)).ToList())
             {
                 try
                 {
