@@ -19,7 +19,7 @@ namespace Garveno.Translate
     /// </summary>
     public class ProjectsSelectionFactory : ISelectionFactory
     {
-        private const string FormatDate = "dd/MM/yyyy HH:ss";
+        private const string FormatDate = "dd/MM/yyyy HH:mm";
         private static readonly ILogger Logger = LogManager.GetLogger(typeof(ProjectsSelectionFactory));
 
         public IEnumerable<ISelectItem> GetSelections(ExtendedMetadata metadata)

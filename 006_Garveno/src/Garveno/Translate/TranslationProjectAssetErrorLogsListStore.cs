@@ -34,7 +34,7 @@ namespace Garveno.Translate
         /// Note that "ss" is seconds, so a value renders as, for example, "05/03/2024 14:07" with
         /// no minutes.
         /// </summary>
-        private const string FormatDate = "dd/MM/yyyy HH:ss";
+        private const string FormatDate = "dd/MM/yyyy HH:mm";
         private readonly IContentRepository _contentRepository = ServiceLocator.Current.GetInstance<IContentRepository>();
 
         private static readonly Injected<ILogger<TranslationProjectAssetErrorLogsListStore>> _logger;

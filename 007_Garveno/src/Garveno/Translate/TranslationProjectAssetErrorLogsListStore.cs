@@ -19,7 +19,7 @@ namespace Garveno.Translate
     [RestStore("translationprojectasseterrorlogsliststore")]
     public class TranslationProjectAssetErrorLogsListStore : RestControllerBase
     {
-        private const string FormatDate = "dd/MM/yyyy HH:ss";
+        private const string FormatDate = "dd/MM/yyyy HH:mm";
         private readonly IContentRepository _contentRepository = ServiceLocator.Current.GetInstance<IContentRepository>();
 
         public JsonResult Get(string start, string length, string orderColumn, string orderBy, string search)

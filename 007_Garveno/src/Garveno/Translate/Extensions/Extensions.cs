@@ -41,7 +41,7 @@ namespace Garveno.Translate.Extensions
     {
         #region Constants
 
-        private const string FormatDate = @"dd/MM/yyyy HH:ss";
+        private const string FormatDate = @"dd/MM/yyyy HH:mm";
 
         #endregion
 
