@@ -233,7 +233,7 @@ namespace Garveno.Translate
                             AssetLogs = GetAssetErrorLog(project, _contentRepository),
                             PercentageCompleted = !project.CanImport && !project.CanPublish && !project.DoImport.HasValue && !project.DoPublish.HasValue ? project.PercentageCompleted : 100,
                             Error = assets.Any(a => a.IsError) || (project.Error && project.Status < 3),
-                            ErrorMessage = currentLogError.Count == 1 ? currentLogError.FirstOrDefault() : "Various errors: please check the assets for more details.",
+                            ErrorMessage = currentLogError.Count <= 1 ? currentLogError.FirstOrDefault() : "Various errors: please check the assets for more details.",
                             Archive = project.Archive,
                             FreewayLink = freewayLink,
                             ItemLink = ContentReferenceHelper.GetAbsoluteContentLink(_contentRepository, workspace, project.ContentGuid, LanguageSelector.MasterLanguage().LanguageBranch),

@@ -175,7 +175,7 @@ namespace Garveno.Translate
                     Deadline = new TypeDateTime { Timestamp = translationProject.EndDate.ToUnixTimestamp(), Display = translationProject.EndDate == DateTime.MinValue ? string.Empty : translationProject.EndDate.ToString("dd/MM/yyyy") },
                     PercentageCompleted = translationProject.CanImport || translationProject.CanPublish || translationProject.DoImport != null || translationProject.DoPublish != null ? 100 : translationProject.PercentageCompleted,
                     Error = assets.Any(a => a.IsError),
-                    ErrorMessage = errors.Count == 1 ? errors.FirstOrDefault() : "Various errors: please check the assets for more details.",
+                    ErrorMessage = errors.Count <= 1 ? errors.FirstOrDefault() : "Various errors: please check the assets for more details.",
                     Archive = translationProject.Archive,
                     FreewayLink = freewayLink,
                     ItemLink = ContentReferenceHelper.GetAbsoluteContentLink(_contentRepository, workspace, translationProject.ContentGuid, LanguageSelector.MasterLanguage().LanguageBranch),
