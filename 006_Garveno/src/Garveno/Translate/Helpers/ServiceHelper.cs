@@ -1288,8 +1288,8 @@ namespace Garveno.Translate.Helpers
         /// </summary>
         public static async Task<string> AllowSendToTranslation(IContentRepository contentRepository, TranslationProject translationProject)
         {
-            var latestProject = contentRepository.Get<TranslationProject>(new ContentReference(translationProject.ContentLink.ID));
-            if ((!string.IsNullOrEmpty(translationProject.JobId) && latestProject.Status == (int)ProjectStatus.Canceled) || (latestProject == null && !string.IsNullOrEmpty(translationProject.JobId)))
+            contentRepository.TryGet<TranslationProject>(new ContentReference(translationProject.ContentLink.ID), out var latestProject);
+            if ((!string.IsNullOrEmpty(translationProject.JobId) && latestProject?.Status == (int)ProjectStatus.Canceled) || (latestProject == null && !string.IsNullOrEmpty(translationProject.JobId)))
             {
                 await _instanceContentApiService.DeleteTransactionJob(_apiSetting.AuthProvider, translationProject.JobId).ConfigureAwait(false);
             }
