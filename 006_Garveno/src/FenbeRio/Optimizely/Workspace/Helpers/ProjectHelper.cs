@@ -348,13 +348,13 @@ namespace FenbeRio.Optimizely.Workspace.Helpers
                                 .OrderByDescending(x => x.UpdateTime)
                                 .FirstOrDefault();
                 // When the service has no status yet and the project is still sending, the remote
-                // delete is skipped. The project is still marked cancelled below even in that
-                // case.
+                // delete is skipped and the project is left as it is.
                 if (projectStatus == null && writableProject.IsSending)
                 {
                     resultmodel.Error = true;
                     resultmodel.ErrorMessage = "Can not delete the translation job because the it is being send to translation provider. Please try soon!";
                     MicrosoftLogger.LogInfoLion(_logger, $"CancelAsync: Can not delete the translation job {writableProject.JobId} because the it is being sent to translation provider. Please try soon!");
+                    return resultmodel;
                 }
                 else
                 {
