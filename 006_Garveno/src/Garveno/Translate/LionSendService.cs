@@ -262,9 +262,7 @@ namespace Garveno.Translate
                 }
                 lock (_semaphoreLock)
                 {
-                    var remaining = _jobSemaphoreUsers[writeableJob.ContentLink.ID.ToString()] - 1;
-                    _jobSemaphoreUsers[writeableJob.ContentLink.ID.ToString()] = remaining;
-                    if (remaining <= 0 && _jobSemaphores.ContainsKey(writeableJob.ContentLink.ID.ToString()))
+                    if (--_jobSemaphoreUsers[writeableJob.ContentLink.ID.ToString()] == 0)
                     {
                         _jobSemaphores.Remove(writeableJob.ContentLink.ID.ToString());
                         _jobSemaphoreUsers.Remove(writeableJob.ContentLink.ID.ToString());
