@@ -413,7 +413,7 @@ namespace Garveno.Translate
                     //block
                     var dic = new Dictionary<string, object>();
                     result.Add(property.Name, dic);
-                    GetAllContentProperties((IContentData)property, dic);
+                    GetAllContentProperties((IContentData)property.Value, dic);
                     continue;
                 }
                 if (property.Value != null)
