@@ -355,9 +355,10 @@ namespace FenbeRio.Workspace.Helpers
                     .ToList();
 
                 AddRelatedFromInlineBlocks(content as ContentData, tmpIds, contentRepository, "page");
-                // This reassigns only the local variable. The caller's list keeps just what was
-                // added before this point.
-                relatedPagesIds = tmpIds.Select(p => p.ID.ToString()).ToList();
+                // The list is refilled in place, so a caller of a recursive walk keeps the pages
+                // found inside inline blocks too.
+                relatedPagesIds.Clear();
+                relatedPagesIds.AddRange(tmpIds.Select(p => p.ID.ToString()));
             }
 
             return relatedPagesIds;
