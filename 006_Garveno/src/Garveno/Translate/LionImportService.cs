@@ -573,9 +573,10 @@ namespace Garveno.Translate
                 // projectItems are deleted on a clone
                 var contentToMove = contentData.CreateWritableClone() as IContent;
                 _contentRepository.Save(contentToMove, SaveAction.ForceNewVersion, AccessLevel.NoAccess);
+                content = contentToMove;
             }
 
-            // Links the content to the job's project by its content link.
+            // Links the content, or its new version, to the job's project by its content link.
             var newProjectItem = new ProjectItem(projectId, content);
             _projectRepository.SaveItems(new[] { newProjectItem });
         }

@@ -246,6 +246,7 @@ using FenbeRio.Optimizely.Workspace.Helpers;
             {
                 var writableContent = contentData.CreateWritableClone() as IContent;
                 _contentRepository.Save(writableContent, SaveAction.ForceNewVersion, AccessLevel.NoAccess);
+                content = writableContent;
             }
 
             var projectItem = new ProjectItem(projectId, content);
