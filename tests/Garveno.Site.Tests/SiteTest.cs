@@ -48,6 +48,10 @@ namespace Garveno.Site.Tests
 
             Assert.That((string)answer["pageRef"], Is.EqualTo(dashboard.ContentLink.ID.ToString()));
             Assert.That((string)answer["pageUrl"], Does.StartWith("http://127.0.0.1:5080/"));
+            // Each job the add-on installs names a type the scheduler can load.
+            new WorkspaceInitializer().AfterInstall();
+            var jobs = _site.Services.GetRequiredService<EPiServer.DataAbstraction.IScheduledJobRepository>().List();
+            Assert.That(jobs.Select(j => j.TypeName).Where(t => System.Type.GetType(t.Replace('/', '.') + ", FenbeRio.EPiServer.Garveno") == null), Is.Empty);
         }
 
         [Test]

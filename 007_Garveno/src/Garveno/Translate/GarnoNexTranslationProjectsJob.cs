@@ -26,7 +26,7 @@ using FenbeRio.Optimizely.Workspace.Helpers;
     [ScheduledPlugIn(DisplayName = "CT Translation projects updater", Description = "Updates Garnonex translation projects")]
     public class GarnoNexTranslationProjectsJob
     {
-        private static readonly string _typeName = "Garveno/Translate/TranslationProjectsJob";
+        private static readonly string _typeName = "Garveno/Translate/GarnoNexTranslationProjectsJob";
         private static string _assemblyName = null;
 
         private static string AssemblyName
