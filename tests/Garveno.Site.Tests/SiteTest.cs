@@ -51,7 +51,7 @@ namespace Garveno.Site.Tests
             // Each job the add-on installs names a type the scheduler can load.
             new WorkspaceInitializer().AfterInstall();
             var jobs = _site.Services.GetRequiredService<EPiServer.DataAbstraction.IScheduledJobRepository>().List();
-            Assert.That(jobs.Select(j => j.TypeName).Where(t => System.Type.GetType(t.Replace('/', '.') + ", FenbeRio.EPiServer.Garveno") == null), Is.Empty);
+            Assert.That(jobs.Where(j => System.Type.GetType(j.TypeName.Replace('/', '.') + ", " + j.AssemblyName) == null).Select(j => j.TypeName), Is.Empty);
         }
 
         [Test]
